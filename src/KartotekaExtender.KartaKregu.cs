@@ -1,0 +1,81 @@
+using Soneta.Business;
+using Soneta.Towary;
+using Soneta.Types;
+using Soneta.Business.UI;
+using Soneta.Tools;
+using Soneta.Magazyny;
+using System.Collections.Generic;
+using System;
+using DachyDBExt;
+namespace DachyExt
+{
+    public class FunkcjaGenerujKartoteki
+    {
+        public class TworzKartotekeParms : ContextBase
+        {
+            public TworzKartotekeParms(Context context) : base(context) { }
+
+            private Towar[] profile = new Soneta.Towary.Towar[0];
+            [Soneta.Tools.PriorityAttribute(10)]
+            [Soneta.Types.Caption("Generuj kartoteki dla wybranych profili")]
+
+            public Towar[] Profile
+            {
+                get
+                {
+                    return profile;
+                }
+                set
+                {
+                    profile = value;
+                    OnChanged(EventArgs.Empty);
+                }
+            }
+            public object GetListProfile()
+            {
+                return DachyKartotekaWorker.GetListProfilFN(Context.Session);
+
+            }
+        }
+        [Context]
+        public Towar Krag { get; set; }
+
+        [Context]
+        public TworzKartotekeParms Parms { get; set; }
+
+
+        [Action("Twórz karoteki wyrobów"
+            , Mode = ActionMode.SingleSession, Target = ActionTarget.ToolbarWithText)]
+        public Towar Funkcja()
+        {
+            List<Towar> l = new List<Towar>();
+            if (Parms != null)
+            {
+                foreach (var item in Parms.Profile)
+                {
+                    var ret = DachyKartotekaWorker.TworzKartotekeWyrobu(item, Krag);
+                    if (ret != null)
+                    {
+                        l.Add(ret);
+                    }
+                }
+            }
+            if (l.Count > 0)
+            {
+                return l[0];
+            }
+            else
+            {
+                return null;
+            }
+
+        }
+
+        public static bool IsVisibleFunkcja(Towar t)
+        {
+            return t.Kod.StartsWith("KR.");
+
+        }
+
+    }
+}

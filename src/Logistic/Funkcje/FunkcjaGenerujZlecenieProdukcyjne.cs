@@ -1,0 +1,115 @@
+namespace DachyExt
+{
+    using Soneta.Business;
+    using Soneta.Core;
+    using Soneta.Handel;
+    using Soneta.Handel.RelacjeDokumentow.Api;
+    using Soneta.Magazyny;
+    using Soneta.Towary;
+    using Soneta.Types;
+
+    public class FunkcjaGenerujZlecenieProdukcyjne
+    {
+        private static PozycjaDokHandlowego pozBiezaca;
+
+        [Context]
+        public DokumentHandlowy Dokument { get; set; }
+
+
+        public void Funkcja()
+        {
+            DachyKartotekaWorker fdk = new();
+            foreach (PozycjaDokHandlowego poz in Dokument.Pozycje)
+            {
+                if (poz.Dostawa == null)
+                {
+                    fdk.Towar = poz.Towar;
+                    if ((fdk.Typ == DachyKartotekaWorker.TypKaroteki.Normalna ||
+                        fdk.Typ == DachyKartotekaWorker.TypKaroteki.Obróbka ||
+                        fdk.Typ == DachyKartotekaWorker.TypKaroteki.ObróbkaUsługa ||
+                        fdk.Typ == DachyKartotekaWorker.TypKaroteki.Parapet) &&
+                        (bool)poz.Features["ZlecajNaProdukcje"])
+                    {
+                        TworzZlecpDlaPozycji(poz);
+                    }
+                }
+
+            }
+
+        }
+
+        public static DokumentHandlowy TworzZlecpDlaPozycji(PozycjaDokHandlowego pozycja)
+        {
+            DokumentHandlowy dok = null;
+            using (Session session1 = pozycja.Session.Login.CreateSession(false, false))
+            {
+                Session session = session1;
+                HandelModule hm = HandelModule.GetInstance(session);
+                PozycjaDokHandlowego poz = hm.PozycjeDokHan[pozycja.ID];
+
+                // Tworzymy zlecenie produkcyjne
+                using (ITransaction trans = session.Logout(true))
+                {
+                    poz.Features["NrPartii"] = poz.Features["NrPartii"] + poz.Dokument.NumerPelnyZapisany + " - " + poz.Dokument.Kontrahent.Kod;
+
+                    poz.Features["Rezerwowac"] = poz.Dokument.Kontrahent.Kod != "BRAMENO";
+
+                    dok = new DokumentHandlowy();
+                    dok.Definicja = hm.DefDokHandlowych.WgSymbolu["ZLECP"];
+                    dok.Magazyn = MagazynyModule.GetInstance(pozycja).Magazyny.WgSymbol["MP"];
+                    hm.DokHandlowe.AddRow(dok);
+                    trans.CommitUI();
+                }
+
+                pozBiezaca = poz;
+                IRelacjeService svc = (IRelacjeService)((Row)dok).Session.GetService(typeof(IRelacjeService));
+                HandlerSet handler = new()
+                {
+                    WybierzDokumentyCallback = p => p.DokumentWybrany = dok,
+                    WybierzPozycjeCallback = WybierzDostepne
+                };
+
+                svc.DolaczPodrzednyIndywidualny(new DokumentHandlowy[] { poz.Dokument }, "Zlecenie", null, handler);
+                pozBiezaca = null;
+
+
+                using (ITransaction trans = session.Logout(true))
+                {
+                    dok.Stan = StanDokumentuHandlowego.Zatwierdzony;
+                    trans.CommitUI();
+                }
+
+                session.Save();
+
+
+            }
+
+            return dok;
+
+        }
+
+        private static void WybierzDostepne(DokumentDocelowy docelowy)
+        {
+            RelacjaPozycjiWorker kop1 = new() { Docelowy = docelowy };
+            foreach (PozycjaDokHandlowego poz1 in docelowy.Pozycje)
+            {
+                kop1.Pozycja = poz1;
+                kop1.Kopiuj = kop1.Pozostało.IsPlus && poz1.ID == pozBiezaca.ID;
+                if (kop1.Kopiuj)
+                    kop1.Ilość = kop1.Pozostało;
+                else
+                    kop1.Ilość = Quantity.Zero;
+
+            }
+        }
+
+        public static bool IsVisibleFunkcja(DokumentHandlowy dokument)
+        {
+            return (!dokument.Bufor && dokument.Definicja.Symbol == "ZO");
+        }
+    }
+
+
+
+
+}
