@@ -19,7 +19,7 @@ namespace DachyExt
         [Context]
         public Soneta.Business.Context Cx { get; set; }
 
-        public enum TypKaroteki : int { Blacha, Obróbka, ObróbkaUsługa, Parapet, Krąg, Taśma, Akcesoria, Profil, Opakowania, Usługi  }
+        public enum TypKaroteki : int { Blacha, Obróbka, ObróbkaUsługa, Parapet, Krąg, Taśma, Akcesoria, Profil, Opakowania, Usługi, Nieokreślony, Normalna = Blacha  }
         public enum TypKsiegowy : int { Wyrob, Towar, Surowiec, Odpad, Uslugi }
         [Context]
         public Towar Towar { get; set; }

@@ -14,6 +14,7 @@ namespace DachyExt
         [Context]
         public DokumentHandlowy FV { get; set; }
 
+        [Action("Dodaj WZ do FV", Mode = ActionMode.SingleSession, Target = ActionTarget.ToolbarWithText)]
         public DokumentHandlowy Funkcja()
         {
             DokumentHandlowy nowy = null;

@@ -110,6 +110,21 @@ namespace DachyExt
                 return StatusKolorFn(StatusPodstawowy);
             }
         }
+
+        public DokumentHandlowy DD { get { return DokumentPozycji(p => p.DD); } }
+        public DokumentHandlowy Zlecenie { get { return DokumentPozycji(p => p.Zlecenie); } }
+        public DokumentHandlowy WZ { get { return DokumentPozycji(p => p.WZ); } }
+
+        private DokumentHandlowy DokumentPozycji(System.Func<PozycjaZamInfoWorker, DokumentHandlowy> dokument)
+        {
+            PozycjaZamInfoWorker pZ = new PozycjaZamInfoWorker();
+            foreach (PozycjaDokHandlowego poz in Zamowienie.Pozycje)
+            {
+                pZ.Pozycja = poz;
+                if (dokument(pZ) != null) return dokument(pZ);
+            }
+            return null;
+        }
     }
     class TworzeniePozycjiRelacjiHandlowejService : ITworzeniePozycjiRelacjiHandlowej
     {

@@ -79,7 +79,7 @@ namespace DachyExt
                 view.Condition &= new FieldCondition.Equal("Workers.PozycjaZamInfo.DD", pars.DD);
             }
 
-            if (pars.StanMagazynu != ZamowieniaParms.StanMagazynuWybor.Nieokreslone && pars.StanMagazynu != ZamowieniaParms.StanMagazynuWybor.Czesciowo)
+            if (pars.StanMagazynu != ZamowieniaParms.StanMagazynuWybor.Wszystkie && pars.StanMagazynu != ZamowieniaParms.StanMagazynuWybor.Czesciowo)
             {
                 view.Condition &= new FieldCondition.Equal("Workers.PozycjaZamInfo.JestNaStanie", pars.StanMagazynu);
             }

@@ -15,7 +15,7 @@ namespace DachyExt
         [Context]
         public DokumentHandlowy Dokument { get; set; }
 
-
+        [Action("Generuj zlecenia produkcyjne", Mode = ActionMode.SingleSession, Target = ActionTarget.ToolbarWithText)]
         public void Funkcja()
         {
             DachyKartotekaWorker fdk = new();

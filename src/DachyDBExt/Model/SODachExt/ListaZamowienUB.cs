@@ -72,7 +72,7 @@ namespace DachyExt
                 con &= new FieldCondition.Equal("Features.Archiwalna", (pars.Status == ZamowieniaParms.StatusZamowienia.Archiwalne));
             }
             v.Condition &= con;
-            if (pars.StanMagazynu != ZamowieniaParms.StanMagazynuSelection.Wszystkie)
+            if (pars.StanMagazynu != ZamowieniaParms.StanMagazynuWybor.Wszystkie)
             {
                 v.Condition &= new FieldCondition.Equal ("Workers.ZamDachInfo.JestNaStanie", pars.StanMagazynu);
 
@@ -99,7 +99,7 @@ namespace DachyExt
                         else if (fragment.StartsWith("ZL"))
                             litaCon.Add(new Soneta.Business.FieldCondition.Equal("Workers.ZamDachInfo.Zlecenie.ID", id));
                         else if (fragment.StartsWith("WZ"))
-                            litaCon.Add(new Soneta.Business.FieldCondition.Equal("Workers.PozycjaZamInfo.WZ.ID", id));
+                            litaCon.Add(new Soneta.Business.FieldCondition.Equal("Workers.ZamDachInfo.WZ.ID", id));
                     }
                 }
                 if(litaCon.Count != 0)

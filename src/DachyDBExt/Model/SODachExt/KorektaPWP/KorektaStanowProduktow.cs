@@ -20,7 +20,7 @@ namespace DachyExt
     {
 
         [Context]
-        public Soneta.Towary.Towary[] Towary { get; set; }
+        public Soneta.Towary.Towar[] Towary { get; set; }
 
         [Context]
         public ObrotyParams Parms { get; set; }
