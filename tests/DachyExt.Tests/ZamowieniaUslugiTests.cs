@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using DachyDBExt;
 using Soneta.Business;
+using Soneta.CRM;
 using Soneta.Handel;
 using Soneta.Handel.RelacjeDokumentow.Api;
 using Soneta.Towary;
@@ -25,13 +26,13 @@ namespace DachyExt.Tests
             return t;
         }
 
-        private static Towar Krag(Baza b, string kod = "KR.1250.0.50.RAL8017")
+        private static Towar Krag(Baza b, string kod = "KR.1250.0,50.RAL8017")
         {
             var t = b.Towar(kod, "kg");
             t.Nazwa = "Krąg " + kod;
             t.Features["Asortyment"] = "\\Kręgi\\";
             t.Features["Szerokość"] = "1250";
-            t.Features["Grubosc"] = "0.50";
+            t.Features["Grubosc"] = "0,50";
             t.Features["Kolor"] = "RAL8017";
             t.Features["MbKg"] = 4.2;
             return t;
@@ -60,7 +61,7 @@ namespace DachyExt.Tests
 
             b.Zatwierdz(zf);
 
-            Assert.Equal("BL.T18.0.50.RAL8017", p.Towar.Kod);
+            Assert.Equal("BL.T18.0,50.RAL8017", p.Towar.Kod);
             Assert.Equal(TypTowaru.Wyrób, p.Towar.Typ);
             Assert.Same(profil, p.Towar.Features["Profil"]);
             Assert.Same(krag, p.Towar.Features["SurowiecKrag"]);
@@ -84,7 +85,7 @@ namespace DachyExt.Tests
             var profil = Profil(b);
             var zf = b.Dokument("ZF", "F02", b.Kontrahent("FILIA2"));
             var p = b.Pozycja(zf, profil, 10);
-            p.Features["Grubosc"] = "0.50";
+            p.Features["Grubosc"] = "0,50";
 
             var e = Assert.Throws<Exception>(() => b.Zatwierdz(zf));
             Assert.Contains("nie ustawiono prawidłowo wszystkich właściwości", e.Message);
@@ -94,7 +95,7 @@ namespace DachyExt.Tests
 
             p.Features["Kolor"] = "RAL3009";
             b.Zatwierdz(zf);
-            Assert.Equal("BL.T18.0.50.RAL3009", p.Towar.Kod);
+            Assert.Equal("BL.T18.0,50.RAL3009", p.Towar.Kod);
             Assert.Equal("Trapez T18 RAL3009", p.Towar.Nazwa);
             Assert.Equal("m2", p.Towar.Jednostka.Kod);
             Assert.Equal(10, p.Ilosc.Value);
@@ -141,9 +142,9 @@ namespace DachyExt.Tests
         {
             var b = new Baza();
             var krag = Krag(b);
-            var krag1000 = Krag(b, "KR.1000.0.50.RAL8017");
+            var krag1000 = Krag(b, "KR.1000.0,50.RAL8017");
             krag1000.Features["Szerokość"] = "1000";
-            var tasma = b.Towar("TA.0300.0.50", "mb");
+            var tasma = b.Towar("TA.0300.0,50", "mb");
             tasma.Features["Szerokość"] = "300";
             var bo = b.Dokument("BO", "MWG", null);
             b.Pozycja(bo, krag, 1000).Features["NrPartii"] = "0007_25_KR_1250";
@@ -192,6 +193,222 @@ namespace DachyExt.Tests
             b.Zatwierdz(fvZSeria);
             Assert.Equal(seria, fv.Seria);
             Assert.Equal("X", fvZSeria.Seria);
+        }
+
+        [Fact]
+        public void PozycjaZamowienia_ProfilIWlasciwosci_DajaKartotekeWyrobu_WymiaryICeneZCennikaProfili()
+        {
+            var b = new Baza();
+            var profil = Profil(b);
+            var krag = Krag(b);
+            var wyrob = b.Towar("BL.T18.0,50.RAL8017", "m2", TypTowaru.Wyrób);
+            wyrob.Features["Asortyment"] = "\\Blachy\\";
+            wyrob.Features["Profil"] = profil;
+            wyrob.Features["SurowiecKrag"] = krag;
+            wyrob.Features["SzerokoscKrycia"] = 1100;
+            wyrob.Features["ZamowienieWymiary"] = true;
+            DachyExtModule.GetInstance(b.Session).ProfilCeny.AddRow(new ProfilCena { Profil = profil, Material = "STAL", Cena = 30m });
+            var zo = b.Dokument("ZO", "MWG", b.Kontrahent("KOWALSKI"));
+            var p = new PozycjaDokHandlowego(zo);
+            b.HM.PozycjeDokHan.AddRow(p);
+            p.Features["MaterialAlg"] = "STAL";
+            Wymiar(b, p, 4, 5.5);
+            Wymiar(b, p, 2, 3);
+            var w = (PozZamDachuWorker)Host.CreateWorker("PozZamDachu", p);
+
+            w.Towar = profil;
+            Assert.Same(profil, p.Towar);
+            Assert.True((bool)p.Features["ZlecajNaProdukcje"]);
+            Assert.Equal(30.8, p.Ilosc.Value, 4);
+            w.Grubosc = "0,50";
+            Assert.Same(profil, p.Towar);
+            w.Kolor = "RAL8017";
+
+            Assert.Same(wyrob, p.Towar);
+            Assert.Same(krag, p.Features["SurowiecKrag"]);
+            Assert.Equal(30.0, p.Cena.Value);
+            Assert.Equal(30.8, w.IloscM2.Value, 4);
+            Assert.Equal("m2", w.IloscM2.Symbol);
+            Assert.Equal(28.0, w.IloscMB.Value, 4);
+            Assert.Equal(6, w.IloscArkuszy);
+            Assert.Equal(3.0, w.WymiarMin.Value);
+            Assert.Equal(5.5, w.WymiarMax.Value);
+            Assert.Equal(30.8, p.Ilosc.Value, 4);
+
+            var p2 = new PozycjaDokHandlowego(zo);
+            b.HM.PozycjeDokHan.AddRow(p2);
+            var w2 = (PozZamDachuWorker)Host.CreateWorker("PozZamDachu", p2);
+            w2.Towar = profil;
+            Assert.Same(wyrob, p2.Towar);
+            Assert.Equal("RAL8017", p2.Features["Kolor"]);
+        }
+
+        private static DokumentHandlowy Podrzedny(Baza b, DokumentHandlowy d, string symbol, string magazyn = null)
+        {
+            var rs = (IRelacjeService)b.Session.GetService(typeof(IRelacjeService));
+            var h = magazyn == null ? null : new HandlerSet { WybierzMagazynCallback = cx => b.Magazyn(magazyn) };
+            return rs.NowyPodrzednyIndywidualny(new[] { d }, symbol, null, h).Single();
+        }
+
+        private static void NaStan(Baza b, Towar t, string magazyn, double ilosc)
+        {
+            var pz = b.Dokument("PZ", magazyn, b.Kontrahent("DOST" + t.ID + magazyn));
+            b.Pozycja(pz, t, ilosc, 10);
+            b.Zatwierdz(pz);
+        }
+
+        [Fact]
+        public void PozycjaZamowienia_StatusProdukcjiZDokumentowZNiejPowstalych_IPokazROZ()
+        {
+            var b = new Baza();
+            var wyrob = b.Towar("BL.T18.0,50.RAL8017", "m2", TypTowaru.Wyrób);
+            var zo = b.Dokument("ZO", "MWG", b.Kontrahent("KOWALSKI"));
+            var p = b.Pozycja(zo, wyrob, 30, 25);
+            p.Features["ZlecajNaProdukcje"] = true;
+            var w = (PozycjaZamInfoWorker)Host.CreateWorker("PozycjaZamInfo", p);
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.Bufor, w.StatusProdukcja);
+            b.Zatwierdz(zo);
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.Zamowione, w.StatusProdukcja);
+            Assert.Equal("#B10000", w.StatusKolor);
+            Assert.Equal("#CF5050", w.BgKolorolorStan);
+            Assert.DoesNotContain("Pokaż ROZ", Host.ActionsFor(b.Cx, p));
+
+            var zlecp = Podrzedny(b, zo, "ZLECP", "MP");
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.ZlecenieProdukcyjne, w.StatusProdukcja);
+            zlecp.Features["WydrukOperator"] = "ADMIN";
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.WydrukowaneZlecenie, w.StatusProdukcja);
+            var roz = Podrzedny(b, zlecp, "ROZ");
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.wRozliczeniu, w.StatusProdukcja);
+            Assert.Same(roz, b.Akcja("Pokaż ROZ", p));
+            var pwp = Podrzedny(b, roz, "PWP", "MWG");
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.Rozliczone, w.StatusProdukcja);
+            var rd = Podrzedny(b, zo, "RD");
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.Zarezerowane, w.StatusProdukcja);
+            var wz = Podrzedny(b, zo, "WZW");
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.WZ, w.StatusProdukcja);
+            Assert.Equal("#000070", w.StatusKolor);
+            var fv = Podrzedny(b, wz, "FV");
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.Faktura, w.StatusProdukcja);
+
+            Assert.Same(zlecp, w.Zlecenie);
+            Assert.Same(roz, w.ROZ);
+            Assert.Same(pwp, w.PWP);
+            Assert.Same(rd, w.Rezerwacja);
+            Assert.Same(wz, w.WZ);
+            Assert.Same(fv, w.FV);
+            Assert.Equal(25m, w.CenaSprInfo);
+        }
+
+        [Fact]
+        public void PozycjaZamowieniaFilii_StatusyWKolejnosci_StanFiliiPrzedPrzesunieciem()
+        {
+            var b = new Baza();
+            var blacha = b.Towar("BL.T35.0,50.RAL3009", "m2", TypTowaru.Wyrób);
+            var zf = b.Dokument("ZF", "F02", b.Kontrahent("FILIA2"));
+            var p = b.Pozycja(zf, blacha, 10);
+            var usluga = b.Pozycja(zf, b.Towar("US.TRANSPORT", "szt", TypTowaru.Usługa), 1);
+            var w = (PozycjaZamInfoWorker)Host.CreateWorker("PozycjaZamInfo", p);
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.Bufor, w.StatusProdukcja);
+            b.Zatwierdz(zf);
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.PrzekazaneDoCentrali, w.StatusProdukcja);
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.Usługa, new PozycjaZamInfoWorker { Pozycja = usluga }.StatusProdukcja);
+            var zo = zf.Podrzędne["Zamówienie centrali"].Dokument;
+            b.Zatwierdz(zo);
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.ZatwierdzoneCentrala, w.StatusProdukcja);
+            NaStan(b, blacha, "MH", 10);
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.NaStanieCentrala, w.StatusProdukcja);
+            var mm = Podrzedny(b, zo, "MM", "MH");
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.MM, w.StatusProdukcja);
+            Assert.Same(mm, w.MM);
+            NaStan(b, blacha, "F02", 11);
+            Assert.Equal(11, w.StanMagazynowyFiia.Value);
+            Assert.Equal(ZamowieniaParms.StanMagazynuWybor.NaStanie, w.JestNaStanie);
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.NaStanie, w.StatusProdukcja);
+        }
+
+        [Fact]
+        public void Zamowienie_StatusNajnizszyZPozycji_CzesciowoNaStanie_DokumentyDlaFiltrowKodow()
+        {
+            var b = new Baza();
+            var rynna = b.Towar("AK.RYNNA", "szt");
+            var hak = b.Towar("AK.HAK", "szt");
+            NaStan(b, rynna, "MH", 8);
+            var zo = b.Dokument("ZO", "MWG", b.Kontrahent("KOWALSKI"));
+            b.Pozycja(zo, rynna, 5);
+            b.Pozycja(zo, hak, 3);
+            b.Zatwierdz(zo);
+            var w = (ZamDachInfoWorker)Host.CreateWorker("ZamDachInfo", zo);
+
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.NaStanie, w.StatusPodstawowy);
+            Assert.Equal("NaStanie,Brak", w.StatusInfo);
+            Assert.Equal(ZamowieniaParms.StanMagazynuWybor.Czesciowo, w.JestNaStanie);
+            Assert.Equal("#006020", w.GetAppearanceStatusInfo().ForeColor);
+            Assert.Null(w.DD);
+
+            var dd = Podrzedny(b, zo, "DD");
+            var zlecp = Podrzedny(b, zo, "ZLECP", "MP");
+            var wz = Podrzedny(b, zo, "WZW");
+            Assert.Same(dd, w.DD);
+            Assert.Same(zlecp, w.Zlecenie);
+            Assert.Same(wz, w.WZ);
+            Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.WZ, w.StatusPodstawowy);
+            var zamowienia = b.HM.DokHandlowe.WgDefinicja[b.HM.DefDokHandlowych.WgSymbolu["ZO"]];
+            Assert.Equal(new[] { zo }, zamowienia[new FieldCondition.Equal("Workers.ZamDachInfo.DD", dd)].ToArray());
+            Assert.Equal(new[] { zo }, zamowienia[new FieldCondition.Equal("Workers.ZamDachInfo.WZ.ID", wz.ID)].ToArray());
+        }
+
+        [Fact]
+        public void WydrukZamowieniaIDowoduDostawy_LinieZWymiarami_FiliaDostawaKontakt()
+        {
+            var b = new Baza();
+            var crm = CRMModule.GetInstance(b.Session);
+            var wyrob = b.Towar("BL.T18.0,50.RAL8017", "m2", TypTowaru.Wyrób);
+            wyrob.Nazwa = "Trapez T18 RAL8017";
+            wyrob.Features["SzerokoscKrycia"] = 1100;
+            wyrob.Features["ZamowienieWymiary"] = true;
+            var k = b.Kontrahent("KOWALSKI");
+            var zf = b.Dokument("ZF", "F02", k);
+            var p = b.Pozycja(zf, wyrob, 30.8, 30);
+            p.Features["Grubosc"] = "0,50";
+            p.Features["Foliowac"] = true;
+            Wymiar(b, p, 4, 5.5);
+            Wymiar(b, p, 2, 3);
+            b.Zatwierdz(zf);
+            var zo = zf.Podrzędne["Zamówienie centrali"].Dokument;
+            var osoba = new KontaktOsoba { Kontrahent = k, Imie = "Jan", Nazwisko = "Nowak", Stanowisko = "Kierownik" };
+            crm.KontaktyOsoby.AddRow(osoba);
+            osoba.Kontakt.TelefonKomorkowy = "600100200";
+            var budowa = new Lokalizacja { Kontrahent = k, Nazwa = "Budowa Lipowa" };
+            crm.Lokalizacje.AddRow(budowa);
+            zo.OsobaKontrahenta = osoba;
+            zo.OdbiorcaMiejsceDostawy = budowa;
+
+            var w = (ZamWydrukInfoWorker)Host.CreateWorker("ZamWydrukInfo", zo);
+            var linie = w.Pozycje;
+            Assert.Equal(3, linie.Count);
+            Assert.Equal("ZF 1[ZO 1/F02]", linie[0].Zamowienie);
+            Assert.Equal("Trapez T18 RAL8017 L FOLIA", linie[0].Towar);
+            Assert.Equal(924m, linie[0].Wartosc.Value);
+            Assert.Equal("4.00 szt", linie[1].WymIloscS);
+            Assert.Equal(5.5, linie[1].WymDlugosc.Value);
+            Assert.Equal(24.2, linie[1].IloscRazem.Value, 4);
+            Assert.Equal("6.00 mb", linie[2].WymMBS);
+            Assert.Equal("F02", w.FiliaInfo);
+            Assert.Equal("Budowa Lipowa", w.NazwaDostawa);
+            Assert.Same(budowa.Adres, w.AdresDostawy);
+            Assert.Equal("Jan Nowak[Kierownik] tel. 600100200", w.KontaktInfo);
+
+            var inne = new Lokalizacja { Kontrahent = k, Nazwa = "Plac Kowalskiego" };
+            crm.Lokalizacje.AddRow(inne);
+            zo.Features["LokalizacjaZam"] = inne;
+            zo.OsobaKontrahenta = null;
+            k.Kontakt.TelefonKomorkowy = "500";
+            k.Adres.Telefon = "81 700";
+            var wdd = (ZamWydrukInfoWorker)Host.CreateWorker("ZamWydrukInfo", Podrzedny(b, zo, "DD"));
+            Assert.Equal(3, wdd.Pozycje.Count);
+            Assert.Same(zo, wdd.ZO);
+            Assert.Equal("Plac Kowalskiego", wdd.NazwaDostawa);
+            Assert.Equal("50081 700", wdd.TelefonInfo);
         }
     }
 }
