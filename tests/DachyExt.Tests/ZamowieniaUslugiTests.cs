@@ -76,6 +76,14 @@ namespace DachyExt.Tests
             Assert.Equal(4, w.Arkuszy);
             Assert.Equal(22.0, w.IloscMB.Value);
             Assert.Equal(24.2, w.IloscM2.Value, 4);
+
+            var zf2 = b.Dokument("ZF", "F03", b.Kontrahent("FILIA3"));
+            var p2 = b.Pozycja(zf2, profil, 5);
+            p2.Features["Grubosc"] = "0,50";
+            p2.Features["Kolor"] = "RAL8017";
+            b.Zatwierdz(zf2);
+            Assert.Same(p.Towar, p2.Towar);
+            Assert.Single(TowaryModule.GetInstance(b.Session).Towary, t => t.Kod.StartsWith("BL."));
         }
 
         [Fact]
@@ -409,6 +417,112 @@ namespace DachyExt.Tests
             Assert.Same(zo, wdd.ZO);
             Assert.Equal("Plac Kowalskiego", wdd.NazwaDostawa);
             Assert.Equal("50081 700", wdd.TelefonInfo);
+        }
+
+        private static Towar Obrobka(Baza b)
+        {
+            var t = b.Towar("OU.ALU.25", "mb", TypTowaru.Usługa);
+            t.Features["Asortyment"] = "\\ObróbkiUsługa\\";
+            t.Features["Kolor"] = "RAL8017";
+            return t;
+        }
+
+        [Fact]
+        public void Zlecenie_ZleceniaProdukcyjneDlaPozycjiDoProdukcji_NumerPartiiIRezerwowanie()
+        {
+            var b = new Baza();
+            var obrobka = Obrobka(b);
+            var wyrob = b.Towar("BL.T18.0,50.RAL8017", "m2", TypTowaru.Wyrób);
+            wyrob.Features["Asortyment"] = "\\Blachy\\";
+            var zo = b.Dokument("ZO", "MWG", b.Kontrahent("KOWALSKI"));
+            var p = b.Pozycja(zo, obrobka, 12);
+            p.Features["ZlecajNaProdukcje"] = true;
+            b.Pozycja(zo, b.Towar("AK.HAK", "szt"), 5);
+            b.Zatwierdz(zo);
+            Assert.DoesNotContain("Zlecenie", Host.ActionsFor(b.Cx, zo));
+            new CfgDachyConfigExtender { Session = b.Login.ConfigSession }.UzywajZlecenProdukcyjnych = true;
+
+            var zlecp = Assert.IsType<DokumentHandlowy>(b.Akcja("Zlecenie", zo));
+            Assert.Equal("ZLECP", zlecp.Definicja.Symbol);
+            Assert.Equal("MP", zlecp.Magazyn.Symbol);
+            Assert.False(zlecp.Bufor);
+            Assert.Equal(12, zlecp.Pozycje.Single().Ilosc.Value);
+            Assert.Equal("ZO 1/F01 - KOWALSKI", p.Features["NrPartii"]);
+            Assert.True((bool)p.Features["Rezerwowac"]);
+            Assert.Same(zlecp, b.Akcja("Zlecenie", zo));
+
+            var zo2 = b.Dokument("ZO", "MWG", b.Kontrahent("BRAMENO"));
+            var p2 = b.Pozycja(zo2, wyrob, 40);
+            p2.Features["ZlecajNaProdukcje"] = true;
+            b.Pozycja(zo2, wyrob, 8);
+            b.Zatwierdz(zo2);
+            b.Akcja("Generuj zlecenia produkcyjne", zo2);
+            var w = new PozycjaZamInfoWorker { Pozycja = p2 };
+            Assert.Equal(40, w.Zlecenie.Pozycje.Single().Ilosc.Value);
+            Assert.False(w.Zlecenie.Bufor);
+            Assert.False((bool)p2.Features["Rezerwowac"]);
+            Assert.Equal(1, b.HM.DokHandlowe.WgDefinicja[zlecp.Definicja].Count(d => d != zlecp));
+        }
+
+        [Fact]
+        public void Rozlicz_RozliczenieDoZleceniaZFolia_AlboDoZamowienia()
+        {
+            var b = new Baza();
+            var obrobka = Obrobka(b);
+            var folia = b.Towar("OP.FO.RAL", "mb");
+            NaStan(b, folia, "MP", 10);
+            new CfgDachyConfigExtender { Session = b.Login.ConfigSession }.UzywajZlecenProdukcyjnych = true;
+            var zo = b.Dokument("ZO", "MWG", b.Kontrahent("KOWALSKI"));
+            var p = b.Pozycja(zo, obrobka, 12);
+            p.Features["ZlecajNaProdukcje"] = true;
+            p.Features["Foliowac"] = true;
+            b.Zatwierdz(zo);
+            var zlecp = (DokumentHandlowy)b.Akcja("Zlecenie", zo);
+
+            var roz = Assert.IsType<DokumentHandlowy>(b.Akcja("Rozlicz", zo));
+            Assert.Equal("ROZ", roz.Definicja.Symbol);
+            Assert.Equal("MP", roz.Magazyn.Symbol);
+            Assert.Same(zlecp, roz.Nadrzędne["Zlecenie"].Dokument);
+            var pr = roz.Pozycje.Single();
+            Assert.Equal(12, pr.Ilosc.Value);
+            var el = DachyExtModule.GetInstance(b.Session).RozDachElementy.WgPozycja[pr].Single();
+            Assert.Equal(TypElementuRozliczenia.Folia, el.Typ);
+            Assert.Same(folia, el.Towar);
+            Assert.Equal(10, el.Ilosc.Value);
+            Assert.Equal(10, roz.Podrzędne["Rozchód"].Dokument.Pozycje.Single().Ilosc.Value);
+
+            var zo2 = b.Dokument("ZO", "MWG", b.Kontrahent("NOWAK"));
+            b.Pozycja(zo2, b.Towar("AK.HAK", "szt"), 5);
+            b.Zatwierdz(zo2);
+            var roz2 = (DokumentHandlowy)b.Akcja("Rozlicz", zo2);
+            Assert.Same(zo2, roz2.Nadrzędne["Zamówienie"].Dokument);
+            Assert.Equal(5, roz2.Pozycje.Single().Ilosc.Value);
+        }
+
+        [Fact]
+        public void Rezerwuj_RezerwacjaNaZamowienieIMagazyn_DostawaZPWP()
+        {
+            var b = new Baza();
+            var wyrob = b.Towar("BL.T18.0,50.RAL8017", "m2", TypTowaru.Wyrób);
+            var stal = b.Towar("KR.1250.0,50.RAL8017", "kg", TypTowaru.Surowiec);
+            var zo = b.Dokument("ZO", "MWG", b.Kontrahent("KOWALSKI"));
+            var p = b.Pozycja(zo, wyrob, 30);
+            var ps = b.Pozycja(zo, stal, 200);
+            b.Zatwierdz(zo);
+            var pwp = Podrzedny(b, Podrzedny(b, Podrzedny(b, zo, "ZLECP", "MP"), "ROZ"), "PWP", "MWG");
+            Assert.DoesNotContain("Rezerwuj", Host.ActionsFor(b.Cx, zo));
+            new CfgDachyConfigExtender { Session = b.Login.ConfigSession }.UzywajRezerwacji = true;
+
+            var lista = Assert.IsType<ListaDokumentow>(b.Akcja("Rezerwuj", zo));
+            Assert.Equal(new[] { "RTH MH", "RD MWG" }, lista.Dokumenty.Select(d => d.Definicja.Symbol + " " + d.Magazyn.Symbol));
+            var rth = new PozycjaZamInfoWorker { Pozycja = p }.PozycjaRezerwacja;
+            Assert.Equal("RTH", rth.Dokument.Definicja.Symbol);
+            Assert.Same(pwp.Pozycje.First(), rth.Dostawa);
+            var rd = new PozycjaZamInfoWorker { Pozycja = ps }.PozycjaRezerwacja;
+            Assert.Equal(200, rd.Ilosc.Value);
+            Assert.Same(pwp.Pozycje.Last(), rd.Dostawa);
+            var znowu = (ListaDokumentow)b.Akcja("Rezerwuj", zo);
+            Assert.Equal(lista.Dokumenty, znowu.Dokumenty);
         }
     }
 }
