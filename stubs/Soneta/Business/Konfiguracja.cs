@@ -50,6 +50,7 @@ namespace Soneta.Business
             foreach (var e in root.Elements("Definicja").Where(x => x.Attribute("Korekta") != null))
                 hm.DefDokHandlowych.WgSymbolu[(string)e.Attribute("Symbol")].DefinicjaKorekty = hm.DefDokHandlowych.WgSymbolu[(string)e.Attribute("Korekta")];
 
+            var zajete = new System.Collections.Generic.HashSet<int>(root.Elements("Relacja").Where(x => x.Attribute("ID") != null).Select(x => (int)x.Attribute("ID")));
             foreach (var e in root.Elements("Relacja"))
             {
                 var d = new DefRelacjiHandlowej
@@ -64,10 +65,11 @@ namespace Soneta.Business
                     d.Podrzedne.Add(Def(hm, sym));
                 hm.DefRelHandlowych.AddRow(d);
                 if (e.Attribute("ID") != null)
-                {
                     d.ID = (int)e.Attribute("ID");
-                    db.NextId["DefRelHandlowych"] = Math.Max(db.NextId["DefRelHandlowych"], d.ID);
-                }
+                else
+                    while (zajete.Contains(d.ID))
+                        d.ID++; // an ID the file gives another relation stays free for it
+                db.NextId["DefRelHandlowych"] = Math.Max(db.NextId["DefRelHandlowych"], d.ID);
             }
 
             var zm = ZadaniaModule.GetInstance(s);
