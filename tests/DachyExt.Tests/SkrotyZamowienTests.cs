@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Soneta.Business;
+using Soneta.Core;
 using Soneta.CRM;
 using Soneta.Handel;
 using Soneta.Handel.RelacjeDokumentow.Api;
@@ -83,6 +84,25 @@ namespace DachyExt.Tests
             Assert.Equal(zal, fv.Nadrzędne["Faktura zaliczkowa"].Dokument);
         }
 
+        [Theory]
+        [InlineData(StatusPodmiotu.Finalny, RodzajPodmiotu.Krajowy, "Faktura", "FV")]
+        [InlineData(StatusPodmiotu.Finalny, RodzajPodmiotu.Krajowy, "Paragon", "PAR")]
+        [InlineData(StatusPodmiotu.Firma, RodzajPodmiotu.WspolnotaEuropejska, "Faktura", "WDT")]
+        public void Faktura_DefinicjaWgKontrahenta(StatusPodmiotu status, RodzajPodmiotu rodzaj, string akcja, string symbol)
+        {
+            var b = new Baza();
+            var k = b.Kontrahent("KLIENT", status);
+            k.RodzajPodmiotu = rodzaj;
+            var rynna = b.Towar("RY.125", "szt");
+            Przyjmij(b, "PZ", "MH", rynna, 10);
+            var zo = ZO(b, k, rynna, 4);
+
+            var fv = (DokumentHandlowy)b.Akcja(akcja, Poz(zo));
+
+            Assert.Equal(symbol, fv.Definicja.Symbol);
+            Assert.Equal(4, Poz(fv).Ilosc.Value);
+        }
+
         [Fact]
         public void DowodDostawy_NaPozycjach_JedenNaKontrahentaTylkoDlaPozycjiBezDD()
         {
@@ -148,6 +168,146 @@ namespace DachyExt.Tests
             Assert.Equal(StanDokumentuHandlowego.Zatwierdzony, zo.Stan);
             Assert.False((bool)p1.Features["Archiwalna"]);
             Assert.True((bool)p2.Features["Archiwalna"]);
+        }
+        [Fact]
+        public void WZ_DefinicjaWgMagazynuRozchodu()
+        {
+            var b = new Baza();
+            var k = b.Kontrahent("KOWALSKI");
+            var krag = b.Towar("KR.050", "kg", TypTowaru.Surowiec);
+            var odpad = b.Towar("ODPAD.STAL", "kg");
+            var rynna = b.Towar("RY.125", "szt");
+            Przyjmij(b, "PZ", "MWG", krag, 100);
+            Przyjmij(b, "PZ", "ODPAD", odpad, 50);
+            Przyjmij(b, "PZ", "MH", rynna, 5);
+            Przyjmij(b, "PZ", "F01", rynna, 5);
+            var zo = b.Dokument("ZO", "MWG", k);
+            b.Pozycja(zo, krag, 100);
+            b.Pozycja(zo, odpad, 10);
+            b.Pozycja(zo, rynna, 5);
+            b.Zatwierdz(zo);
+            var zf = b.Dokument("ZF", "F01", k);
+            b.Pozycja(zf, rynna, 2);
+            b.Zatwierdz(zf);
+
+            var wz = ((ListaDokumentow)b.Akcja("WZ", zo.Pozycje.ToArray())).Dokumenty;
+            var wzf = (DokumentHandlowy)b.Akcja("WZ", Poz(zf));
+
+            Assert.Equal(new[] { "WZW MWG", "WZO ODPAD", "WZT MH" }, wz.Select(d => d.Definicja.Symbol + " " + d.Magazyn.Symbol));
+            Assert.Equal(new[] { 100.0, 10, 5 }, wz.Select(d => Poz(d).Ilosc.Value));
+            Assert.Equal("WZF F01", wzf.Definicja.Symbol + " " + wzf.Magazyn.Symbol);
+            Assert.Equal(Poz(zf), Poz(wzf).Nadrzędne["Zamówienie"].Pozycja);
+        }
+
+        [Fact]
+        public void Skroty_WidoczneWgStanuKontrahentaIZamowieniaFilii()
+        {
+            var b = new Baza();
+            var firma = b.Kontrahent("FIRMA");
+            var osoba = b.Kontrahent("OSOBA", StatusPodmiotu.Finalny);
+            var rynna = b.Towar("RY.125", "szt");
+            var bufor = b.Dokument("ZO", "MWG", firma);
+            b.Pozycja(bufor, rynna, 1);
+            var zoFirmy = ZO(b, firma, rynna, 1);
+            var zoOsoby = ZO(b, osoba, rynna, 1);
+            var zf = b.Dokument("ZF", "F01", firma);
+            b.Pozycja(zf, rynna, 1);
+            b.Zatwierdz(zf);
+            var zoFilii = zf.Podrzędne["Zamówienie centrali"].Dokument;
+            b.Zatwierdz(zoFilii);
+
+            string[] Akcje(DokumentHandlowy d) => Host.ActionsFor(b.Cx, d).Intersect(new[] { "Faktura", "Paragon", "WZ", "Dowód dostawy", "MM" }).ToArray();
+            Assert.Empty(Akcje(bufor));
+            Assert.Equal(new[] { "Faktura", "Dowód dostawy", "WZ" }, Akcje(zoFirmy));
+            Assert.Equal(new[] { "Faktura", "Paragon", "Dowód dostawy", "WZ" }, Akcje(zoOsoby));
+            Assert.Equal(new[] { "Dowód dostawy", "WZ", "MM" }, Akcje(zoFilii));
+        }
+        private static PozycjaDokHandlowego PWP(Baza b, DokumentHandlowy zo, double ilosc)
+        {
+            var rs = (IRelacjeService)b.Session.GetService(typeof(IRelacjeService));
+            var zlecp = rs.NowyPodrzednyIndywidualny(new[] { zo }, "ZLECP", null, null);
+            var roz = rs.NowyPodrzednyIndywidualny(zlecp, "ROZ", null, null);
+            var pwp = rs.NowyPodrzednyIndywidualny(roz, "PWP", null, new HandlerSet { WybierzMagazynCallback = cx => b.Magazyn("MH") }).Single();
+            Poz(pwp).Ilosc = new Quantity(ilosc, "m2");
+            b.Zatwierdz(pwp);
+            return Poz(pwp);
+        }
+
+        [Fact]
+        public void WydanieWyrobu_BierzePartieZamowieniaArchiwalnegoLubWydanego_ANieInnegoZywego()
+        {
+            var b = new Baza();
+            var k1 = b.Kontrahent("KOWALSKI");
+            var k2 = b.Kontrahent("NOWAK");
+            var blacha = b.Towar("BL.T18", "m2", TypTowaru.Wyrób);
+            var zoB = ZO(b, k2, blacha, 2);
+            var pwpB = PWP(b, zoB, 5);
+            var zoA = ZO(b, k1, blacha, 4);
+            var pwpA = PWP(b, zoA, 5);
+            var zoC = ZO(b, k1, blacha, 3);
+            PozycjaDokHandlowego[] Partie(DokumentHandlowy wz) =>
+                MagazynyModule.GetInstance(b.Session).Obroty.Where(o => o.Pozycja == Poz(wz)).Select(o => o.Przychod.Pozycja).ToArray();
+            try
+            {
+                b.Akcja("WylaczDostawy", Poz(zoA));
+                var wzA = (DokumentHandlowy)b.Akcja("WZ", zoA);
+                var wzC = (DokumentHandlowy)b.Akcja("WZ", zoC);
+                Assert.Null(Poz(wzA).Dostawa);
+                b.Zatwierdz(wzA);
+                Assert.Equal(new[] { pwpA }, Partie(wzA));
+                Assert.Throws<InvalidOperationException>(() => b.Zatwierdz(wzC));
+                Assert.True(wzC.Bufor);
+                Assert.Equal(6, b.Stan(blacha, "MH").Value);
+
+                b.Akcja("Archiwum", Poz(zoB));
+                b.Zatwierdz(wzC);
+                Assert.Equal(new[] { pwpB }, Partie(wzC));
+            }
+            finally
+            {
+                PanelZamowienOperacjeWorker.nieUwzgledniajDostaw = false;
+            }
+            var wzB = (DokumentHandlowy)b.Akcja("WZ", zoB);
+            Assert.Equal(pwpB, Poz(wzB).Dostawa);
+        }
+        [Fact]
+        public void TworzWZNew2_PrzezRelacjeTylkoDostepne()
+        {
+            var b = new Baza();
+            var k = b.Kontrahent("KOWALSKI");
+            var rynna = b.Towar("RY.125", "szt");
+            var hak = b.Towar("HAK.1", "szt");
+            Przyjmij(b, "PZ", "MH", rynna, 10);
+            var zo = b.Dokument("ZO", "MWG", k);
+            var p1 = b.Pozycja(zo, rynna, 4, 30);
+            b.Pozycja(zo, hak, 5, 8);
+            b.Zatwierdz(zo);
+
+            var wz = PanelZamowienOperacjeWorker.TworzWZNew2(zo.Pozycje.ToArray()).Dokumenty.Single();
+
+            Assert.Equal("WZT MH", wz.Definicja.Symbol + " " + wz.Magazyn.Symbol);
+            Assert.Equal(p1, Poz(wz).Nadrzędne["Zamówienie"].Pozycja);
+            Assert.Equal(4, Poz(wz).Ilosc.Value);
+        }
+
+        [Fact]
+        public void TworzWZ_ZRezerwacji()
+        {
+            var b = new Baza();
+            new CfgDachyConfigExtender { Session = b.Login.ConfigSession }.UzywajRezerwacji = true;
+            var k = b.Kontrahent("KOWALSKI");
+            var krag = b.Towar("KR.050", "kg", TypTowaru.Surowiec);
+            Przyjmij(b, "PZ", "MWG", krag, 100);
+            var zo = ZO(b, k, krag, 60);
+
+            var wz = PanelZamowienOperacjeWorker.TworzWZ(zo.Pozycje.ToArray()).Dokumenty.Single();
+
+            Assert.Equal("WZ 2 MWG", wz.Definicja.Symbol + " " + wz.Magazyn.Symbol);
+            var rd = Poz(wz).Nadrzędne["Rezerwacja"].Pozycja;
+            Assert.Equal("RD", rd.Dokument.Definicja.Symbol);
+            Assert.Equal(Poz(zo), rd.Nadrzędne["Zamówienie"].Pozycja);
+            Assert.Equal(60, Poz(wz).Ilosc.Value);
+            Assert.Equal(k, wz.Kontrahent);
         }
     }
 }

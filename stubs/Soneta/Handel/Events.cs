@@ -118,9 +118,19 @@ namespace Soneta.Handel
             var stary = dok.Stan;
             if (stary == StanDokumentuHandlowego.Zatwierdzony && nowy == StanDokumentuHandlowego.Bufor)
                 Stock.Cofnij(dok);
-            apply();
             if (nowy == StanDokumentuHandlowego.Zatwierdzony && stary == StanDokumentuHandlowego.Bufor)
-                Stock.Zatwierdz(dok);
+            {
+                try
+                {
+                    Stock.Zatwierdz(dok);
+                }
+                catch
+                {
+                    Stock.Cofnij(dok); // a failed issue stops the change: lots taken so far go back, the document stays in Bufor
+                    throw;
+                }
+            }
+            apply();
             foreach (var s in services)
                 s.ZmianaStanu(new ZmianaStanuDokumentuHandlowegoArgs { Dokument = dok, PrzedZmianą = false, NowyStan = nowy });
         }

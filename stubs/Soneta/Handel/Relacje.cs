@@ -127,6 +127,8 @@ namespace Soneta.Handel.RelacjeDokumentow
         private void Kopiuj(DefRelacjiHandlowej def, DokumentHandlowy[] nadrzedne, DokumentHandlowy podrzedny, HandlerSet h)
         {
             var relacje = new Dictionary<DokumentHandlowy, RelacjaHandlowa>();
+            if (podrzedny.Kontrahent == null)
+                podrzedny.Kontrahent = nadrzedne[0].Kontrahent; // a joined document without a contractor takes its parent's
             foreach (var n in nadrzedne)
             {
                 var r = new RelacjaHandlowa.Kopiowania(def, n, podrzedny);
