@@ -150,6 +150,8 @@ namespace DachyExt.Tests
             Assert.Equal("F01", mmp.Magazyn.Symbol);
             Assert.Equal(3, b.Stan(rynna, "F01").Value);
             Assert.Equal(7, b.Stan(rynna, "MH").Value);
+            var wzf = (DokumentHandlowy)b.Akcja("WZ", Poz(zf));
+            Assert.Equal(Poz(mmp), Poz(wzf).Dostawa);
         }
 
         [Fact]
