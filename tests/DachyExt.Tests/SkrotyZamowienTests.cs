@@ -31,6 +31,18 @@ namespace DachyExt.Tests
 
         private static PozycjaDokHandlowego Poz(DokumentHandlowy d) => d.Pozycje.Single();
 
+        /// <summary>A PWP in MH received for the order through ZLECP and ROZ, as production makes it.</summary>
+        private static PozycjaDokHandlowego PWP(Baza b, DokumentHandlowy zo, double ilosc)
+        {
+            var rs = (IRelacjeService)b.Session.GetService(typeof(IRelacjeService));
+            var zlecp = rs.NowyPodrzednyIndywidualny(new[] { zo }, "ZLECP", null, null);
+            var roz = rs.NowyPodrzednyIndywidualny(zlecp, "ROZ", null, null);
+            var pwp = rs.NowyPodrzednyIndywidualny(roz, "PWP", null, new HandlerSet { WybierzMagazynCallback = cx => b.Magazyn("MH") }).Single();
+            Poz(pwp).Ilosc = new Quantity(ilosc, "m2");
+            b.Zatwierdz(pwp);
+            return Poz(pwp);
+        }
+
         [Fact]
         public void WZ_NaZatwierdzonymZO_WydajeZMHTylkoPozycjeNaStanie()
         {
@@ -56,6 +68,25 @@ namespace DachyExt.Tests
             Assert.Equal(zo.Pozycje.First(), poz.Nadrzędne["Zamówienie"].Pozycja);
             b.Zatwierdz(wz);
             Assert.Equal(6, b.Stan(rynna, "MH").Value);
+        }
+
+        [Fact]
+        public void WZ_NajpierwCofaRezerwacje()
+        {
+            var b = new Baza();
+            new CfgDachyConfigExtender { Session = b.Login.ConfigSession }.UzywajRezerwacji = true;
+            var krag = b.Towar("KR.050", "kg", TypTowaru.Surowiec);
+            Przyjmij(b, "PZ", "MWG", krag, 100);
+            var zo = ZO(b, b.Kontrahent("KOWALSKI"), krag, 60);
+            var rd = ((ListaDokumentow)b.Akcja("Rezerwuj", zo)).Dokumenty.Single();
+            b.Zatwierdz(rd);
+
+            var wz = (DokumentHandlowy)b.Akcja("WZ", zo);
+
+            Assert.Equal("WZW", wz.Definicja.Symbol);
+            Assert.Equal(60, Poz(wz).Ilosc.Value);
+            Assert.Null(Poz(zo).Podrzędne["Rezerwacja"].Pozycja);
+            Assert.DoesNotContain(rd, b.HM.DokHandlowe);
         }
 
         [Fact]
@@ -171,6 +202,7 @@ namespace DachyExt.Tests
             Assert.False((bool)p1.Features["Archiwalna"]);
             Assert.True((bool)p2.Features["Archiwalna"]);
         }
+
         [Fact]
         public void WZ_DefinicjaWgMagazynuRozchodu()
         {
@@ -224,16 +256,6 @@ namespace DachyExt.Tests
             Assert.Equal(new[] { "Faktura", "Paragon", "Dowód dostawy", "WZ" }, Akcje(zoOsoby));
             Assert.Equal(new[] { "Dowód dostawy", "WZ", "MM" }, Akcje(zoFilii));
         }
-        private static PozycjaDokHandlowego PWP(Baza b, DokumentHandlowy zo, double ilosc)
-        {
-            var rs = (IRelacjeService)b.Session.GetService(typeof(IRelacjeService));
-            var zlecp = rs.NowyPodrzednyIndywidualny(new[] { zo }, "ZLECP", null, null);
-            var roz = rs.NowyPodrzednyIndywidualny(zlecp, "ROZ", null, null);
-            var pwp = rs.NowyPodrzednyIndywidualny(roz, "PWP", null, new HandlerSet { WybierzMagazynCallback = cx => b.Magazyn("MH") }).Single();
-            Poz(pwp).Ilosc = new Quantity(ilosc, "m2");
-            b.Zatwierdz(pwp);
-            return Poz(pwp);
-        }
 
         [Fact]
         public void WydanieWyrobu_BierzePartieZamowieniaArchiwalnegoLubWydanego_ANieInnegoZywego()
@@ -272,6 +294,7 @@ namespace DachyExt.Tests
             var wzB = (DokumentHandlowy)b.Akcja("WZ", zoB);
             Assert.Equal(pwpB, Poz(wzB).Dostawa);
         }
+
         [Fact]
         public void TworzWZNew2_PrzezRelacjeTylkoDostepne()
         {
