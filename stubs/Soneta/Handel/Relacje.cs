@@ -127,6 +127,8 @@ namespace Soneta.Handel.RelacjeDokumentow
         private void Kopiuj(DefRelacjiHandlowej def, DokumentHandlowy[] nadrzedne, DokumentHandlowy podrzedny, HandlerSet h)
         {
             var relacje = new Dictionary<DokumentHandlowy, RelacjaHandlowa>();
+            if (podrzedny.Kontrahent == null)
+                podrzedny.Kontrahent = nadrzedne[0].Kontrahent; // a joined document without a contractor takes its parent's
             foreach (var n in nadrzedne)
             {
                 var r = new RelacjaHandlowa.Kopiowania(def, n, podrzedny);
@@ -161,6 +163,9 @@ namespace Soneta.Handel.RelacjeDokumentow
                 p.Towar = src.Towar;
                 p.Cena = src.Cena;
                 p.Ilosc = wybor.ilosc;
+                // a value set by hand on the source (price after discount) is carried pro rata
+                if (src.Ilosc.Value != 0 && src.WartoscCy.Value != (decimal)src.Ilosc.Value * (decimal)src.Cena.Value)
+                    p.WartoscCy = new Currency(Math.Round(src.WartoscCy.Value * (decimal)(wybor.ilosc.Value / src.Ilosc.Value), 2));
                 foreach (var f in src.FeatureValues)
                     p.FeatureValues[f.Key] = f.Value;
                 HM.PozRelHandlowej.AddRow(new PozycjaRelacjiHandlowej(relacje[src.Dokument], src, p, false));
