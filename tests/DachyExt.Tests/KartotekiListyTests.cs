@@ -1,0 +1,214 @@
+using System;
+using System.Linq;
+using Soneta.Business;
+using Soneta.Handel;
+using Soneta.Towary;
+using Soneta.Types;
+using Xunit;
+using Typ = DachyExt.DachyKartotekaWorker.TypKaroteki;
+
+namespace DachyExt.Tests
+{
+    public class KartotekiListyTests
+    {
+        // Profil wprowadzony na formularzu kartoteki: typ Profil, Kod2 "T18", parametry konstrukcyjne.
+        private static Towar Profil(Baza b, string kod2 = "T18", string jm = "m2")
+        {
+            var profil = b.Towar("", jm, TypTowaru.Usługa);
+            profil.Nazwa = "Trapez " + kod2;
+            var form = Formularz(b, profil);
+            form.Typ = Typ.Profil;
+            form.Kod2 = kod2;
+            profil.Features["ProfilSzerokosc"] = "1250";
+            profil.Features["SzerokoscCalkowita"] = 1250;
+            profil.Features["Statnosc"] = new Percent(0.1m);
+            return profil;
+        }
+
+        // Krąg: typ Krąg, parametry wybrane ze słowników, kod z szerokości i właściwości.
+        private static Towar Krag(Baza b, string grubosc = "0.50", double mbKg = 4.0)
+        {
+            var krag = b.Towar("", "kg");
+            var form = Formularz(b, krag);
+            form.Typ = Typ.Krąg;
+            form.Szerokosc = "1250";
+            form.Grubosc = grubosc;
+            form.Kolor = "RAL3009";
+            form.Cynk = "Z275";
+            form.Huta = "ARC";
+            krag.Nazwa = "Krąg STAL " + grubosc + " RAL3009";
+            krag.Features["MbKg"] = mbKg;
+            return krag;
+        }
+
+        private static DachyKartotekaExtender Formularz(Baza b, Towar t)
+        {
+            var cx = b.Cx;
+            cx.Set(t);
+            return new DachyKartotekaExtender(cx);
+        }
+
+        [Fact]
+        public void KartotekaWyrobu_ProfilIKrag_DajaKodNazweIWage_APrzeliczenieWagiPochodnych()
+        {
+            var b = new Baza();
+            var profil = Profil(b);
+            var krag = Krag(b);
+            Assert.Equal("PROFIL.T18", profil.Kod);
+            Assert.Equal("KR.1250.0.50.RAL3009", krag.Kod);
+
+            var wyrob = b.Towar("", "szt");
+            var form = Formularz(b, wyrob);
+            form.Typ = Typ.Blacha;
+            Assert.Equal("\\Blachy\\", wyrob.Features["Asortyment"]);
+            Assert.Equal("m2", wyrob.Jednostka.Kod);
+            Assert.Equal(TypTowaru.Wyrób, wyrob.Typ);
+            Assert.True(form.AutoNazwa && form.isWyrob && form.ShowParametry && form.IsNotKod2 && !form.IsKrag);
+
+            form.Profil = profil;
+            form.SurowiecKrag = krag;
+            Assert.Equal("BL.T18.0.50.RAL3009", wyrob.Kod);
+            Assert.Equal("KR.1250.0.50.RAL3009", form.KodKregu);
+            Assert.Same(krag, form.SurowiecKrag);
+            Assert.Equal("Trapez T18 STAL 0.50 RAL3009", wyrob.Nazwa);
+            Assert.Equal(3.52, wyrob.MasaNetto.Value, 6); // 4 kg/mb * 1000 / 1250 mm * 110 %
+            Assert.Equal("#404060", form.worker.KolorTowar);
+            Assert.Null(form.WyrobyPochodne);
+            Assert.Equal(new[] { wyrob }, Formularz(b, krag).WyrobyPochodne);
+            Assert.Contains(profil, ((View)form.GetListProfil()).Rows);
+            Assert.Equal(new Row[] { krag }, ((View)form.GetListSurowiecKrag()).Rows);
+            Assert.Equal(new[] { "\\Blachy" }, (string[])form.GetListGrupa());
+            Assert.Contains("RAL9005", (string[])form.GetListKolor());
+
+            krag.Features["MbKg"] = 5.0;
+            b.Akcja("Przelicz wagę pochodnych", krag);
+            Assert.Equal(4.4, wyrob.MasaNetto.Value, 6);
+
+            wyrob.Nazwa = "Blacha na dach";
+            Assert.False(Formularz(b, wyrob).AutoNazwa);
+            Formularz(b, wyrob).UzyjNazwy();
+            Assert.Equal("Trapez T18 STAL 0.50 RAL3009", wyrob.Nazwa);
+        }
+
+        [Fact]
+        public void TworzKartotekiWyrobow_NaKregu_KartaNaKazdyProfilBezPowtorzen()
+        {
+            var b = new Baza();
+            var t18 = Profil(b);
+            var t35 = Profil(b, "T35");
+            var krag = Krag(b);
+            var cx = b.Cx;
+            cx.Set(new FunkcjaGenerujKartoteki.TworzKartotekeParms(cx) { Profile = new[] { t18, t35, t18 } });
+
+            var pierwsza = (Towar)Host.RunAction("Twórz karoteki wyrobów", cx, krag);
+
+            Assert.Equal("BL.T18.0.50.RAL3009", pierwsza.Kod);
+            var wyroby = Formularz(b, krag).WyrobyPochodne;
+            Assert.Equal(new[] { "BL.T18.0.50.RAL3009", "BL.T35.0.50.RAL3009" }, wyroby.Select(t => t.Kod));
+            Assert.Equal(new[] { "Trapez T18 STAL 0.50 RAL3009", "Trapez T35 STAL 0.50 RAL3009" }, wyroby.Select(t => t.Nazwa));
+            Assert.Null(Host.RunAction("Twórz karoteki wyrobów", cx, krag));
+            Assert.Equal(2, Formularz(b, krag).WyrobyPochodne.Count());
+            Assert.DoesNotContain("Twórz karoteki wyrobów", Host.ActionsFor(cx, t18));
+        }
+
+        // Zakup kręgu na PZ 2 w MWG, przesunięcie części do MP (MMP) i przerób w rozliczeniu zlecenia z zamówienia.
+        [Fact]
+        public void KartaKregu_StanZakupPrzerobyMarzaWydajnoscIKalkulatorProfilu()
+        {
+            var b = new Baza();
+            var profil = Profil(b);
+            var krag = Krag(b);
+            var huta = b.Kontrahent("HUTA");
+            var pz = b.Dokument("PZ 2", "MWG", huta);
+            var pzPoz = b.Pozycja(pz, krag, 1000, 5);
+            pzPoz.Features["NrKreguProducenta"] = "H-77";
+            b.Zatwierdz(pz);
+            var mm = b.Dokument("MM", "MWG", null);
+            mm.MagazynDo = b.Magazyn("MP");
+            b.Pozycja(mm, krag, 400);
+            b.Zatwierdz(mm);
+            var mmpPoz = mm.Podrzędne.Single().Pozycje.Single();
+
+            var zo = b.Dokument("ZO", "MWG", b.Kontrahent("KOWALSKI"));
+            b.Pozycja(zo, b.Towar("BL.T18", "m2", TypTowaru.Wyrób), 10, 30);
+            b.Zatwierdz(zo);
+            var relacje = (Soneta.Handel.RelacjeDokumentow.Api.IRelacjeService)b.Session.GetService(typeof(Soneta.Handel.RelacjeDokumentow.Api.IRelacjeService));
+            var zlecp = relacje.NowyPodrzednyIndywidualny(new[] { zo }, "ZLECP", null, null)[0];
+            var roz = relacje.NowyPodrzednyIndywidualny(new[] { zlecp }, "ROZ", null, null)[0];
+            var el = new DachyDBExt.RozDachElem(roz.Pozycje.Single());
+            DachyDBExt.DachyExtModule.GetInstance(b.Session).RozDachElementy.AddRow(el);
+            el.Dostawa = mmpPoz;
+            el.IloscWyrobu = new Quantity(10, "m2");
+            el.Ilosc = new Quantity(35, "kg");
+
+            var karta = ((KartaKreguWorker)Host.CreateWorker("KartaKregu", mmpPoz)).KartaKregu;
+            Assert.Same(pzPoz, karta.Pozycja);
+            Assert.Equal(400, karta.Stan.Value);
+            Assert.Equal("MP", karta.Magazyn.Symbol);
+            Assert.Equal("0001_" + (pz.Data.Year % 100) + "_KR_1250", karta.Numer);
+            Assert.Equal(karta.Numer, karta.KOD);
+            Assert.Equal("H-77", karta.NumerProducenta);
+            Assert.Equal(pzPoz.ID.ToString().PadLeft(11, '0'), karta.Barcode);
+            Assert.Equal(5m, karta.Cena.Value);
+            Assert.Same(huta, karta.Sprzedajacy);
+            Assert.Same(pz, karta.PZ);
+            Assert.Same(mmpPoz, karta.PozycjaMMP);
+            Assert.Equal(new[] { el }, karta.Przeroby);
+            Assert.Equal(35, karta.PrzerobRazemKg.Value);
+            Assert.Equal(8.75, karta.PrzerobRazemMB.Value, 6);
+            Assert.Equal(300m, karta.WartoscSprzedazy.Value);
+            Assert.Equal(-4700m, karta.MarzaSprzedazy.Value);
+            Assert.Equal(4.0, karta.WydajnoscRzeczysista);
+            Assert.Equal(4.0, karta.WydajnoscZakladana);
+
+            karta.WydajnoscKregu = 4.2;
+            Assert.Equal(4.2, (double)pzPoz.Features["MbKg"]);
+
+            karta.Profil = profil;
+            Assert.Equal("m2", karta.KalkIlosc.Symbol);
+            Assert.Equal("Cena [m2]", karta.CenaProfiluText);
+            Assert.Equal(17.6m, karta.CenaProfilu.Value); // 3,52 kg/m2 * 5 zł/kg
+            karta.KalkIlosc = new Quantity(10, "m2");
+            Assert.Equal(176m, karta.KalkWartosc.Value);
+        }
+
+        [Fact]
+        public void CennikProfili_WidokCennikaIKartyProfilu()
+        {
+            var b = new Baza();
+            var t18 = Profil(b);
+            var t35 = Profil(b, "T35");
+            var ceny = DachyDBExt.DachyExtModule.GetInstance(b.Session).ProfilCeny;
+            var c1 = new DachyDBExt.ProfilCena { Profil = t18, Material = "Powlekane", Cena = new Currency(30m) };
+            var c2 = new DachyDBExt.ProfilCena { Profil = t35, Material = "Powlekane", Cena = new Currency(40m) };
+            ceny.AddRow(c1);
+            ceny.AddRow(c2);
+
+            var cennik = (CenyProfiliExtender)Host.CreateWith(typeof(CenyProfiliExtender), b.Cx);
+            Assert.Equal(new Row[] { c1, c2 }, ((View)cennik.CenyProfilPowloki).Rows);
+            Assert.Equal(new Row[] { c2 }, ((View)Formularz(b, t35).CenyProfilPowloki).Rows);
+        }
+
+        [Fact]
+        public void UstawieniaDachy_ZapisanePerBaza_WidoczneDlaSerwisuIAdministratora()
+        {
+            var b = new Baza();
+            var cfg = (CfgDachyConfigExtender)Host.CreateWith(typeof(CfgDachyConfigExtender), new Context(b.Login.ConfigSession));
+            cfg.WspRobocizna = new Percent(0.15m);
+            cfg.UzywajRezerwacji = true;
+            Assert.True(cfg.IsVisible);
+
+            var odczyt = new CfgDachyConfigExtender { Session = b.Login.CreateSession() };
+            Assert.Equal(new Percent(0.15m), odczyt.WspRobocizna);
+            Assert.True(odczyt.UzywajRezerwacji);
+            Assert.False(odczyt.UzywajCynk);
+            var inna = new Baza();
+            Assert.Equal(Percent.Zero, new CfgDachyConfigExtender { Session = inna.Session }.WspRobocizna);
+
+            b.Login.Operator = new Soneta.Business.App.Operator("serwis2");
+            Assert.True(cfg.IsVisible);
+            b.Login.Operator = new Soneta.Business.App.Operator("Kowalski");
+            Assert.False(cfg.IsVisible);
+        }
+    }
+}
