@@ -210,5 +210,90 @@ namespace DachyExt.Tests
             b.Login.Operator = new Soneta.Business.App.Operator("Kowalski");
             Assert.False(cfg.IsVisible);
         }
+
+        [Theory]
+        [InlineData("MWG", "WZW")]
+        [InlineData("F02", "WZF")]
+        public void DodajWZdoFV_WZTegoKontrahentaPrzypisanaDoFaktury(string magazyn, string symbol)
+        {
+            var b = new Baza();
+            var fv = b.Dokument("FV", magazyn, b.Kontrahent("KOWALSKI"));
+
+            var wz = (DokumentHandlowy)b.Akcja("Dodaj WZ do FV", fv);
+
+            Assert.Equal(symbol, wz.Definicja.Symbol);
+            Assert.Same(fv.Magazyn, wz.Magazyn);
+            Assert.Same(fv.Kontrahent, wz.Kontrahent);
+            Assert.Same(fv, wz.Features["PrzypisanyDo"]);
+            b.Zatwierdz(fv);
+            Assert.DoesNotContain("Dodaj WZ do FV", Host.ActionsFor(b.Cx, fv));
+        }
+
+        // Zaliczki kontrahenta: nierozliczona, rozliczona w całości, rozliczona częściowo; obca i nie-ZAL pomijane.
+        [Fact]
+        public void DodajFaktureZaliczkowa_DolaczaTylkoNierozliczoneZaliczkiKontrahenta()
+        {
+            var b = new Baza();
+            var kowalski = b.Kontrahent("KOWALSKI");
+            var usluga = b.Towar("US.TRANSPORT", "szt", TypTowaru.Usługa);
+            DokumentHandlowy Dok(string symbol, Soneta.CRM.Kontrahent k, double wartosc)
+            {
+                var d = b.Dokument(symbol, "MWG", k);
+                b.Pozycja(d, usluga, 1, wartosc);
+                return d;
+            }
+            var wolna = Dok("ZAL", kowalski, 100);
+            var rozliczona = Dok("ZAL", kowalski, 200);
+            var czesciowa = Dok("ZAL", kowalski, 300);
+            Dok("ZAL", b.Kontrahent("NOWAK"), 400);
+            Dok("FV", kowalski, 500);
+            var stara = Dok("FV", kowalski, 600);
+            var relacje = (Soneta.Handel.RelacjeDokumentow.Api.IRelacjeService)b.Session.GetService(typeof(Soneta.Handel.RelacjeDokumentow.Api.IRelacjeService));
+            relacje.DolaczNadrzedny(new[] { stara }, "Faktura zaliczkowa", null,
+                new Soneta.Handel.RelacjeDokumentow.Api.HandlerSet { WybierzDokumentyCallback = w => w.DokumentyWybrane = new[] { rozliczona, czesciowa } });
+            czesciowa.PodrzedneRelacje.Single().Wartosc = new Currency(120m);
+
+            var fv = b.Dokument("FV", "MWG", kowalski);
+            var wynik = (Soneta.Business.UI.FormActionResult)b.Akcja("Dodaj Fakturę ZALICZKOWĄ", fv);
+
+            Assert.Equal("DokumentHandlowy.DokumentRelacjeZaliczek.pageform.xml", wynik.PageName);
+            Assert.Equal(new[] { wolna, czesciowa }, fv.Nadrzędne.ToArray());
+            Assert.All(fv.NadrzedneRelacje, r => Assert.Equal(TypRelacjiHandlowej.Rozliczenia, r.Typ));
+            Assert.DoesNotContain("Dodaj Fakturę ZALICZKOWĄ", Host.ActionsFor(b.Cx, fv));
+        }
+
+        [Fact]
+        public void Specyfikacja_TworzonaZDowodowDostawy_KolejnoscPrzesunieciaIDodawanieBezPowtorzen()
+        {
+            var b = new Baza();
+            var k = b.Kontrahent("KOWALSKI");
+            var dd1 = b.Dokument("DD", "MWG", k);
+            var dd2 = b.Dokument("DD", "MWG", k);
+            var dd3 = b.Dokument("DD", "MWG", k);
+
+            var trans = (Soneta.Zadania.Zadanie)b.Akcja("Twórz specyfikacje", dd2, dd1);
+
+            var cx = b.Cx;
+            cx.Set(trans);
+            var spec = (SpecyfikacjaTranspExtedner)Host.CreateWith(typeof(SpecyfikacjaTranspExtedner), cx);
+            DokumentHandlowy[] Kolejnosc() => spec.ListaDokumenty.Select(d => (DokumentHandlowy)d.Dokument).ToArray();
+            Assert.True(spec.IsSpecyfikacja);
+            Assert.Equal(new[] { dd2, dd1 }, Kolejnosc());
+            Assert.Equal(new Row[] { dd1, dd2, dd3 }, ((View)spec.GetListDodajDowod()).Rows);
+
+            spec.DodajDowod = dd3;
+            spec.DodajDowod = dd1;
+            Assert.Equal(new[] { dd2, dd1, dd3 }, Kolejnosc());
+            spec.Sortuj();
+            Assert.Equal(new[] { 1, 2, 3 }, spec.ListaDokumenty.Select(d => (int)d.Features["SpecKolejnosc"]));
+
+            spec.WybranyDokument = spec.ListaDokumenty[2];
+            spec.DoGory();
+            Assert.Equal(new[] { dd2, dd3, dd1 }, Kolejnosc());
+            spec.WybranyDokument = spec.ListaDokumenty[0];
+            spec.NaDol();
+            Assert.Equal(new[] { dd3, dd2, dd1 }, Kolejnosc());
+            Assert.Same(dd2, spec.Pokaz());
+        }
     }
 }
