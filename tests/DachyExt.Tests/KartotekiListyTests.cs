@@ -295,5 +295,97 @@ namespace DachyExt.Tests
             Assert.Equal(new[] { dd3, dd2, dd1 }, Kolejnosc());
             Assert.Same(dd2, spec.Pokaz());
         }
+
+        private static string Kod(string prefiks, Row dok) => prefiks + "000" + dok.ID.ToString().PadLeft(6, '0');
+
+        // Trzy zatwierdzone ZO: pierwsze z DD (towar na stanie MH), drugie ze zleceniem, trzecie z WZ.
+        private static (DokumentHandlowy[] zo, DokumentHandlowy dd, DokumentHandlowy zl, DokumentHandlowy wz) Zamowienia(Baza b)
+        {
+            var naStanie = b.Towar("BL.A", "m2", TypTowaru.Wyrób);
+            var brak = b.Towar("BL.B", "m2", TypTowaru.Wyrób);
+            var pz = b.Dokument("PZ", "MH", b.Kontrahent("HUTA"));
+            b.Pozycja(pz, naStanie, 100, 20);
+            b.Zatwierdz(pz);
+            var zo = new[] { b.Kontrahent("KOWALSKI"), b.Kontrahent("NOWAK"), b.Kontrahent("WIS") }.Select((k, i) =>
+            {
+                var d = b.Dokument("ZO", "MWG", k);
+                b.Pozycja(d, i == 0 ? naStanie : brak, 10, 30);
+                b.Zatwierdz(d);
+                return d;
+            }).ToArray();
+            var relacje = (Soneta.Handel.RelacjeDokumentow.Api.IRelacjeService)b.Session.GetService(typeof(Soneta.Handel.RelacjeDokumentow.Api.IRelacjeService));
+            return (zo, relacje.NowyPodrzednyIndywidualny(new[] { zo[0] }, "DD", null, null)[0],
+                relacje.NowyPodrzednyIndywidualny(new[] { zo[1] }, "ZLECP", null, null)[0],
+                relacje.NowyPodrzednyIndywidualny(new[] { zo[2] }, "WZW", null, null)[0]);
+        }
+
+        [Fact]
+        public void PanelZamowien_FiltryKodowKreskowychStanuIDowoduDostawy()
+        {
+            var b = new Baza();
+            var (zo, dd, zl, wz) = Zamowienia(b);
+            var panel = new PanelZamowien();
+            var cx = b.Cx;
+            panel.OnInitContext(cx);
+            cx.Get(out ZamowieniaParms parms);
+            DokumentHandlowy[] Lista(string kody)
+            {
+                parms.KodyKreskowe = kody;
+                return panel.OnCreateView(cx).Rows.Select(p => ((PozycjaDokHandlowego)p).Dokument).ToArray();
+            }
+
+            Assert.Equal(new[] { zo[1] }, Lista(Kod("ZO", zo[1])));
+            Assert.Equal(new[] { zo[0] }, Lista(Kod("DD", dd)));
+            Assert.Equal(new[] { zo[1] }, Lista(Kod("ZL", zl)));
+            Assert.Equal(new[] { zo[0], zo[2] }, Lista(Kod("WZ", wz) + ";ZO1;" + Kod("ZO", zo[0]) + ";ZO000000000"));
+            Assert.Equal(zo, Lista("ZO12;" + Kod("XX", zo[1])));
+
+            parms.StanMagazynu = ZamowieniaParms.StanMagazynuWybor.NaStanie;
+            Assert.Equal(new[] { zo[0] }, Lista(""));
+            parms.StanMagazynu = ZamowieniaParms.StanMagazynuWybor.Brak;
+            Assert.Equal(new[] { zo[1], zo[2] }, Lista(""));
+            parms.StanMagazynu = ZamowieniaParms.StanMagazynuWybor.Czesciowo;
+            Assert.Equal(zo, Lista(""));
+            parms.DD = dd;
+            Assert.Equal(new[] { zo[0] }, Lista(""));
+        }
+
+        [Fact]
+        public void ListaZamowienUB_ZamowieniaZFiltramiINowymZamowieniem_ZFWFilii()
+        {
+            var b = new Baza();
+            var (zo, dd, zl, wz) = Zamowienia(b);
+            var lista = new ListaZamowienUB();
+            var cx = b.Cx;
+            lista.OnInitContext(cx);
+            cx.Get(out ZamowieniaParms parms);
+
+            Assert.Equal(zo, lista.OnCreateView(cx).Rows);
+            parms.Kontrahent = zo[1].Kontrahent;
+            Assert.Equal(new[] { zo[1] }, lista.OnCreateView(cx).Rows);
+            parms.Kontrahent = null;
+            parms.KodyKreskowe = Kod("DD", dd) + ";" + Kod("WZ", wz) + ";ZLxxx000abc";
+            Assert.Equal(new[] { zo[0], zo[2] }, lista.OnCreateView(cx).Rows);
+            parms.KodyKreskowe = Kod("ZL", zl);
+            Assert.Equal(new[] { zo[1] }, lista.OnCreateView(cx).Rows);
+            parms.KodyKreskowe = "";
+            parms.StanMagazynu = ZamowieniaParms.StanMagazynuWybor.NaStanie;
+            Assert.Equal(new[] { zo[0] }, lista.OnCreateView(cx).Rows);
+            parms.StanMagazynu = ZamowieniaParms.StanMagazynuWybor.Wszystkie;
+            zo[2].Features["Archiwalna"] = true;
+            Assert.Equal(new[] { zo[0], zo[1] }, lista.OnCreateView(cx).Rows);
+
+            var nowy = new Context(b.Session);
+            lista.OnCreateView(cx).NewRows.Single().InitContext(nowy);
+            Assert.Equal("ZO", ((DefDokHandlowego)nowy[typeof(DefDokHandlowego)]).Symbol);
+            Assert.Equal("MWG", ((Soneta.Magazyny.Magazyn)nowy[typeof(Soneta.Magazyny.Magazyn)]).Symbol);
+
+            b.Login.Database.Items["StandardowyMagazyn"] = "F02";
+            var zf = b.Dokument("ZF", "F02", zo[0].Kontrahent);
+            b.Zatwierdz(zf);
+            cx = b.Cx;
+            lista.OnInitContext(cx);
+            Assert.Equal(new[] { zf }, lista.OnCreateView(cx).Rows);
+        }
     }
 }
