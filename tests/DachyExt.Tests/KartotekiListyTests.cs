@@ -387,5 +387,61 @@ namespace DachyExt.Tests
             lista.OnInitContext(cx);
             Assert.Equal(new[] { zf }, lista.OnCreateView(cx).Rows);
         }
+
+        [Fact]
+        public void Listy_RozliczeniaZleceniaDowodyDostawyTransportyIKartyKregow()
+        {
+            var b = new Baza();
+            var k1 = b.Kontrahent("KOWALSKI");
+            var k2 = b.Kontrahent("NOWAK");
+            var roz = b.Dokument("ROZ", "MP", k1);
+            var zlecp = b.Dokument("ZLECP", "MWG", k1);
+            var dd = new[] { k1, k2, k1, k1 }.Select(k => b.Dokument("DD", "MWG", k)).ToArray();
+            dd[2].Data = Date.Today.AddDays(-400);
+            dd[3].Features["Archiwalna"] = true;
+            var trans = b.Akcja("Twórz specyfikacje", dd[0]);
+            var krag = Krag(b);
+            var pz = b.Dokument("PZ 2", "MWG", k2);
+            var pzPoz = b.Pozycja(pz, krag, 1000, 5);
+            b.Zatwierdz(pz);
+            Context cx = null;
+            View Widok(ViewInfo vi, Action<Context> parametry = null)
+            {
+                cx = b.Cx;
+                vi.OnInitContext(cx);
+                parametry?.Invoke(cx);
+                return vi.OnCreateView(cx);
+            }
+            Context Nowy(View v)
+            {
+                var c = new Context(b.Session);
+                v.NewRows.Single().InitContext(c);
+                return c;
+            }
+
+            var rozliczenia = Widok(new RozliczeniaViewInfo());
+            Assert.Equal(new[] { roz }, rozliczenia.Rows);
+            Assert.Equal("ROZ", ((DefDokHandlowego)Nowy(rozliczenia)[typeof(DefDokHandlowego)]).Symbol);
+            Assert.Equal("MP", ((Soneta.Magazyny.Magazyn)Nowy(rozliczenia)[typeof(Soneta.Magazyny.Magazyn)]).Symbol);
+            Assert.Equal(new[] { zlecp }, Widok(new PanelProdukcja()).Rows);
+
+            var dowody = Widok(new DowodyDostawyViewInfo());
+            Assert.Equal(new[] { dd[0], dd[1] }, dowody.Rows);
+            Assert.Equal("DD", ((DefDokHandlowego)Nowy(dowody)[typeof(DefDokHandlowego)]).Symbol);
+            Assert.Equal("MWG", ((Soneta.Magazyny.Magazyn)Nowy(dowody)[typeof(Soneta.Magazyny.Magazyn)]).Symbol);
+            Assert.Equal(new[] { dd[0], dd[2] }, Widok(new DowodyDostawyViewInfo(), c => { c.Get(out DDParms p); p.Kontrahent = k1; p.Okres = FromTo.All; }).Rows);
+            Assert.Equal(new[] { dd[3] }, Widok(new DowodyDostawyViewInfo(), c => { c.Get(out DDParms p); p.Status = ZamowieniaParms.StatusZamowienia.Archiwalne; }).Rows);
+
+            var transporty = Widok(new TransportyViewInfo());
+            Assert.Equal(new[] { trans }, transporty.Rows);
+            Assert.Equal("TRANS", ((Soneta.Zadania.DefinicjaZadania)Nowy(transporty)[typeof(Soneta.Zadania.DefinicjaZadania)]).Symbol);
+            Assert.Equal(Soneta.Zadania.RodzajZadania.SzablonRealizacjiZadania, Nowy(transporty)[typeof(Soneta.Zadania.RodzajZadania)]);
+
+            var kartyVi = new KartyKreguView();
+            Assert.Equal(new[] { pzPoz }, Widok(kartyVi).Rows);
+            var karta = (KartaKregu)kartyVi.OnAction(cx, ActionEventArgs.Actions.OpenData, pzPoz);
+            Assert.Same(pzPoz, karta.Pozycja);
+            Assert.Equal(1000, karta.Stan.Value);
+        }
     }
 }

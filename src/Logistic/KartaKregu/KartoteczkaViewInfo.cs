@@ -61,7 +61,7 @@ namespace DachyExt
             }
             else
             {
-                rc &= new FieldCondition.Equal("Towar.Typ", TypTowaru.Usługa)
+                rc &= new FieldCondition.Equal("Towar.Typ", TypTowaru.Towar)
                     & (new FieldCondition.Like("Towar.Kod", "KR.%")
                     | new FieldCondition.Like("Towar.Kod", "TA.%"));
                 view = hm.PozycjeDokHan.WgDokument[rc].CreateView();
