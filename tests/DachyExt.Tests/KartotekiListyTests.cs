@@ -443,5 +443,48 @@ namespace DachyExt.Tests
             Assert.Same(pzPoz, karta.Pozycja);
             Assert.Equal(1000, karta.Stan.Value);
         }
+
+        [Fact]
+        public void ListaDokumentow_ZDowodowDostawy_ZatwierdzaPokazujeIDrukujeEtykiety()
+        {
+            var b = new Baza();
+            var blacha = b.Towar("BL.A", "m2", TypTowaru.Wyrób);
+            var pozycje = new[] { b.Kontrahent("KOWALSKI"), b.Kontrahent("NOWAK") }.Select(k =>
+            {
+                var zo = b.Dokument("ZO", "MWG", k);
+                var p = b.Pozycja(zo, blacha, 10, 30);
+                b.Zatwierdz(zo);
+                return p;
+            }).ToArray();
+
+            var lista = (ListaDokumentow)b.Akcja("Dowód dostawy", pozycje);
+
+            Assert.Same(b.Session, lista.ses);
+            Assert.Equal(new[] { "DD", "DD" }, lista.Dokumenty.Select(d => d.Definicja.Symbol));
+            Assert.Equal(pozycje.Select(p => p.Dokument.Kontrahent), lista.Dokumenty.Select(d => d.Kontrahent));
+            Assert.Equal(lista.Dokumenty[0].Pozycje, (SubTable<PozycjaDokHandlowego>)lista.PozycjeDokumentu);
+            lista.WybranyDokument = lista.Dokumenty[1];
+            Assert.Same(lista.Dokumenty[1], lista.PokazDokument());
+            Assert.Equal(10, ((SubTable<PozycjaDokHandlowego>)lista.PozycjeDokumentu).Single().Ilosc.Value);
+
+            var raport = lista.DrukujWszystkie();
+            Assert.Equal("aspx/EtykietaWyrobu.aspx", raport.TemplateFileName);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(AppContext.BaseDirectory, raport.TemplateFileName)));
+            Assert.Equal(lista.Dokumenty, (DokumentHandlowy[])raport.Context[typeof(DokumentHandlowy[])]);
+
+            var dd = lista.Dokumenty.ToArray();
+            var pusty = b.Dokument("DD", "MWG", dd[0].Kontrahent);
+            lista.Dodaj(pusty);
+            lista.Dodaj(pusty);
+            lista.ZatwierdzWszystkie();
+            Assert.All(dd, d => Assert.Equal(StanDokumentuHandlowego.Zatwierdzony, d.Stan));
+            Assert.Null(b.HM.DokHandlowe[pusty.ID]);
+
+            var kody = new ListaKodow { Kod = "ZO000000001" };
+            kody.Kod = "DD000000002";
+            Assert.Equal(new[] { "ZO000000001", "DD000000002" }, kody.Kody);
+            kody.Wyczysc();
+            Assert.Empty(kody.Kody);
+        }
     }
 }
