@@ -36,6 +36,8 @@ namespace DachyExt.Tests
             form.Kolor = "RAL3009";
             form.Cynk = "Z275";
             form.Huta = "ARC";
+            form.Material = "Powlekane";
+            form.Gatunek = "S250";
             krag.Nazwa = "Krąg STAL " + grubosc + " RAL3009";
             krag.Features["MbKg"] = mbKg;
             return krag;
@@ -485,6 +487,77 @@ namespace DachyExt.Tests
             Assert.Equal(new[] { "ZO000000001", "DD000000002" }, kody.Kody);
             kody.Wyczysc();
             Assert.Empty(kody.Kody);
+        }
+
+        [Theory]
+        [InlineData(Typ.Krąg, null, "KR.1250.0.50.RAL3009", "Kręgi Powlekane 1250 RAL3009 Z275")]
+        [InlineData(Typ.Taśma, null, "TA.1250.0.50.RAL3009", "Taśma Powlekane 1250 RAL3009 Z275")]
+        [InlineData(Typ.ObróbkaUsługa, null, "OU.Powlekane.25", "Obróbka dachowa Powlekane 25 cm")]
+        [InlineData(Typ.Parapet, null, "PA.Powlekane.25", "Parapet Powlekane 25 cm")]
+        [InlineData(Typ.Akcesoria, "\\Akcesoria\\Rynny[RY]", "RY.", "Rynny")]
+        [InlineData(Typ.Usługi, null, "US.", "Usługi")]
+        public void KodINazwa_WedlugTypuKartoteki(Typ typ, string grupa, string kod, string nazwa)
+        {
+            var b = new Baza();
+            var t = b.Towar("", "szt");
+            var form = Formularz(b, t);
+            form.Typ = typ;
+            form.Material = "Powlekane";
+            form.Szerokosc = "1250";
+            form.SzerokoscObrobki = "25";
+            form.Grubosc = "0.50";
+            form.Kolor = "RAL3009";
+            form.Cynk = "Z275";
+            if (grupa != null)
+                form.Grupa = grupa;
+            form.UzyjNazwy();
+            Assert.Equal(kod, t.Kod);
+            Assert.Equal(nazwa, t.Nazwa);
+        }
+
+        [Fact]
+        public void KodWyrobu_FlagiKonfiguracji_MaterialHutaGatunekCynk_HutaTylkoDlaKregow()
+        {
+            var b = new Baza();
+            var cfg = new CfgDachyConfigExtender { Session = b.Login.ConfigSession };
+            cfg.UzywajMaterial = cfg.UzywajHute = cfg.UzywajGatuek = cfg.UzywajCynk = true;
+            var krag = Krag(b);
+            var wyrob = b.Towar("", "szt");
+            var form = Formularz(b, wyrob);
+            form.Typ = Typ.Blacha;
+            form.Profil = Profil(b);
+            form.SurowiecKrag = krag;
+            Assert.Equal("KR.1250.PO.0.50.RAL3009.ARC.S250.Z275", krag.Kod);
+            Assert.Equal("BL.T18.PO.0.50.RAL3009.ARC.S250.Z275", wyrob.Kod);
+            Assert.True(form.UzywajMaterial && form.UzywajHute && form.UzywajGatuek && form.UzywajCynk);
+
+            cfg.UzywajHuteTylkoKregi = true;
+            form.Kolor = "RAL3009";
+            Assert.Equal("BL.T18.PO.0.50.RAL3009.S250.Z275", wyrob.Kod);
+            Assert.Same(krag, form.SurowiecKrag);
+            Assert.False(Formularz(b, wyrob).UzywajHute);
+            Assert.True(Formularz(b, krag).UzywajHute);
+        }
+
+        [Theory]
+        [InlineData("m2", 0, 0, null, 4.14)] // bez kręgu 4,7 kg/mb
+        [InlineData("m2", 0, 0, 0.0, 0.0)]
+        [InlineData("mb", 4, 0, 4.0, 1.0)]
+        [InlineData("szt", 4, 2000, 4.0, 2.0)]
+        public void WagaWyrobu_WedlugJednostkiProfilu(string jm, int przelicznik, int dlugosc, double? mbKg, double waga)
+        {
+            var b = new Baza();
+            var profil = Profil(b, "T18", jm);
+            profil.Features["PrzelicznikPS"] = przelicznik;
+            profil.Features["Dlugosc"] = dlugosc;
+            var wyrob = b.Towar("", "szt");
+            var form = Formularz(b, wyrob);
+            form.Typ = Typ.Blacha;
+            form.Profil = profil;
+            if (mbKg != null)
+                form.SurowiecKrag = Krag(b, "0.50", mbKg.Value);
+            Assert.Equal(jm, wyrob.Jednostka.Kod);
+            Assert.Equal(waga, wyrob.MasaNetto.Value, 6);
         }
     }
 }
