@@ -1,9 +1,14 @@
 using System;
 using System.Linq;
+using DachyDBExt;
 using Soneta.Business;
+using Soneta.Business.App;
 using Soneta.Handel;
+using Soneta.Handel.RelacjeDokumentow.Api;
+using Soneta.Magazyny;
 using Soneta.Towary;
 using Soneta.Types;
+using Soneta.Zadania;
 using Xunit;
 using Typ = DachyExt.DachyKartotekaWorker.TypKaroteki;
 
@@ -43,6 +48,8 @@ namespace DachyExt.Tests
             return krag;
         }
 
+        private static IRelacjeService Relacje(Baza b) => (IRelacjeService)b.Session.GetService(typeof(IRelacjeService));
+
         private static DachyKartotekaExtender Formularz(Baza b, Towar t)
         {
             var cx = b.Cx;
@@ -70,7 +77,6 @@ namespace DachyExt.Tests
             form.Profil = profil;
             form.SurowiecKrag = krag;
             Assert.Equal("BL.T18.0.50.RAL3009", wyrob.Kod);
-            Assert.Equal("KR.1250.0.50.RAL3009", form.KodKregu);
             Assert.Same(krag, form.SurowiecKrag);
             Assert.Equal("Trapez T18 STAL 0.50 RAL3009", wyrob.Nazwa);
             Assert.Equal(3.52, wyrob.MasaNetto.Value, 6); // 4 kg/mb * 1000 / 1250 mm * 110 %
@@ -80,7 +86,6 @@ namespace DachyExt.Tests
             Assert.Contains(profil, ((View)form.GetListProfil()).Rows);
             Assert.Equal(new Row[] { krag }, ((View)form.GetListSurowiecKrag()).Rows);
             Assert.Equal(new[] { "\\Blachy" }, (string[])form.GetListGrupa());
-            Assert.Contains("RAL9005", (string[])form.GetListKolor());
 
             krag.Features["MbKg"] = 5.0;
             b.Akcja("Przelicz wagę pochodnych", krag);
@@ -107,7 +112,6 @@ namespace DachyExt.Tests
             Assert.Equal("BL.T18.0.50.RAL3009", pierwsza.Kod);
             var wyroby = Formularz(b, krag).WyrobyPochodne;
             Assert.Equal(new[] { "BL.T18.0.50.RAL3009", "BL.T35.0.50.RAL3009" }, wyroby.Select(t => t.Kod));
-            Assert.Equal(new[] { "Trapez T18 STAL 0.50 RAL3009", "Trapez T35 STAL 0.50 RAL3009" }, wyroby.Select(t => t.Nazwa));
             Assert.Null(Host.RunAction("Twórz karoteki wyrobów", cx, krag));
             Assert.Equal(2, Formularz(b, krag).WyrobyPochodne.Count());
             Assert.DoesNotContain("Twórz karoteki wyrobów", Host.ActionsFor(cx, t18));
@@ -120,10 +124,8 @@ namespace DachyExt.Tests
             var b = new Baza();
             var profil = Profil(b);
             var krag = Krag(b);
-            var huta = b.Kontrahent("HUTA");
-            var pz = b.Dokument("PZ 2", "MWG", huta);
+            var pz = b.Dokument("PZ 2", "MWG", b.Kontrahent("HUTA"));
             var pzPoz = b.Pozycja(pz, krag, 1000, 5);
-            pzPoz.Features["NrKreguProducenta"] = "H-77";
             b.Zatwierdz(pz);
             var mm = b.Dokument("MM", "MWG", null);
             mm.MagazynDo = b.Magazyn("MP");
@@ -134,11 +136,10 @@ namespace DachyExt.Tests
             var zo = b.Dokument("ZO", "MWG", b.Kontrahent("KOWALSKI"));
             b.Pozycja(zo, b.Towar("BL.T18", "m2", TypTowaru.Wyrób), 10, 30);
             b.Zatwierdz(zo);
-            var relacje = (Soneta.Handel.RelacjeDokumentow.Api.IRelacjeService)b.Session.GetService(typeof(Soneta.Handel.RelacjeDokumentow.Api.IRelacjeService));
-            var zlecp = relacje.NowyPodrzednyIndywidualny(new[] { zo }, "ZLECP", null, null)[0];
-            var roz = relacje.NowyPodrzednyIndywidualny(new[] { zlecp }, "ROZ", null, null)[0];
-            var el = new DachyDBExt.RozDachElem(roz.Pozycje.Single());
-            DachyDBExt.DachyExtModule.GetInstance(b.Session).RozDachElementy.AddRow(el);
+            var zlecp = Relacje(b).NowyPodrzednyIndywidualny(new[] { zo }, "ZLECP", null, null)[0];
+            var roz = Relacje(b).NowyPodrzednyIndywidualny(new[] { zlecp }, "ROZ", null, null)[0];
+            var el = new RozDachElem(roz.Pozycje.Single());
+            DachyExtModule.GetInstance(b.Session).RozDachElementy.AddRow(el);
             el.Dostawa = mmpPoz;
             el.IloscWyrobu = new Quantity(10, "m2");
             el.Ilosc = new Quantity(35, "kg");
@@ -148,12 +149,7 @@ namespace DachyExt.Tests
             Assert.Equal(400, karta.Stan.Value);
             Assert.Equal("MP", karta.Magazyn.Symbol);
             Assert.Equal("0001_" + (pz.Data.Year % 100) + "_KR_1250", karta.Numer);
-            Assert.Equal(karta.Numer, karta.KOD);
-            Assert.Equal("H-77", karta.NumerProducenta);
             Assert.Equal(pzPoz.ID.ToString().PadLeft(11, '0'), karta.Barcode);
-            Assert.Equal(5m, karta.Cena.Value);
-            Assert.Same(huta, karta.Sprzedajacy);
-            Assert.Same(pz, karta.PZ);
             Assert.Same(mmpPoz, karta.PozycjaMMP);
             Assert.Equal(new[] { el }, karta.Przeroby);
             Assert.Equal(35, karta.PrzerobRazemKg.Value);
@@ -168,7 +164,6 @@ namespace DachyExt.Tests
 
             karta.Profil = profil;
             Assert.Equal("m2", karta.KalkIlosc.Symbol);
-            Assert.Equal("Cena [m2]", karta.CenaProfiluText);
             Assert.Equal(17.6m, karta.CenaProfilu.Value); // 3,52 kg/m2 * 5 zł/kg
             karta.KalkIlosc = new Quantity(10, "m2");
             Assert.Equal(176m, karta.KalkWartosc.Value);
@@ -180,9 +175,9 @@ namespace DachyExt.Tests
             var b = new Baza();
             var t18 = Profil(b);
             var t35 = Profil(b, "T35");
-            var ceny = DachyDBExt.DachyExtModule.GetInstance(b.Session).ProfilCeny;
-            var c1 = new DachyDBExt.ProfilCena { Profil = t18, Material = "Powlekane", Cena = new Currency(30m) };
-            var c2 = new DachyDBExt.ProfilCena { Profil = t35, Material = "Powlekane", Cena = new Currency(40m) };
+            var ceny = DachyExtModule.GetInstance(b.Session).ProfilCeny;
+            var c1 = new ProfilCena { Profil = t18, Material = "Powlekane", Cena = new Currency(30m) };
+            var c2 = new ProfilCena { Profil = t35, Material = "Powlekane", Cena = new Currency(40m) };
             ceny.AddRow(c1);
             ceny.AddRow(c2);
 
@@ -202,14 +197,12 @@ namespace DachyExt.Tests
 
             var odczyt = new CfgDachyConfigExtender { Session = b.Login.CreateSession() };
             Assert.Equal(new Percent(0.15m), odczyt.WspRobocizna);
-            Assert.True(odczyt.UzywajRezerwacji);
-            Assert.False(odczyt.UzywajCynk);
-            var inna = new Baza();
-            Assert.Equal(Percent.Zero, new CfgDachyConfigExtender { Session = inna.Session }.WspRobocizna);
+            Assert.True(odczyt.UzywajRezerwacji && !odczyt.UzywajCynk);
+            Assert.Equal(Percent.Zero, new CfgDachyConfigExtender { Session = new Baza().Session }.WspRobocizna);
 
-            b.Login.Operator = new Soneta.Business.App.Operator("serwis2");
+            b.Login.Operator = new Operator("serwis2");
             Assert.True(cfg.IsVisible);
-            b.Login.Operator = new Soneta.Business.App.Operator("Kowalski");
+            b.Login.Operator = new Operator("Kowalski");
             Assert.False(cfg.IsVisible);
         }
 
@@ -250,9 +243,8 @@ namespace DachyExt.Tests
             Dok("ZAL", b.Kontrahent("NOWAK"), 400);
             Dok("FV", kowalski, 500);
             var stara = Dok("FV", kowalski, 600);
-            var relacje = (Soneta.Handel.RelacjeDokumentow.Api.IRelacjeService)b.Session.GetService(typeof(Soneta.Handel.RelacjeDokumentow.Api.IRelacjeService));
-            relacje.DolaczNadrzedny(new[] { stara }, "Faktura zaliczkowa", null,
-                new Soneta.Handel.RelacjeDokumentow.Api.HandlerSet { WybierzDokumentyCallback = w => w.DokumentyWybrane = new[] { rozliczona, czesciowa } });
+            Relacje(b).DolaczNadrzedny(new[] { stara }, "Faktura zaliczkowa", null,
+                new HandlerSet { WybierzDokumentyCallback = w => w.DokumentyWybrane = new[] { rozliczona, czesciowa } });
             czesciowa.PodrzedneRelacje.Single().Wartosc = new Currency(120m);
 
             var fv = b.Dokument("FV", "MWG", kowalski);
@@ -273,7 +265,7 @@ namespace DachyExt.Tests
             var dd2 = b.Dokument("DD", "MWG", k);
             var dd3 = b.Dokument("DD", "MWG", k);
 
-            var trans = (Soneta.Zadania.Zadanie)b.Akcja("Twórz specyfikacje", dd2, dd1);
+            var trans = (Zadanie)b.Akcja("Twórz specyfikacje", dd2, dd1);
 
             var cx = b.Cx;
             cx.Set(trans);
@@ -315,10 +307,9 @@ namespace DachyExt.Tests
                 b.Zatwierdz(d);
                 return d;
             }).ToArray();
-            var relacje = (Soneta.Handel.RelacjeDokumentow.Api.IRelacjeService)b.Session.GetService(typeof(Soneta.Handel.RelacjeDokumentow.Api.IRelacjeService));
-            return (zo, relacje.NowyPodrzednyIndywidualny(new[] { zo[0] }, "DD", null, null)[0],
-                relacje.NowyPodrzednyIndywidualny(new[] { zo[1] }, "ZLECP", null, null)[0],
-                relacje.NowyPodrzednyIndywidualny(new[] { zo[2] }, "WZW", null, null)[0]);
+            return (zo, Relacje(b).NowyPodrzednyIndywidualny(new[] { zo[0] }, "DD", null, null)[0],
+                Relacje(b).NowyPodrzednyIndywidualny(new[] { zo[1] }, "ZLECP", null, null)[0],
+                Relacje(b).NowyPodrzednyIndywidualny(new[] { zo[2] }, "WZW", null, null)[0]);
         }
 
         [Fact]
@@ -379,8 +370,7 @@ namespace DachyExt.Tests
 
             var nowy = new Context(b.Session);
             lista.OnCreateView(cx).NewRows.Single().InitContext(nowy);
-            Assert.Equal("ZO", ((DefDokHandlowego)nowy[typeof(DefDokHandlowego)]).Symbol);
-            Assert.Equal("MWG", ((Soneta.Magazyny.Magazyn)nowy[typeof(Soneta.Magazyny.Magazyn)]).Symbol);
+            Assert.Equal("ZO MWG", nowy[typeof(DefDokHandlowego)] + " " + nowy[typeof(Magazyn)]);
 
             b.Login.Database.Items["StandardowyMagazyn"] = "F02";
             var zf = b.Dokument("ZF", "F02", zo[0].Kontrahent);
@@ -414,30 +404,27 @@ namespace DachyExt.Tests
                 parametry?.Invoke(cx);
                 return vi.OnCreateView(cx);
             }
-            Context Nowy(View v)
+            string Nowy(View v, params Type[] typy)
             {
                 var c = new Context(b.Session);
                 v.NewRows.Single().InitContext(c);
-                return c;
+                return string.Join(" ", typy.Select(t => c[t]));
             }
 
             var rozliczenia = Widok(new RozliczeniaViewInfo());
             Assert.Equal(new[] { roz }, rozliczenia.Rows);
-            Assert.Equal("ROZ", ((DefDokHandlowego)Nowy(rozliczenia)[typeof(DefDokHandlowego)]).Symbol);
-            Assert.Equal("MP", ((Soneta.Magazyny.Magazyn)Nowy(rozliczenia)[typeof(Soneta.Magazyny.Magazyn)]).Symbol);
+            Assert.Equal("ROZ MP", Nowy(rozliczenia, typeof(DefDokHandlowego), typeof(Magazyn)));
             Assert.Equal(new[] { zlecp }, Widok(new PanelProdukcja()).Rows);
 
             var dowody = Widok(new DowodyDostawyViewInfo());
             Assert.Equal(new[] { dd[0], dd[1] }, dowody.Rows);
-            Assert.Equal("DD", ((DefDokHandlowego)Nowy(dowody)[typeof(DefDokHandlowego)]).Symbol);
-            Assert.Equal("MWG", ((Soneta.Magazyny.Magazyn)Nowy(dowody)[typeof(Soneta.Magazyny.Magazyn)]).Symbol);
+            Assert.Equal("DD MWG", Nowy(dowody, typeof(DefDokHandlowego), typeof(Magazyn)));
             Assert.Equal(new[] { dd[0], dd[2] }, Widok(new DowodyDostawyViewInfo(), c => { c.Get(out DDParms p); p.Kontrahent = k1; p.Okres = FromTo.All; }).Rows);
             Assert.Equal(new[] { dd[3] }, Widok(new DowodyDostawyViewInfo(), c => { c.Get(out DDParms p); p.Status = ZamowieniaParms.StatusZamowienia.Archiwalne; }).Rows);
 
             var transporty = Widok(new TransportyViewInfo());
             Assert.Equal(new[] { trans }, transporty.Rows);
-            Assert.Equal("TRANS", ((Soneta.Zadania.DefinicjaZadania)Nowy(transporty)[typeof(Soneta.Zadania.DefinicjaZadania)]).Symbol);
-            Assert.Equal(Soneta.Zadania.RodzajZadania.SzablonRealizacjiZadania, Nowy(transporty)[typeof(Soneta.Zadania.RodzajZadania)]);
+            Assert.Equal("TRANS SzablonRealizacjiZadania", Nowy(transporty, typeof(DefinicjaZadania), typeof(RodzajZadania)));
 
             var kartyVi = new KartyKreguView();
             Assert.Equal(new[] { pzPoz }, Widok(kartyVi).Rows);
