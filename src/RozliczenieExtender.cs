@@ -85,7 +85,7 @@ namespace DachyExt
             {
 
                 RozDachElem.TypParm = TypElementuRozliczenia.Surowce;
-                RozDachElem.KierunekParm = KierunekPartii.Przychod;
+                RozDachElem.KierunekParm = KierunekPartii.Rozchod;
                 RozDachElem.MagazynParm = GetMagazyn(MAG_SUR);
                 if (WybranaPozycja != null)
                 {
@@ -101,7 +101,7 @@ namespace DachyExt
             {
 
                 RozDachElem.TypParm = TypElementuRozliczenia.Folia;
-                RozDachElem.KierunekParm = KierunekPartii.Przychod;
+                RozDachElem.KierunekParm = KierunekPartii.Rozchod;
                 RozDachElem.MagazynParm = GetMagazyn(MAG_FOLI);
                 if (WybranaPozycja != null)
                 {
@@ -117,7 +117,7 @@ namespace DachyExt
             {
 
                 RozDachElem.TypParm = TypElementuRozliczenia.Odpad;
-                RozDachElem.KierunekParm = KierunekPartii.Rozchod;
+                RozDachElem.KierunekParm = KierunekPartii.Przychod;
                 RozDachElem.MagazynParm = GetMagazyn(MAG_ODPADOW);
                 if (WybranaPozycja != null)
                 {

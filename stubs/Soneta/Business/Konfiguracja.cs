@@ -50,6 +50,8 @@ namespace Soneta.Business
             foreach (var e in root.Elements("Definicja").Where(x => x.Attribute("Korekta") != null))
                 hm.DefDokHandlowych.WgSymbolu[(string)e.Attribute("Symbol")].DefinicjaKorekty = hm.DefDokHandlowych.WgSymbolu[(string)e.Attribute("Korekta")];
 
+            // definitions without an ID get numbers past the IDs the file gives, so none is given twice
+            db.NextId["DefRelHandlowych"] = root.Elements("Relacja").Select(e => (int?)e.Attribute("ID") ?? 0).DefaultIfEmpty(0).Max();
             foreach (var e in root.Elements("Relacja"))
             {
                 var d = new DefRelacjiHandlowej

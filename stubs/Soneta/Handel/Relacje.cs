@@ -391,7 +391,7 @@ namespace Soneta.Handel.Dostawy
         public IEnumerable<Zasob> Zasoby => MagazynyModule.GetInstance(Pozycja.Session).Zasoby
             .Where(z => z.Towar == Pozycja.Towar && z.Magazyn == Pozycja.Dokument.Magazyn && z.Ilosc.Value > 0).ToList();
 
-        /// <summary>The handler puts the chosen lots on the position: the first on it, the others on new positions.</summary>
+        /// <summary>The handler puts the chosen lots (with their price) on the position: the first on it, the others on new positions.</summary>
         public object WybierzDostawe()
         {
             var poz = Pozycja;
@@ -409,6 +409,7 @@ namespace Soneta.Handel.Dostawy
                         biezaca.Towar = poz.Towar;
                     }
                     biezaca.Dostawa = kv.Key.Partia.Pozycja;
+                    biezaca.Cena = kv.Key.Cena;
                     biezaca.Ilosc = kv.Value;
                     biezaca = null;
                     wybrane.Remove(kv.Key);

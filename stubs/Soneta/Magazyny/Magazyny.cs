@@ -192,6 +192,8 @@ namespace Soneta.Magazyny
         internal static void Zatwierdz(DokumentHandlowy dok)
         {
             var mm = MagazynyModule.GetInstance(dok.Session);
+            if (dok.Korekta)
+                return; // the callers' corrections (NowaKorekta, then new values) change values, not quantities
             if (dok.KierunekMagazynu == KierunekMagazynu.Przychód)
             {
                 foreach (var p in dok.Pozycje.ToList())
@@ -207,7 +209,7 @@ namespace Soneta.Magazyny
                     }
                     var z = new Zasob { Towar = p.Towar, Magazyn = dok.Magazyn, Ilosc = p.Ilosc, Partia = partia, PartiaPierwotna = pierwotna, Cena = p.Cena };
                     mm.Zasoby.AddRow(z);
-                    mm.Obroty.AddRow(new Obrot { Typ = TypObrotu.Przychod, Towar = p.Towar, Magazyn = dok.Magazyn, Przychod = partia, PrzychodPierwotny = pierwotna, Ilosc = p.Ilosc, Cena = p.Cena, Wartosc = p.WartoscCy });
+                    mm.Obroty.AddRow(new Obrot { Typ = TypObrotu.Przychod, Towar = p.Towar, Magazyn = dok.Magazyn, Przychod = partia, PrzychodPierwotny = pierwotna, Rozchod = new Partia(null), Ilosc = p.Ilosc, Cena = p.Cena, Wartosc = p.WartoscCy });
                 }
             }
             else if (dok.KierunekMagazynu == KierunekMagazynu.Rozchód)

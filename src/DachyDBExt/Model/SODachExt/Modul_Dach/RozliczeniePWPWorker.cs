@@ -71,7 +71,7 @@ namespace DachyExt
         {
             get
             {
-                return CenaSprzedazy - Elem.Wartosc;
+                return WartoscSprzedazy - Elem.Wartosc;
 
             }
         }
