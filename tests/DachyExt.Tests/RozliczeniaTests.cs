@@ -36,9 +36,9 @@ namespace DachyExt.Tests
                 B.Zatwierdz(ZO);
             }
 
-            public PozycjaDokHandlowego Przyjmij(Towar t, double ilosc, double cena, string mag = "MP")
+            public PozycjaDokHandlowego Przyjmij(Towar t, double ilosc, double cena)
             {
-                var pz = B.Dokument("PZ", mag, B.Kontrahent("HUTA" + t.ID));
+                var pz = B.Dokument("PZ", "MP", B.Kontrahent("HUTA" + t.ID));
                 var poz = B.Pozycja(pz, t, ilosc, cena);
                 B.Zatwierdz(pz);
                 return poz;
@@ -384,6 +384,7 @@ namespace DachyExt.Tests
                 Assert.Equal("KPW", kpw.Definicja.Symbol);
                 Assert.Equal(StanDokumentuHandlowego.Zatwierdzony, kpw.Stan);
                 Assert.Equal(1780m, kpw.Pozycje.Single().NettoCy.Value);
+                Assert.Equal(new Quantity(100, "mb"), p.B.Stan(p.Wyrob, "MWG"));
             }
         }
 
