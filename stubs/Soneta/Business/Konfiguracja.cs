@@ -50,7 +50,8 @@ namespace Soneta.Business
             foreach (var e in root.Elements("Definicja").Where(x => x.Attribute("Korekta") != null))
                 hm.DefDokHandlowych.WgSymbolu[(string)e.Attribute("Symbol")].DefinicjaKorekty = hm.DefDokHandlowych.WgSymbolu[(string)e.Attribute("Korekta")];
 
-            var zajete = new System.Collections.Generic.HashSet<int>(root.Elements("Relacja").Where(x => x.Attribute("ID") != null).Select(x => (int)x.Attribute("ID")));
+            // definitions without an ID get numbers past the IDs the file gives, so none is given twice
+            db.NextId["DefRelHandlowych"] = root.Elements("Relacja").Select(e => (int?)e.Attribute("ID") ?? 0).DefaultIfEmpty(0).Max();
             foreach (var e in root.Elements("Relacja"))
             {
                 var d = new DefRelacjiHandlowej
@@ -66,10 +67,6 @@ namespace Soneta.Business
                 hm.DefRelHandlowych.AddRow(d);
                 if (e.Attribute("ID") != null)
                     d.ID = (int)e.Attribute("ID");
-                else
-                    while (zajete.Contains(d.ID))
-                        d.ID++; // an ID the file gives another relation stays free for it
-                db.NextId["DefRelHandlowych"] = Math.Max(db.NextId["DefRelHandlowych"], d.ID);
             }
 
             var zm = ZadaniaModule.GetInstance(s);
