@@ -155,7 +155,7 @@ namespace DachyExt.Tests
             Assert.Equal("Red", w.GetAppearanceMasaSurowca().ForeColor);
             var karta = f.PokazKarteKregu();
             Assert.Equal("0001_" + Date.Today.Year % 100 + "_KR_1250", karta.Numer);
-            Assert.Equal(new Quantity(1000, "kg"), karta.Stan);
+            Assert.Equal(new Quantity(400, "kg"), karta.Stan); // 1000 kg less the 600 kg the RWP in Bufor holds
             var ew = new RozDachElemWorker { Elem = e2 };
             Assert.Equal(30m, ew.CenaSprzedazy.Value);
             Assert.Equal(1500m, ew.WartoscSprzedazy.Value);
@@ -288,6 +288,22 @@ namespace DachyExt.Tests
             Assert.Equal(new Quantity(20, "kg"), pwo.Pozycje.Single().Ilosc);
             Assert.Equal(true, p.PozZO.Features["Archiwalna"]);
             Assert.Same(pwp.Pozycje.Single(), p.Dziecko(p.ZO, "Rezerwacja").Pozycje.Single().Dostawa);
+        }
+
+        [Fact]
+        public void ZatwierdzenieROZ_KoniecKregu_RWPWydajeResztęKregu()
+        {
+            var p = new Produkcja();
+            var f = p.Rozlicz();
+            var el = p.WskazKrag(f);
+            el.KoniecKregu = true;
+
+            p.B.Zatwierdz(f.Dokument);
+
+            var rwp = p.Dziecko(f.Dokument, "Rozchód");
+            Assert.Equal(StanDokumentuHandlowego.Zatwierdzony, rwp.Stan);
+            Assert.Equal(new[] { 400.0, 600.0 }, rwp.Pozycje.Select(x => x.Ilosc.Value).ToArray());
+            Assert.Equal(new Quantity(0, "kg"), p.B.Stan(p.Krag, "MP"));
         }
 
         [Fact]

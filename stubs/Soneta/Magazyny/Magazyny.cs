@@ -54,12 +54,21 @@ namespace Soneta.Magazyny
         public bool Zamkniety { get; set; }
     }
 
-    /// <summary>A quantity of goods in a warehouse from one lot.</summary>
+    /// <summary>A quantity of goods in a warehouse from one lot. Ilosc is what is left of it once the issue documents
+    /// in Bufor that name the lot as their delivery have theirs (as a document in Bufor holds its lots).</summary>
     public class Zasob : Row
     {
+        internal Quantity Fizycznie;
+
         public Towar Towar { get; set; }
         public Magazyn Magazyn { get; set; }
-        public Quantity Ilosc { get; set; }
+
+        public Quantity Ilosc
+        {
+            get { return new Quantity(Fizycznie.Value - Stock.Zajete(this, null), Fizycznie.Symbol); }
+            set { Fizycznie = value; }
+        }
+
         public Partia Partia { get; set; }
         public Partia PartiaPierwotna { get; set; }
         public PozycjaDokHandlowego Pozycja => Partia?.Pozycja;
@@ -189,6 +198,19 @@ namespace Soneta.Magazyny
     {
         internal static bool Liczony(PozycjaDokHandlowego p) => p.Towar != null && p.Towar.Typ != TypTowaru.Usługa;
 
+        /// <summary>What the issue documents in Bufor (other than the one given) hold of a lot they name as delivery.</summary>
+        internal static double Zajete(Zasob z, DokumentHandlowy pomin)
+        {
+            if (z.Session == null || z.Partia?.Pozycja == null)
+                return 0;
+            return HandelModule.GetInstance(z.Session).PozycjeDokHan.WgDostawa[z.Partia.Pozycja]
+                .Where(p => p.Dokument != pomin && p.Dokument.Bufor && p.Dokument.Magazyn == z.Magazyn
+                    && p.Dokument.KierunekMagazynu == KierunekMagazynu.Rozchód && p.Ilosc.Value > 0)
+                .Sum(p => p.Ilosc.Value);
+        }
+
+        private static double Wolne(Zasob z, DokumentHandlowy dok) => z.Fizycznie.Value - Zajete(z, dok);
+
         internal static void Zatwierdz(DokumentHandlowy dok)
         {
             var mm = MagazynyModule.GetInstance(dok.Session);
@@ -218,7 +240,7 @@ namespace Soneta.Magazyny
                 {
                     if (!Liczony(p) || p.Ilosc.Value <= 0)
                         continue;
-                    var lots = mm.Zasoby.Where(z => z.Towar == p.Towar && z.Magazyn == dok.Magazyn && z.Ilosc.Value > 0).ToList();
+                    var lots = mm.Zasoby.Where(z => z.Towar == p.Towar && z.Magazyn == dok.Magazyn && Wolne(z, dok) > 0).ToList();
                     if (p.Dostawa != null)
                         lots = lots.Where(z => z.Partia.Pozycja == p.Dostawa || z.PartiaPierwotna.Pozycja == p.Dostawa).ToList();
                     else
@@ -228,15 +250,15 @@ namespace Soneta.Magazyny
                     {
                         if (need <= 0)
                             break;
-                        double take = Math.Min(need, z.Ilosc.Value);
+                        double take = Math.Min(need, Wolne(z, dok));
                         need -= take;
-                        z.Ilosc = new Quantity(z.Ilosc.Value - take, z.Ilosc.Symbol);
+                        z.Fizycznie = new Quantity(z.Fizycznie.Value - take, z.Fizycznie.Symbol);
                         mm.Obroty.AddRow(new Obrot
                         {
                             Typ = TypObrotu.Rozchod, Towar = p.Towar, Magazyn = dok.Magazyn, Przychod = z.Partia, PrzychodPierwotny = z.PartiaPierwotna,
                             Rozchod = new Partia(p), Ilosc = new Quantity(take, p.Ilosc.Symbol), Cena = z.Cena, Wartosc = new Currency((decimal)(take * z.Cena.Value))
                         });
-                        if (z.Ilosc.Value <= 0)
+                        if (z.Fizycznie.Value <= 0)
                             z.Delete();
                     }
                     if (need > 1e-9)
@@ -293,7 +315,7 @@ namespace Soneta.Magazyny
                 {
                     var z = mm.Zasoby.FirstOrDefault(x => x.Partia.Pozycja == o.Przychod.Pozycja && x.Magazyn == o.Magazyn);
                     if (z != null)
-                        z.Ilosc = new Quantity(z.Ilosc.Value + o.Ilosc.Value, z.Ilosc.Symbol);
+                        z.Fizycznie = new Quantity(z.Fizycznie.Value + o.Ilosc.Value, z.Fizycznie.Symbol);
                     else
                         mm.Zasoby.AddRow(new Zasob { Towar = o.Towar, Magazyn = o.Magazyn, Ilosc = o.Ilosc, Partia = o.Przychod, PartiaPierwotna = o.PrzychodPierwotny, Cena = o.Cena });
                 }
