@@ -13,7 +13,7 @@ namespace Soneta.CRM
 {
     public enum RodzajPodmiotu
     {
-        Krajowy = 0, WspolnotaEuropejska = 1, Zagraniczny = 2
+        Krajowy = 0, WspolnotaEuropejska = 1
     }
 
     public class Adres
@@ -30,7 +30,6 @@ namespace Soneta.CRM
     public class Kontakt
     {
         public string TelefonKomorkowy { get; set; } = "";
-        public string EMAIL { get; set; } = "";
     }
 
     public class Kontrahent : Row
@@ -291,7 +290,7 @@ namespace Soneta.Config
 
     public enum AttributeType
     {
-        _string, _boolean, _percent, _int, _double, _currency
+        _string, _boolean, _percent
     }
 
     public class CfgAttribute

@@ -130,7 +130,7 @@ namespace Soneta.Business
 
     public class ActionEventArgs : EventArgs
     {
-        public enum Actions { OpenData, Find, AddRow, Delete }
+        public enum Actions { OpenData, Find }
 
         public ActionEventArgs(Context context, Actions action, object focusedData)
         {
@@ -202,7 +202,7 @@ namespace Soneta.Business
     }
 
     [Flags]
-    public enum ActionMode { None = 0, SingleSession = 1, SingleRow = 2, Progress = 4, ReadOnlySession = 8 }
+    public enum ActionMode { None = 0, SingleSession = 1, SingleRow = 2, Progress = 4 }
     public enum ActionTarget { Menu, Toolbar, ToolbarWithText, MenuOrToolbar, LocalMenu }
     public enum ActionIcon { None, BUSINESS_PARTNERS }
 
@@ -277,7 +277,7 @@ namespace Soneta.Business
     /// <summary>Colours and font of a shown value.</summary>
     public class DataAppearance
     {
-        public enum FontStyleNames { Regular, Bold, Italic }
+        public enum FontStyleNames { Regular, Bold }
 
         public string ForeColor { get; set; }
         public string BackColor { get; set; }
@@ -291,7 +291,7 @@ namespace Soneta.Business
 
 namespace Soneta.Business.UI
 {
-    public enum AspxSource { File, Resource }
+    public enum AspxSource { File }
 
     /// <summary>A report the host prints: the template and the context it gets.</summary>
     public class ReportResult

@@ -18,7 +18,7 @@ namespace Soneta.Handel
 
     public enum KategoriaHandlowa
     {
-        Sprzedaż = 1, SprzedażKraj = 1, Zakup = 2, ZakupKraj = 2, ZamówienieOdbiorcy = 3, ZamówienieDostawcy = 4,
+        Sprzedaż = 1, SprzedażKraj = 1, Zakup = 2, ZakupKraj = 2, ZamówienieOdbiorcy = 3,
         Magazynowy = 5, Inna = 0
     }
 

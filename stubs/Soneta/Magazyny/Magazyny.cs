@@ -23,7 +23,7 @@ namespace Soneta.Magazyny
 
     public enum TypPartii
     {
-        Normalna = 0, Kupna = 0, Dostawa = 0, Korekta = 1
+        Normalna = 0, Kupna = 0, Dostawa = 0
     }
 
     public class Magazyn : Row
