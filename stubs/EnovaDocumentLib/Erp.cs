@@ -54,6 +54,33 @@ namespace DokumentLibraryCore
         public dsRoofs dachy { get; set; }
     }
 
+    // A typed table of the data file: its name and how its rows are made.
+    public class ErpTable<TRow> : TypedTableBase<TRow> where TRow : DataRow
+    {
+        private readonly Func<DataRowBuilder, TRow> nowyWiersz;
+
+        protected ErpTable(string name, Func<DataRowBuilder, TRow> nowyWiersz)
+        {
+            TableName = name;
+            this.nowyWiersz = nowyWiersz;
+        }
+
+        protected override Type GetRowType()
+        {
+            return typeof(TRow);
+        }
+
+        protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
+        {
+            return nowyWiersz(builder);
+        }
+
+        protected override DataTable CreateInstance()
+        {
+            return (DataTable)Activator.CreateInstance(GetType());
+        }
+    }
+
     internal static class ErpXml
     {
         // Reads the file named by conn into a new DataSet holding the given (empty, typed) tables.

@@ -69,29 +69,27 @@ namespace DokumentLibraryCore
         // Fills Pozycje with the items of the settlement rozliczenieId.
         public void getPozycje(dsSchematyImportu.ImportSchematRow schemat, int rozliczenieId)
         {
-            Pozycje.Clear();
-            foreach (PozycjeRow row in Source.Tables["Pozycje"].Rows)
-            {
-                if (row.RozliczenieId == rozliczenieId)
-                {
-                    Pozycje.ImportRow(row);
-                }
-            }
-            Pozycje.AcceptChanges();
+            Wypelnij(Pozycje, "RozliczenieId", rozliczenieId);
         }
 
         // Fills SubPozycje with the material sub-items of the item itemId.
         public void getSubPozycje(dsSchematyImportu.ImportSchematRow schemat, int itemId)
         {
-            SubPozycje.Clear();
-            foreach (SubPozycjeRow row in Source.Tables["SubPozycje"].Rows)
+            Wypelnij(SubPozycje, "PozycjaId", itemId);
+        }
+
+        // Fills the table with the rows of the file's table of the same name whose column holds the id.
+        private void Wypelnij(DataTable tabela, string kolumna, int id)
+        {
+            tabela.Clear();
+            foreach (DataRow row in Source.Tables[tabela.TableName].Rows)
             {
-                if (row.PozycjaId == itemId)
+                if ((int)row[kolumna] == id)
                 {
-                    SubPozycje.ImportRow(row);
+                    tabela.ImportRow(row);
                 }
             }
-            SubPozycje.AcceptChanges();
+            tabela.AcceptChanges();
         }
 
         // The file's data, as read by the last importSchemat (read now if there was none).
@@ -112,31 +110,16 @@ namespace DokumentLibraryCore
             return ErpXml.Read(Erp.conn, new RozliczeniaDataTable(), new PozycjeDataTable(), new SubPozycjeDataTable());
         }
 
-        public class RozliczeniaDataTable : TypedTableBase<RozliczeniaRow>
+        public class RozliczeniaDataTable : ErpTable<RozliczeniaRow>
         {
             public RozliczeniaDataTable()
+                : base("Rozliczenia", builder => new RozliczeniaRow(builder))
             {
-                TableName = "Rozliczenia";
                 ErpXml.AddColumn(this, "Id", typeof(int), 0);
                 ErpXml.AddColumn(this, "SchematId", typeof(int), 0);
                 ErpXml.AddColumn(this, "RepositoryId", typeof(int), 0);
                 ErpXml.AddColumn(this, "Description", typeof(string), "");
                 ErpXml.AddColumn(this, "NumberString", typeof(string), "");
-            }
-
-            protected override Type GetRowType()
-            {
-                return typeof(RozliczeniaRow);
-            }
-
-            protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-            {
-                return new RozliczeniaRow(builder);
-            }
-
-            protected override DataTable CreateInstance()
-            {
-                return new RozliczeniaDataTable();
             }
         }
 
@@ -150,39 +133,34 @@ namespace DokumentLibraryCore
             public int Id
             {
                 get { return (int)this["Id"]; }
-                set { this["Id"] = value; }
             }
 
             public int SchematId
             {
                 get { return (int)this["SchematId"]; }
-                set { this["SchematId"] = value; }
             }
 
             public int RepositoryId
             {
                 get { return (int)this["RepositoryId"]; }
-                set { this["RepositoryId"] = value; }
             }
 
             public string Description
             {
                 get { return (string)this["Description"]; }
-                set { this["Description"] = value; }
             }
 
             public string NumberString
             {
                 get { return (string)this["NumberString"]; }
-                set { this["NumberString"] = value; }
             }
         }
 
-        public class PozycjeDataTable : TypedTableBase<PozycjeRow>
+        public class PozycjeDataTable : ErpTable<PozycjeRow>
         {
             public PozycjeDataTable()
+                : base("Pozycje", builder => new PozycjeRow(builder))
             {
-                TableName = "Pozycje";
                 ErpXml.AddColumn(this, "Id", typeof(int), 0);
                 ErpXml.AddColumn(this, "RozliczenieId", typeof(int), 0);
                 ErpXml.AddColumn(this, "ItemId", typeof(int), 0);
@@ -190,21 +168,6 @@ namespace DokumentLibraryCore
                 ErpXml.AddColumn(this, "OrderLineId", typeof(int), 0);
                 ErpXml.AddColumn(this, "OrderId", typeof(int), 0);
                 ErpXml.AddColumn(this, "Foil", typeof(bool), false);
-            }
-
-            protected override Type GetRowType()
-            {
-                return typeof(PozycjeRow);
-            }
-
-            protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-            {
-                return new PozycjeRow(builder);
-            }
-
-            protected override DataTable CreateInstance()
-            {
-                return new PozycjeDataTable();
             }
         }
 
@@ -218,72 +181,50 @@ namespace DokumentLibraryCore
             public int Id
             {
                 get { return (int)this["Id"]; }
-                set { this["Id"] = value; }
             }
 
             public int RozliczenieId
             {
                 get { return (int)this["RozliczenieId"]; }
-                set { this["RozliczenieId"] = value; }
             }
 
             public int ItemId
             {
                 get { return (int)this["ItemId"]; }
-                set { this["ItemId"] = value; }
             }
 
             public double Quantity
             {
                 get { return (double)this["Quantity"]; }
-                set { this["Quantity"] = value; }
             }
 
             public int OrderLineId
             {
                 get { return (int)this["OrderLineId"]; }
-                set { this["OrderLineId"] = value; }
             }
 
             public int OrderId
             {
                 get { return (int)this["OrderId"]; }
-                set { this["OrderId"] = value; }
             }
 
             public bool Foil
             {
                 get { return (bool)this["Foil"]; }
-                set { this["Foil"] = value; }
             }
         }
 
-        public class SubPozycjeDataTable : TypedTableBase<SubPozycjeRow>
+        public class SubPozycjeDataTable : ErpTable<SubPozycjeRow>
         {
             public SubPozycjeDataTable()
+                : base("SubPozycje", builder => new SubPozycjeRow(builder))
             {
-                TableName = "SubPozycje";
                 ErpXml.AddColumn(this, "Id", typeof(int), 0);
                 ErpXml.AddColumn(this, "PozycjaId", typeof(int), 0);
                 ErpXml.AddColumn(this, "MaterialId", typeof(int), 0);
                 ErpXml.AddColumn(this, "ProductQuantity", typeof(double), 0.0);
                 ErpXml.AddColumn(this, "Quantity", typeof(double), 0.0);
                 ErpXml.AddColumn(this, "MaterialClosed", typeof(bool), false);
-            }
-
-            protected override Type GetRowType()
-            {
-                return typeof(SubPozycjeRow);
-            }
-
-            protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-            {
-                return new SubPozycjeRow(builder);
-            }
-
-            protected override DataTable CreateInstance()
-            {
-                return new SubPozycjeDataTable();
             }
         }
 
@@ -297,37 +238,31 @@ namespace DokumentLibraryCore
             public int Id
             {
                 get { return (int)this["Id"]; }
-                set { this["Id"] = value; }
             }
 
             public int PozycjaId
             {
                 get { return (int)this["PozycjaId"]; }
-                set { this["PozycjaId"] = value; }
             }
 
             public int MaterialId
             {
                 get { return (int)this["MaterialId"]; }
-                set { this["MaterialId"] = value; }
             }
 
             public double ProductQuantity
             {
                 get { return (double)this["ProductQuantity"]; }
-                set { this["ProductQuantity"] = value; }
             }
 
             public double Quantity
             {
                 get { return (double)this["Quantity"]; }
-                set { this["Quantity"] = value; }
             }
 
             public bool MaterialClosed
             {
                 get { return (bool)this["MaterialClosed"]; }
-                set { this["MaterialClosed"] = value; }
             }
         }
     }

@@ -32,28 +32,13 @@ namespace DokumentLibraryCore
             AcceptChanges();
         }
 
-        public class ImportSchematDataTable : TypedTableBase<ImportSchematRow>
+        public class ImportSchematDataTable : ErpTable<ImportSchematRow>
         {
             public ImportSchematDataTable()
+                : base("ImportSchemat", builder => new ImportSchematRow(builder))
             {
-                TableName = "ImportSchemat";
                 ErpXml.AddColumn(this, "Isc_Id", typeof(int), 0);
                 ErpXml.AddColumn(this, "Isc_Name", typeof(string), "");
-            }
-
-            protected override Type GetRowType()
-            {
-                return typeof(ImportSchematRow);
-            }
-
-            protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-            {
-                return new ImportSchematRow(builder);
-            }
-
-            protected override DataTable CreateInstance()
-            {
-                return new ImportSchematDataTable();
             }
         }
 
@@ -67,13 +52,11 @@ namespace DokumentLibraryCore
             public int Isc_Id
             {
                 get { return (int)this["Isc_Id"]; }
-                set { this["Isc_Id"] = value; }
             }
 
             public string Isc_Name
             {
                 get { return (string)this["Isc_Name"]; }
-                set { this["Isc_Name"] = value; }
             }
         }
 
