@@ -277,7 +277,8 @@ namespace Soneta.Handel
         private Quantity ilosc;
         private DoubleCy cena;
         private Currency wartosc;
-        private bool wartoscReczna;
+        /// <summary>Whether the value was set by hand rather than worked out from quantity and price.</summary>
+        internal bool WartoscReczna { get; private set; }
 
         protected PozycjaDokHandlowegoRow(DokumentHandlowy dokument)
         {
@@ -312,7 +313,7 @@ namespace Soneta.Handel
             set
             {
                 ilosc = new Quantity(value.Value, string.IsNullOrEmpty(value.Symbol) ? Towar?.Jednostka?.Kod : value.Symbol);
-                if (!wartoscReczna)
+                if (!WartoscReczna)
                     wartosc = new Currency((decimal)ilosc.Value * (decimal)cena.Value);
             }
         }
@@ -323,7 +324,7 @@ namespace Soneta.Handel
             set
             {
                 cena = value;
-                wartoscReczna = false;
+                WartoscReczna = false;
                 wartosc = new Currency((decimal)ilosc.Value * (decimal)cena.Value);
             }
         }
@@ -334,7 +335,7 @@ namespace Soneta.Handel
             set
             {
                 wartosc = value;
-                wartoscReczna = true;
+                WartoscReczna = true;
             }
         }
 

@@ -164,7 +164,7 @@ namespace Soneta.Handel.RelacjeDokumentow
                 p.Cena = src.Cena;
                 p.Ilosc = wybor.ilosc;
                 // a value set by hand on the source (price after discount) is carried pro rata
-                if (src.Ilosc.Value != 0 && src.WartoscCy.Value != (decimal)src.Ilosc.Value * (decimal)src.Cena.Value)
+                if (src.WartoscReczna && src.Ilosc.Value != 0)
                     p.WartoscCy = new Currency(Math.Round(src.WartoscCy.Value * (decimal)(wybor.ilosc.Value / src.Ilosc.Value), 2));
                 foreach (var f in src.FeatureValues)
                     p.FeatureValues[f.Key] = f.Value;
