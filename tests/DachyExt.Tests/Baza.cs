@@ -65,13 +65,24 @@ namespace DachyExt.Tests
             return p;
         }
 
-        public void Zatwierdz(DokumentHandlowy d)
+        public void Zatwierdz(DokumentHandlowy d) => Stan(d, StanDokumentuHandlowego.Zatwierdzony);
+
+        public void Stan(DokumentHandlowy d, StanDokumentuHandlowego stan)
         {
             using (ITransaction t = Session.Logout(true))
             {
-                d.Stan = StanDokumentuHandlowego.Zatwierdzony;
+                d.Stan = stan;
                 t.CommitUI();
             }
+        }
+
+        /// <summary>Goods received into a warehouse by an approved PZ; gives its position (the lot).</summary>
+        public PozycjaDokHandlowego Przyjmij(Towar towar, string magazyn, double ilosc, double cena = 10)
+        {
+            var pz = Dokument("PZ", magazyn, Kontrahent("DOST" + towar.ID + magazyn));
+            var p = Pozycja(pz, towar, ilosc, cena);
+            Zatwierdz(pz);
+            return p;
         }
 
         public object Akcja(string caption, params Row[] rows) => Host.RunAction(caption, Cx, rows);

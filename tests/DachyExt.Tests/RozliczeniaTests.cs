@@ -36,13 +36,7 @@ namespace DachyExt.Tests
                 B.Zatwierdz(ZO);
             }
 
-            public PozycjaDokHandlowego Przyjmij(Towar t, double ilosc, double cena)
-            {
-                var pz = B.Dokument("PZ", "MP", B.Kontrahent("HUTA" + t.ID));
-                var poz = B.Pozycja(pz, t, ilosc, cena);
-                B.Zatwierdz(pz);
-                return poz;
-            }
+            public PozycjaDokHandlowego Przyjmij(Towar t, double ilosc, double cena) => B.Przyjmij(t, "MP", ilosc, cena);
 
             /// <summary>ZLECP and ROZ by the order's shortcuts; the settlement form on the ROZ's first position.</summary>
             public RozliczenieExtender Rozlicz()
@@ -79,14 +73,7 @@ namespace DachyExt.Tests
                 return el;
             }
 
-            public void Stan(DokumentHandlowy d, StanDokumentuHandlowego stan)
-            {
-                using (ITransaction t = B.Session.Logout(true))
-                {
-                    d.Stan = stan;
-                    t.CommitUI();
-                }
-            }
+            public void Stan(DokumentHandlowy d, StanDokumentuHandlowego stan) => B.Stan(d, stan);
 
             public void Wspolczynniki(decimal robocizna, decimal wydzialowe)
             {

@@ -13,14 +13,6 @@ namespace DachyExt.Tests
 {
     public class SkrotyZamowienTests
     {
-        private static DokumentHandlowy Przyjmij(Baza b, string symbol, string magazyn, Towar towar, double ilosc, double cena = 10)
-        {
-            var d = b.Dokument(symbol, magazyn, b.Kontrahent("DOST" + towar.Kod));
-            b.Pozycja(d, towar, ilosc, cena);
-            b.Zatwierdz(d);
-            return d;
-        }
-
         private static DokumentHandlowy ZO(Baza b, Kontrahent k, Towar towar, double ilosc, double cena = 30)
         {
             var zo = b.Dokument("ZO", "MWG", k);
@@ -50,8 +42,8 @@ namespace DachyExt.Tests
             var k = b.Kontrahent("KOWALSKI");
             var rynna = b.Towar("RY.125", "szt");
             var hak = b.Towar("HAK.1", "szt");
-            Przyjmij(b, "PZ", "MH", rynna, 10);
-            Przyjmij(b, "PZ", "MH", hak, 2);
+            b.Przyjmij(rynna, "MH", 10);
+            b.Przyjmij(hak, "MH", 2);
             var zo = b.Dokument("ZO", "MWG", k);
             b.Pozycja(zo, rynna, 4, 30);
             b.Pozycja(zo, hak, 5, 8);
@@ -76,7 +68,7 @@ namespace DachyExt.Tests
             var b = new Baza();
             new CfgDachyConfigExtender { Session = b.Login.ConfigSession }.UzywajRezerwacji = true;
             var krag = b.Towar("KR.050", "kg", TypTowaru.Surowiec);
-            Przyjmij(b, "PZ", "MWG", krag, 100);
+            b.Przyjmij(krag, "MWG", 100);
             var zo = ZO(b, b.Kontrahent("KOWALSKI"), krag, 60);
             var rd = ((ListaDokumentow)b.Akcja("Rezerwuj", zo)).Dokumenty.Single();
             b.Zatwierdz(rd);
@@ -95,7 +87,7 @@ namespace DachyExt.Tests
             var b = new Baza();
             var k = b.Kontrahent("KOWALSKI");
             var rynna = b.Towar("RY.125", "szt");
-            Przyjmij(b, "PZ", "MH", rynna, 10);
+            b.Przyjmij(rynna, "MH", 10);
             var zo = ZO(b, k, rynna, 4);
             var rs = (IRelacjeService)b.Session.GetService(typeof(IRelacjeService));
             var zal = rs.NowyPodrzednyIndywidualny(new[] { zo }, "ZAL", null, null).Single();
@@ -125,7 +117,7 @@ namespace DachyExt.Tests
             var k = b.Kontrahent("KLIENT", status);
             k.RodzajPodmiotu = rodzaj;
             var rynna = b.Towar("RY.125", "szt");
-            Przyjmij(b, "PZ", "MH", rynna, 10);
+            b.Przyjmij(rynna, "MH", 10);
             var zo = ZO(b, k, rynna, 4);
 
             var fv = (DokumentHandlowy)b.Akcja(akcja, Poz(zo));
@@ -163,7 +155,7 @@ namespace DachyExt.Tests
             var b = new Baza();
             var filia = b.Kontrahent("FILIA1");
             var rynna = b.Towar("RY.125", "szt");
-            Przyjmij(b, "PZ", "MH", rynna, 10);
+            b.Przyjmij(rynna, "MH", 10);
             var zf = b.Dokument("ZF", "F01", filia);
             b.Pozycja(zf, rynna, 3, 30);
             b.Zatwierdz(zf);
@@ -211,10 +203,10 @@ namespace DachyExt.Tests
             var krag = b.Towar("KR.050", "kg", TypTowaru.Surowiec);
             var odpad = b.Towar("ODPAD.STAL", "kg");
             var rynna = b.Towar("RY.125", "szt");
-            Przyjmij(b, "PZ", "MWG", krag, 100);
-            Przyjmij(b, "PZ", "ODPAD", odpad, 50);
-            Przyjmij(b, "PZ", "MH", rynna, 5);
-            Przyjmij(b, "PZ", "F01", rynna, 5);
+            b.Przyjmij(krag, "MWG", 100);
+            b.Przyjmij(odpad, "ODPAD", 50);
+            b.Przyjmij(rynna, "MH", 5);
+            b.Przyjmij(rynna, "F01", 5);
             var zo = b.Dokument("ZO", "MWG", k);
             b.Pozycja(zo, krag, 100);
             b.Pozycja(zo, odpad, 10);
@@ -302,7 +294,7 @@ namespace DachyExt.Tests
             var k = b.Kontrahent("KOWALSKI");
             var rynna = b.Towar("RY.125", "szt");
             var hak = b.Towar("HAK.1", "szt");
-            Przyjmij(b, "PZ", "MH", rynna, 10);
+            b.Przyjmij(rynna, "MH", 10);
             var zo = b.Dokument("ZO", "MWG", k);
             var p1 = b.Pozycja(zo, rynna, 4, 30);
             b.Pozycja(zo, hak, 5, 8);
@@ -322,7 +314,7 @@ namespace DachyExt.Tests
             new CfgDachyConfigExtender { Session = b.Login.ConfigSession }.UzywajRezerwacji = true;
             var k = b.Kontrahent("KOWALSKI");
             var krag = b.Towar("KR.050", "kg", TypTowaru.Surowiec);
-            Przyjmij(b, "PZ", "MWG", krag, 100);
+            b.Przyjmij(krag, "MWG", 100);
             var zo = ZO(b, k, krag, 60);
 
             var wz = PanelZamowienOperacjeWorker.TworzWZ(zo.Pozycje.ToArray()).Dokumenty.Single();

@@ -137,11 +137,7 @@ namespace DachyExt.Tests
             Assert.Contains("VIES:ZLYNIP", slad.ToString());
             Assert.Same(b.Login.Operator, fv.Features["Zatwierdzajacy"]);
             Assert.True((bool)p.Features["Archiwalna"]);
-            using (ITransaction t = b.Session.Logout(true))
-            {
-                fv.Stan = StanDokumentuHandlowego.Bufor;
-                t.CommitUI();
-            }
+            b.Stan(fv, StanDokumentuHandlowego.Bufor);
             Assert.False((bool)p.Features["Archiwalna"]);
         }
 
@@ -258,13 +254,6 @@ namespace DachyExt.Tests
             return rs.NowyPodrzednyIndywidualny(new[] { d }, symbol, null, h).Single();
         }
 
-        private static void NaStan(Baza b, Towar t, string magazyn, double ilosc)
-        {
-            var pz = b.Dokument("PZ", magazyn, b.Kontrahent("DOST" + t.ID + magazyn));
-            b.Pozycja(pz, t, ilosc, 10);
-            b.Zatwierdz(pz);
-        }
-
         [Fact]
         public void PozycjaZamowienia_StatusProdukcjiZDokumentowZNiejPowstalych_IPokazROZ()
         {
@@ -323,12 +312,12 @@ namespace DachyExt.Tests
             var zo = zf.Podrzędne["Zamówienie centrali"].Dokument;
             b.Zatwierdz(zo);
             Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.ZatwierdzoneCentrala, w.StatusProdukcja);
-            NaStan(b, blacha, "MH", 10);
+            b.Przyjmij(blacha, "MH", 10);
             Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.NaStanieCentrala, w.StatusProdukcja);
             var mm = Podrzedny(b, zo, "MM", "MH");
             Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.MM, w.StatusProdukcja);
             Assert.Same(mm, w.MM);
-            NaStan(b, blacha, "F02", 11);
+            b.Przyjmij(blacha, "F02", 11);
             Assert.Equal(11, w.StanMagazynowyFiia.Value);
             Assert.Equal(ZamowieniaParms.StanMagazynuWybor.NaStanie, w.JestNaStanie);
             Assert.Equal(PozycjaZamInfoWorker.StatuPozycjiZamowien.NaStanie, w.StatusProdukcja);
@@ -340,7 +329,7 @@ namespace DachyExt.Tests
             var b = new Baza();
             var rynna = b.Towar("AK.RYNNA", "szt");
             var hak = b.Towar("AK.HAK", "szt");
-            NaStan(b, rynna, "MH", 8);
+            b.Przyjmij(rynna, "MH", 8);
             var zo = b.Dokument("ZO", "MWG", b.Kontrahent("KOWALSKI"));
             b.Pozycja(zo, rynna, 5);
             b.Pozycja(zo, hak, 3);
@@ -470,7 +459,7 @@ namespace DachyExt.Tests
             var b = new Baza();
             var obrobka = Obrobka(b);
             var folia = b.Towar("OP.FO.RAL", "mb");
-            NaStan(b, folia, "MP", 10);
+            b.Przyjmij(folia, "MP", 10);
             new CfgDachyConfigExtender { Session = b.Login.ConfigSession }.UzywajZlecenProdukcyjnych = true;
             var zo = b.Dokument("ZO", "MWG", b.Kontrahent("KOWALSKI"));
             var p = b.Pozycja(zo, obrobka, 12);
