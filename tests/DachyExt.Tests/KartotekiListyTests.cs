@@ -395,7 +395,13 @@ namespace DachyExt.Tests
             var krag = Krag(b);
             var pz = b.Dokument("PZ 2", "MWG", k2);
             var pzPoz = b.Pozycja(pz, krag, 1000, 5);
+            var rynna = b.Towar("RY.125", "szt");
+            b.Pozycja(pz, rynna, 10, 20);
             b.Zatwierdz(pz);
+            var bo = b.Dokument("BO", "MWG", k2);
+            var boPoz = b.Pozycja(bo, Krag(b, "0.60"), 500, 6);
+            b.Pozycja(bo, rynna, 5, 20);
+            b.Zatwierdz(bo);
             Context cx = null;
             View Widok(ViewInfo vi, Action<Context> parametry = null)
             {
@@ -427,7 +433,9 @@ namespace DachyExt.Tests
             Assert.Equal("TRANS SzablonRealizacjiZadania", Nowy(transporty, typeof(DefinicjaZadania), typeof(RodzajZadania)));
 
             var kartyVi = new KartyKreguView();
-            Assert.Equal(new[] { pzPoz }, Widok(kartyVi).Rows);
+            Assert.Equal(new[] { pzPoz, boPoz }, Widok(kartyVi).Rows);
+            Assert.Equal(new[] { boPoz }, Widok(kartyVi, c => { c.Get(out KarrtyKregowParams p); p.Kartoteka = boPoz.Towar; }).Rows);
+            Assert.Equal(new[] { pzPoz }, Widok(kartyVi, c => { c.Get(out KarrtyKregowParams p); p.Kartoteka = krag; }).Rows);
             var karta = (KartaKregu)kartyVi.OnAction(cx, ActionEventArgs.Actions.OpenData, pzPoz);
             Assert.Same(pzPoz, karta.Pozycja);
             Assert.Equal(1000, karta.Stan.Value);

@@ -57,7 +57,7 @@ namespace DachyExt
             View view;
             if (pars.Kartoteka != null)
             {
-                view = hm.PozycjeDokHan.WgTowar[rc].CreateView();
+                view = hm.PozycjeDokHan.WgTowar[pars.Kartoteka][rc].CreateView();
             }
             else
             {
