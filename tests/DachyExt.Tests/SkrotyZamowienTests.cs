@@ -314,17 +314,19 @@ namespace DachyExt.Tests
             new CfgDachyConfigExtender { Session = b.Login.ConfigSession }.UzywajRezerwacji = true;
             var k = b.Kontrahent("KOWALSKI");
             var krag = b.Towar("KR.050", "kg", TypTowaru.Surowiec);
+            var rynna = b.Towar("RY.125", "szt");
             b.Przyjmij(krag, "MWG", 100);
-            var zo = ZO(b, k, krag, 60);
+            b.Przyjmij(rynna, "MH", 10);
+            var zo = b.Dokument("ZO", "MWG", k);
+            var pozycje = new[] { b.Pozycja(zo, krag, 60, 30), b.Pozycja(zo, rynna, 4, 20) };
+            b.Zatwierdz(zo);
 
-            var wz = PanelZamowienOperacjeWorker.TworzWZ(zo.Pozycje.ToArray()).Dokumenty.Single();
+            var wz = PanelZamowienOperacjeWorker.TworzWZ(pozycje).Dokumenty;
 
-            Assert.Equal("WZ 2 MWG", wz.Definicja.Symbol + " " + wz.Magazyn.Symbol);
-            var rd = Poz(wz).Nadrzędne["Rezerwacja"].Pozycja;
-            Assert.Equal("RD", rd.Dokument.Definicja.Symbol);
-            Assert.Equal(Poz(zo), rd.Nadrzędne["Zamówienie"].Pozycja);
-            Assert.Equal(60, Poz(wz).Ilosc.Value);
-            Assert.Equal(k, wz.Kontrahent);
+            Assert.Equal(new[] { "WZ 2 MWG RD 60", "WZ 2 MH RTH 4" }, wz.Select(d => d.Definicja.Symbol + " " + d.Magazyn.Symbol + " "
+                + Poz(d).Nadrzędne["Rezerwacja"].Pozycja.Dokument.Definicja.Symbol + " " + Poz(d).Ilosc.Value));
+            Assert.Equal(pozycje, wz.Select(d => Poz(d).Nadrzędne["Rezerwacja"].Pozycja.Nadrzędne["Zamówienie"].Pozycja));
+            Assert.All(wz, d => Assert.Equal(k, d.Kontrahent));
         }
     }
 }

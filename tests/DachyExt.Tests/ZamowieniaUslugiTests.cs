@@ -139,6 +139,14 @@ namespace DachyExt.Tests
             Assert.True((bool)p.Features["Archiwalna"]);
             b.Stan(fv, StanDokumentuHandlowego.Bufor);
             Assert.False((bool)p.Features["Archiwalna"]);
+
+            var zd = b.Dokument("ZD", "F03", b.Kontrahent("HUTA"));
+            var zdPoz = new[] { b.Pozycja(zd, b.Towar("RY.125", "szt"), 10, 20), b.Pozycja(zd, b.Towar("HAK.1", "szt"), 5, 8) };
+            var pz = rs.NowyPodrzednyIndywidualny(new[] { zd }, "PZ", null, null).Single();
+            b.Zatwierdz(pz);
+            Assert.All(zdPoz, z => Assert.True((bool)z.Features["Archiwalna"]));
+            b.Stan(pz, StanDokumentuHandlowego.Bufor);
+            Assert.All(zdPoz, z => Assert.False((bool)z.Features["Archiwalna"]));
         }
 
         [Fact]
@@ -184,12 +192,18 @@ namespace DachyExt.Tests
             var k = b.Kontrahent("KOWALSKI");
             var zo = b.Dokument("ZO", "MWG", k);
             var pz = b.Dokument("PZ", "F02", k);
+            var pzMH = b.Dokument("PZ", "MH", k);
+            var zd = b.Dokument("ZD", "F03", k);
+            b.Pozycja(zd, b.Towar("RY.125", "szt"), 10, 20);
+            var pzZZD = ((IRelacjeService)b.Session.GetService(typeof(IRelacjeService))).NowyPodrzednyIndywidualny(new[] { zd }, "PZ", null, null).Single();
             var dd = b.Dokument("DD", "MWG", k);
             var fv = b.Dokument("FV", "MWG", k);
             var fvZSeria = b.Dokument("FV", "MWG", k);
             fvZSeria.Seria = "X";
             Assert.Equal(seria, zo.Seria);
             Assert.Equal(seria, pz.Seria);
+            Assert.Equal(seria, pzMH.Seria);
+            Assert.Equal("F03", pzZZD.Seria);
             Assert.Equal("", dd.Seria);
             Assert.Equal("", fv.Seria);
 

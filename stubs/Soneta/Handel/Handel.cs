@@ -205,8 +205,12 @@ namespace Soneta.Handel
         {
             if (Numer.Numer == 0)
                 Numer.Numer = Session.Database.Rows("DokHandlowe").OfType<DokumentHandlowy>().Count(d => d.Definicja == Definicja);
-            Engine.DokumentDodany((DokumentHandlowy)this);
+            if (!ZNadrzednego)
+                Engine.DokumentDodany((DokumentHandlowy)this);
         }
+
+        /// <summary>Made from parents by the relations service: reported created once related to them.</summary>
+        internal bool ZNadrzednego;
 
         protected internal override void OnDeleting()
         {

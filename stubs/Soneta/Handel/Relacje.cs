@@ -115,7 +115,7 @@ namespace Soneta.Handel.RelacjeDokumentow
         {
             var c = cx ?? new Context(session);
             c.Set(wzor);
-            var dok = new DokumentHandlowy { Definicja = def, Magazyn = h?.WybierzMagazynCallback?.Invoke(c) ?? wzor.Magazyn };
+            var dok = new DokumentHandlowy { Definicja = def, Magazyn = h?.WybierzMagazynCallback?.Invoke(c) ?? wzor.Magazyn, ZNadrzednego = true };
             if (dok.Magazyn != null && dok.Magazyn.Session != session)
                 dok.Magazyn = MagazynyModule.GetInstance(session).Magazyny[dok.Magazyn.ID];
             HM.DokHandlowe.AddRow(dok);
@@ -134,6 +134,11 @@ namespace Soneta.Handel.RelacjeDokumentow
                 var r = new RelacjaHandlowa.Kopiowania(def, n, podrzedny);
                 HM.RelacjeHandlowe.AddRow(r);
                 relacje[n] = r;
+            }
+            if (podrzedny.ZNadrzednego)
+            {
+                podrzedny.ZNadrzednego = false;
+                Engine.DokumentDodany(podrzedny);
             }
             var docelowy = new DokumentDocelowy
             {
