@@ -430,16 +430,19 @@ namespace DachyExt.Tests
         {
             var p = new Produkcja();
             var drugi = p.Przyjmij(p.Krag, 300, 6);
+            p.B.Przyjmij(p.Krag, "MH", 200, 4);
+            var kragB = p.B.Towar("KR.9005.05", "kg");
+            var dostawaB = p.Przyjmij(kragB, 800, 6);
             var cx = p.B.Cx;
             cx.Set(p.B.Magazyn("MP"));
 
-            var inw = (DokumentHandlowy)Host.RunAction("Inwentaryzacja dostawami", cx, p.Krag);
+            var inw = (DokumentHandlowy)Host.RunAction("Inwentaryzacja dostawami", cx, p.Krag, kragB);
 
             Assert.Equal("INW", inw.Definicja.Symbol);
             Assert.Equal("MP", inw.Magazyn.Symbol);
-            var poz = inw.Pozycje.OrderBy(x => x.ID).ToList();
-            Assert.Equal(new[] { p.Dostawa, drugi }, poz.Select(x => x.Dostawa));
-            Assert.Equal(new[] { 1000.0, 300.0 }, poz.Select(x => x.Ilosc.Value));
+            var poz = inw.Pozycje.OrderBy(x => x.Towar.ID).ThenBy(x => x.ID).ToList();
+            Assert.Equal(new[] { p.Dostawa, drugi, dostawaB }, poz.Select(x => x.Dostawa));
+            Assert.Equal(new[] { "1000 x 5", "300 x 6", "800 x 6" }, poz.Select(x => x.Ilosc.Value + " x " + x.Cena.Value));
         }
 
         [Fact]

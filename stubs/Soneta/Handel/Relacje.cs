@@ -401,28 +401,32 @@ namespace Soneta.Handel.Dostawy
         public IEnumerable<Zasob> Zasoby => MagazynyModule.GetInstance(Pozycja.Session).Zasoby
             .Where(z => z.Towar == Pozycja.Towar && z.Magazyn == Pozycja.Dokument.Magazyn && z.Ilosc.Value > 0).ToList();
 
-        /// <summary>The handler puts the chosen lots (with their price) on the position: the first on it, the others on new positions.</summary>
+        /// <summary>The handler puts the chosen lots (with their price) of the document's goods on it: each good's first on
+        /// its position, the others on new positions of that good.</summary>
         public object WybierzDostawe()
         {
-            var poz = Pozycja;
+            var dok = Pozycja.Dokument;
             Action apply = () =>
             {
-                var wybrane = Soneta.Magazyny.Dostawy.DostawaWorker.Wybrane(poz.Session);
-                var hm = HandelModule.GetInstance(poz.Session);
-                var biezaca = poz;
-                foreach (var kv in wybrane.Where(k => k.Key.Towar == poz.Towar && k.Key.Magazyn == poz.Dokument.Magazyn).ToList())
+                var wybrane = Soneta.Magazyny.Dostawy.DostawaWorker.Wybrane(dok.Session);
+                var hm = HandelModule.GetInstance(dok.Session);
+                foreach (var poz in dok.Pozycje.ToList())
                 {
-                    if (biezaca == null)
+                    var biezaca = poz;
+                    foreach (var kv in wybrane.Where(k => k.Key.Towar == poz.Towar && k.Key.Magazyn == dok.Magazyn).ToList())
                     {
-                        biezaca = new PozycjaDokHandlowego(poz.Dokument);
-                        hm.PozycjeDokHan.AddRow(biezaca);
-                        biezaca.Towar = poz.Towar;
+                        if (biezaca == null)
+                        {
+                            biezaca = new PozycjaDokHandlowego(dok);
+                            hm.PozycjeDokHan.AddRow(biezaca);
+                            biezaca.Towar = poz.Towar;
+                        }
+                        biezaca.Dostawa = kv.Key.Partia.Pozycja;
+                        biezaca.Cena = kv.Key.Cena;
+                        biezaca.Ilosc = kv.Value;
+                        biezaca = null;
+                        wybrane.Remove(kv.Key);
                     }
-                    biezaca.Dostawa = kv.Key.Partia.Pozycja;
-                    biezaca.Cena = kv.Key.Cena;
-                    biezaca.Ilosc = kv.Value;
-                    biezaca = null;
-                    wybrane.Remove(kv.Key);
                 }
             };
             return new QueryContextInformation(apply);
