@@ -278,6 +278,24 @@ namespace DachyExt.Tests
                 b.Akcja("Archiwum", Poz(zoB));
                 b.Zatwierdz(wzC);
                 Assert.Equal(new[] { pwpB }, Partie(wzC));
+
+                // lots received in a branch by MM: the WZF for a branch order takes the MMP moved for it, not one of another open ZF
+                var blachaF = b.Towar("BL.T35", "m2", TypTowaru.Wyrób);
+                b.Przyjmij(blachaF, "MH", 10);
+                var zf = new[] { 2.0, 3 }.Select(ilosc =>
+                {
+                    var d = b.Dokument("ZF", "F01", b.Kontrahent("FILIA1"));
+                    b.Pozycja(d, blachaF, ilosc, 30);
+                    b.Zatwierdz(d);
+                    b.Zatwierdz(d.Podrzędne["Zamówienie centrali"].Dokument);
+                    b.Akcja("MM", d.Podrzędne["Zamówienie centrali"].Dokument);
+                    return d;
+                }).ToArray();
+                var mmpB = Poz(zf[1].Podrzędne["Zamówienie centrali"].Dokument.Podrzędne["Przesunięcie"].Dokument.Podrzędne["Przyjęcie MM"].Dokument);
+                var wzf = (DokumentHandlowy)b.Akcja("WZ", Poz(zf[1]));
+                b.Zatwierdz(wzf);
+                Assert.Equal(new[] { mmpB }, Partie(wzf));
+                Assert.Equal(3, Poz(wzf).Ilosc.Value);
             }
             finally
             {

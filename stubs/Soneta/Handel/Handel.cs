@@ -25,7 +25,8 @@ namespace Soneta.Handel
     public enum TypRelacjiHandlowej
     {
         Zamówienie = 1, ZaplataPojedyncza = 1,
-        Handlowa = 2, Rozliczenie = 2, Dostawa = 2, Zaangażowania = 2, Realizacja = 2,
+        Handlowa = 2, Rozliczenie = 2, Dostawa = 2, Realizacja = 2,
+        Zaangażowania = 6, // a position's parent by Zaangażowania: the order it is committed to, by a trade or an order relation
         MagazynyMagazynSource = 3, ZadysponujZAP = 3,
         Korekcyjna = 4,
         Rozliczenia = 5
@@ -411,7 +412,8 @@ namespace Soneta.Handel
                 }
             }
 
-            public PozycjaDokHandlowego this[TypRelacjiHandlowej typ] => Relacje.Where(r => r.Relacja != null && r.Relacja.Typ == typ).Select(Druga).FirstOrDefault();
+            public PozycjaDokHandlowego this[TypRelacjiHandlowej typ] => Relacje.Where(r => r.Relacja != null && (r.Relacja.Typ == typ
+                || typ == TypRelacjiHandlowej.Zaangażowania && (r.Relacja.Typ == TypRelacjiHandlowej.Handlowa || r.Relacja.Typ == TypRelacjiHandlowej.Zamówienie))).Select(Druga).FirstOrDefault();
 
             public IEnumerator<PozycjaDokHandlowego> GetEnumerator() => Relacje.Select(Druga).GetEnumerator();
             System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
