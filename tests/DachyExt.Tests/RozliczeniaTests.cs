@@ -248,6 +248,9 @@ namespace DachyExt.Tests
         {
             var p = new Produkcja(klient: "UNIBLACH");
             new CfgDachyConfigExtender { Session = p.B.Login.ConfigSession }.UzywajRezerwacji = true;
+            var folia = p.B.Towar(RozliczenieExtender.FO_RAL, "mb");
+            p.Przyjmij(folia, 100, 0.5);
+            p.PozZO.Features["Foliowac"] = true;
             var f = p.Rozlicz();
             var roz = f.Dokument;
 
@@ -263,12 +266,13 @@ namespace DachyExt.Tests
             p.B.Zatwierdz(roz);
 
             Assert.Equal(StanDokumentuHandlowego.Zatwierdzony, rwp.Stan);
-            Assert.Equal(new Quantity(400, "kg"), rwp.Pozycje.Single().Ilosc);
+            Assert.Equal(new[] { "OP.FO.RAL 100.00 mb", "KR.7016.05 400.00 kg" }, rwp.Pozycje.Select(x => x.Towar.Kod + " " + x.Ilosc));
             Assert.Equal(new Quantity(600, "kg"), p.B.Stan(p.Krag, "MP"));
+            Assert.Equal(2050m, roz.Pozycje.Single().WartoscCy.Value);
             var pwp = p.Dziecko(roz, "Przyjęcie");
             Assert.Equal(StanDokumentuHandlowego.Zatwierdzony, pwp.Stan);
             Assert.Equal("MWG", pwp.Magazyn.Symbol);
-            Assert.Equal(2000m, pwp.Pozycje.Single().WartoscCy.Value);
+            Assert.Equal(2050m, pwp.Pozycje.Single().WartoscCy.Value);
             Assert.Equal(new Quantity(100, "mb"), p.B.Stan(p.Wyrob, "MWG"));
             var pwo = p.Dziecko(roz, "Przyjęcie odpadów");
             Assert.Equal(StanDokumentuHandlowego.Zatwierdzony, pwo.Stan);

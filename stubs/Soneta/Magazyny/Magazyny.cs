@@ -332,6 +332,20 @@ namespace Soneta.Magazyny
             {
                 if (p.Dostawa != null && p.Ilosc.Value != 0)
                     return new Currency((decimal)(p.Ilosc.Value * p.Dostawa.Cena.Value));
+                if (p.Dokument.KierunekMagazynu == KierunekMagazynu.Rozchód && p.Dokument.Bufor && Liczony(p))
+                {
+                    // an issue in Bufor is valued at the lots it would take, oldest first, in its warehouse
+                    double need = p.Ilosc.Value;
+                    decimal wartosc = 0;
+                    foreach (var z in MagazynyModule.GetInstance(p.Session).Zasoby.Where(z => z.Towar == p.Towar && z.Magazyn == p.Dokument.Magazyn)
+                        .OrderBy(z => z.Partia.Data).ThenBy(z => z.ID))
+                    {
+                        double take = Math.Min(need, Math.Max(0, Wolne(z, p.Dokument)));
+                        need -= take;
+                        wartosc += (decimal)(take * z.Cena.Value);
+                    }
+                    return new Currency(wartosc);
+                }
                 return p.Dokument.KierunekMagazynu == KierunekMagazynu.Przychód ? p.WartoscCy : Currency.Zero;
             }
             return new Currency(obroty.Sum(o => o.Wartosc.Value));
