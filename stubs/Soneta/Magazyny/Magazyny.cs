@@ -211,6 +211,10 @@ namespace Soneta.Magazyny
 
         private static double Wolne(Zasob z, DokumentHandlowy dok) => z.Fizycznie.Value - Zajete(z, dok);
 
+        /// <summary>The lots of the position's good in its document's warehouse with something free for that document.</summary>
+        private static List<Zasob> Dostepne(PozycjaDokHandlowego p) => MagazynyModule.GetInstance(p.Session).Zasoby
+            .Where(z => z.Towar == p.Towar && z.Magazyn == p.Dokument.Magazyn && Wolne(z, p.Dokument) > 0).ToList();
+
         internal static void Zatwierdz(DokumentHandlowy dok)
         {
             var mm = MagazynyModule.GetInstance(dok.Session);
@@ -240,7 +244,7 @@ namespace Soneta.Magazyny
                 {
                     if (!Liczony(p) || p.Ilosc.Value <= 0)
                         continue;
-                    var lots = mm.Zasoby.Where(z => z.Towar == p.Towar && z.Magazyn == dok.Magazyn && Wolne(z, dok) > 0).ToList();
+                    var lots = Dostepne(p);
                     if (p.Dostawa != null)
                         lots = lots.Where(z => z.Partia.Pozycja == p.Dostawa || z.PartiaPierwotna.Pozycja == p.Dostawa).ToList();
                     else
@@ -337,10 +341,9 @@ namespace Soneta.Magazyny
                     // an issue in Bufor is valued at the lots it would take, oldest first, in its warehouse
                     double need = p.Ilosc.Value;
                     decimal wartosc = 0;
-                    foreach (var z in MagazynyModule.GetInstance(p.Session).Zasoby.Where(z => z.Towar == p.Towar && z.Magazyn == p.Dokument.Magazyn)
-                        .OrderBy(z => z.Partia.Data).ThenBy(z => z.ID))
+                    foreach (var z in Dostepne(p).OrderBy(z => z.Partia.Data).ThenBy(z => z.ID))
                     {
-                        double take = Math.Min(need, Math.Max(0, Wolne(z, p.Dokument)));
+                        double take = Math.Min(need, Wolne(z, p.Dokument));
                         need -= take;
                         wartosc += (decimal)(take * z.Cena.Value);
                     }
