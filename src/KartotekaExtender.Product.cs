@@ -306,9 +306,9 @@ namespace DachyExt
             get
             {
                 string kod = KodAutomatyczny;
-                if (KodAutomatyczny != "")
+                if (KodAutomatyczny != "" && Towar.Kod.StartsWith(KodAutomatyczny))
                 {
-                    return Towar.Kod.Replace(KodAutomatyczny, "");
+                    return Towar.Kod.Substring(KodAutomatyczny.Length);
                 }
                 else
                 {

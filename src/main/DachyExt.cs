@@ -139,7 +139,7 @@ namespace DachyExt {
 					foreach (PozycjaDokHandlowego poz in ((DokumentHandlowyRow)args.Dokument).Pozycje) {
 						prw.Pozycja = poz;
 						foreach (RozDachElem rde in prw.PozycjeOdpadow) {
-							if (!ldhR.Contains(((RozDachElemRow)rde).RealizacjaPozycja.Dokument))
+							if (((RozDachElemRow)rde).RealizacjaPozycja != null && !ldhR.Contains(((RozDachElemRow)rde).RealizacjaPozycja.Dokument))
 								ldhR.Add(((RozDachElemRow)rde).RealizacjaPozycja.Dokument);
 							((RozDachElemRow)rde).RealizacjaPozycja = null;
 						}

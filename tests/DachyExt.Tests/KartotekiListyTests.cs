@@ -95,6 +95,14 @@ namespace DachyExt.Tests
             Assert.False(Formularz(b, wyrob).AutoNazwa);
             Formularz(b, wyrob).UzyjNazwy();
             Assert.Equal("Trapez T18 STAL 0.50 RAL3009", wyrob.Nazwa);
+
+            // Krąg wybrany przed profilem, potem profil wyczyszczony: waga zero, bez błędu.
+            var drugi = Formularz(b, b.Towar("", "szt"));
+            drugi.Typ = Typ.Blacha;
+            drugi.SurowiecKrag = krag;
+            drugi.Profil = profil;
+            drugi.Profil = null;
+            Assert.Equal(0, drugi.Towar.MasaNetto.Value);
         }
 
         [Fact]
@@ -184,6 +192,12 @@ namespace DachyExt.Tests
             var cennik = (CenyProfiliExtender)Host.CreateWith(typeof(CenyProfiliExtender), b.Cx);
             Assert.Equal(new Row[] { c1, c2 }, ((View)cennik.CenyProfilPowloki).Rows);
             Assert.Equal(new Row[] { c2 }, ((View)Formularz(b, t35).CenyProfilPowloki).Rows);
+            var c3 = new ProfilCena { Profil = t18, Material = "Ocynk", Cena = new Currency(25m) };
+            ceny.AddRow(c3);
+            cennik.Profil = t18;
+            Assert.Equal(new Row[] { c1, c3 }, ((View)cennik.CenyProfilPowloki).Rows);
+            cennik.Powloka = "Ocynk";
+            Assert.Equal(new Row[] { c3 }, ((View)cennik.CenyProfilPowloki).Rows);
         }
 
         [Fact]
@@ -439,6 +453,16 @@ namespace DachyExt.Tests
             var karta = (KartaKregu)kartyVi.OnAction(cx, ActionEventArgs.Actions.OpenData, pzPoz);
             Assert.Same(pzPoz, karta.Pozycja);
             Assert.Equal(1000, karta.Stan.Value);
+
+            Assert.Empty(Widok(new RozliczeniaViewInfo(), c => { c.Get(out RozliczeniaViewInfo.RozliczeniaParms p); p.Kontrahent = k2; }).Rows);
+            Assert.Empty(Widok(new RozliczeniaViewInfo(), c => { c.Get(out RozliczeniaViewInfo.RozliczeniaParms p); p.Stan = RozliczeniaViewInfo.RozliczeniaParms.StanZlecen.Rozliczone; }).Rows);
+            Assert.Empty(Widok(new PanelProdukcja(), c => { c.Get(out PanelProdukcja.ZleceniaParms p); p.Kontrahent = k2; }).Rows);
+            Assert.Empty(Widok(kartyVi, c => { c.Get(out KarrtyKregowParams p); p.Magazyn = b.Magazyn("MP"); }).Rows);
+            var rw = b.Dokument("RW", "MWG", k2);
+            b.Pozycja(rw, boPoz.Towar, 500);
+            b.Zatwierdz(rw);
+            Assert.Equal(new[] { pzPoz }, Widok(kartyVi).Rows);
+            Assert.Equal(new[] { boPoz }, Widok(kartyVi, c => { c.Get(out KarrtyKregowParams p); p.Stan = KarrtyKregowParams.StanKregu.Archiwalne; }).Rows);
         }
 
         [Fact]
@@ -508,6 +532,12 @@ namespace DachyExt.Tests
             form.UzyjNazwy();
             Assert.Equal(kod, t.Kod);
             Assert.Equal(nazwa, t.Nazwa);
+            if (typ == Typ.Akcesoria)
+            {
+                form.Kod2 = "ZLACZKA.RY.125"; // przyrostek z tekstem przedrostka
+                Assert.Equal("RY.ZLACZKA.RY.125", t.Kod);
+                Assert.Equal("ZLACZKA.RY.125", form.Kod2);
+            }
         }
 
         [Fact]

@@ -285,16 +285,21 @@ namespace DachyExt.Tests
         public void ZatwierdzenieROZ_KoniecKregu_RWPWydajeResztęKregu()
         {
             var p = new Produkcja();
+            p.Krag.Features["Kolor"] = "RAL7016";
+            var reszta = p.B.Towar("RAL", "kg");
             var f = p.Rozlicz();
             var el = p.WskazKrag(f);
             el.KoniecKregu = true;
+            f.WybranaPozycja = p.B.Pozycja(f.Dokument, p.Wyrob, 0); // pozycja bez ilości, z 10 kg kręgu
+            p.WskazKrag(f).Ilosc = new Quantity(10, "kg");
 
             p.B.Zatwierdz(f.Dokument);
 
             var rwp = p.Dziecko(f.Dokument, "Rozchód");
             Assert.Equal(StanDokumentuHandlowego.Zatwierdzony, rwp.Stan);
-            Assert.Equal(new[] { 400.0, 600.0 }, rwp.Pozycje.Select(x => x.Ilosc.Value).ToArray());
+            Assert.Equal(new[] { 400.0, 10.0, 590.0 }, rwp.Pozycje.Select(x => x.Ilosc.Value).ToArray());
             Assert.Equal(new Quantity(0, "kg"), p.B.Stan(p.Krag, "MP"));
+            Assert.Equal(new Quantity(590, "kg"), p.Dziecko(f.Dokument, "Przyjęcie").Pozycje.Single(x => x.Towar == reszta).Ilosc);
         }
 
         [Fact]
@@ -447,6 +452,8 @@ namespace DachyExt.Tests
             var poz = inw.Pozycje.OrderBy(x => x.Towar.ID).ThenBy(x => x.ID).ToList();
             Assert.Equal(new[] { p.Dostawa, drugi, dostawaB }, poz.Select(x => x.Dostawa));
             Assert.Equal(new[] { "1000 x 5", "300 x 6", "800 x 6" }, poz.Select(x => x.Ilosc.Value + " x " + x.Cena.Value));
+            cx.Set(new Towar[0]);
+            Assert.Empty(((FunkcjaINWDostawami)Host.CreateWith(typeof(FunkcjaINWDostawami), cx)).Funkcja().Pozycje);
         }
 
         [Fact]

@@ -917,7 +917,7 @@ namespace DachyExt
             {
                 mKg = (double)KragKartoteka.Features["MbKg"];
             }
-            if (mKg != 0)
+            if (mKg != 0 && Profil != null)
             {
                 double waga = 0;
                 if (Profil.Jednostka.Kod == "m2")

@@ -140,7 +140,7 @@ namespace DachyExt
                     TowaryModule tm = TowaryModule.GetInstance(session);
                     DachyExtModule dm = DachyDBExt.DachyExtModule.GetInstance(session);
 
-                    foreach (var it in doc.Pozycje)
+                    foreach (var it in ha.DokHandlowe[doc.ID].Pozycje)
                     {
                         foreach (var it2 in dm.RozDachElementy.WgPozycja[it])
                         {

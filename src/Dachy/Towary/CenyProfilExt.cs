@@ -20,6 +20,10 @@ namespace DachyExt
             {
                 DachyExtModule dm = DachyExtModule.GetInstance(Cx.Session);
                 var view = dm.ProfilCeny.CreateView();
+                if (Profil != null)
+                    view.Condition &= new FieldCondition.Equal("Profil", Profil);
+                if (!string.IsNullOrEmpty(Powloka))
+                    view.Condition &= new FieldCondition.Equal("Material", Powloka);
                 return view;
             }
         }

@@ -10,6 +10,7 @@ namespace DachyExt
 
     public class FunkcjaGenerujZlecenieProdukcyjne
     {
+        [System.ThreadStatic]
         private static PozycjaDokHandlowego pozBiezaca;
 
         [Context]
@@ -56,7 +57,7 @@ namespace DachyExt
 
                     dok = new DokumentHandlowy();
                     dok.Definicja = hm.DefDokHandlowych.WgSymbolu["ZLECP"];
-                    dok.Magazyn = MagazynyModule.GetInstance(pozycja).Magazyny.WgSymbol["MP"];
+                    dok.Magazyn = MagazynyModule.GetInstance(session).Magazyny.WgSymbol["MP"];
                     hm.DokHandlowe.AddRow(dok);
                     trans.CommitUI();
                 }

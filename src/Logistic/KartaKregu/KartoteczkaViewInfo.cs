@@ -53,6 +53,16 @@ namespace DachyExt
             
             rc &= new RowCondition.Or(new FieldCondition.Equal("Dokument.Definicja", hm.DefDokHandlowych.WgSymbolu["PZ 2"]),
                 new FieldCondition.Equal("Dokument.Definicja", hm.DefDokHandlowych.WgSymbolu["BO"]));
+
+            if (pars.Stan != KarrtyKregowParams.StanKregu.Wszystkie)
+            {
+                rc &= new FieldCondition.Equal("Workers.KartaKregu.KartaKregu.Stan.IsPlus", pars.Stan == KarrtyKregowParams.StanKregu.NaStanie);
+            }
+
+            if (pars.Stan == KarrtyKregowParams.StanKregu.NaStanie && pars.Magazyn != null)
+            {
+                rc &= new FieldCondition.Equal("Workers.KartaKregu.KartaKregu.Magazyn", pars.Magazyn);
+            }
             
             View view;
             if (pars.Kartoteka != null)

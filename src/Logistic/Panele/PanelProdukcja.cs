@@ -68,6 +68,8 @@ namespace DachyExt
         protected Soneta.Business.View ViewCreate(ZleceniaParms pars)
         {
             View view = HandelModule.GetInstance(pars.Session).DokHandlowe.WgDefinicja[HandelModule.GetInstance(pars).DefDokHandlowych.WgSymbolu[ZP_DEF]].CreateView();
+            if (pars.Kontrahent != null)
+                view.Condition &= new FieldCondition.Equal("Kontrahent", pars.Kontrahent);
 
             return view;
         }

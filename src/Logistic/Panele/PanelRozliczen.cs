@@ -72,6 +72,10 @@ namespace DachyExt
         protected Soneta.Business.View ViewCreate(RozliczeniaParms pars)
         {
             View view = HandelModule.GetInstance(pars.Session).DokHandlowe.WgDefinicja[HandelModule.GetInstance(pars).DefDokHandlowych.WgSymbolu[ROZ_DEF]].CreateView();
+            if (pars.Kontrahent != null)
+                view.Condition &= new FieldCondition.Equal("Kontrahent", pars.Kontrahent);
+            if (pars.Stan != RozliczeniaParms.StanZlecen.Wszystkie)
+                view.Condition &= new FieldCondition.Equal("Bufor", pars.Stan == RozliczeniaParms.StanZlecen.Nierozliczone);
             view.NewRows = new NewRowAttribute[]
             {
                 new MyNewRozliczenieAttribute("Rozliczenie", ROZ_DEF)

@@ -401,32 +401,30 @@ namespace Soneta.Handel.Dostawy
         public IEnumerable<Zasob> Zasoby => MagazynyModule.GetInstance(Pozycja.Session).Zasoby
             .Where(z => z.Towar == Pozycja.Towar && z.Magazyn == Pozycja.Dokument.Magazyn && z.Ilosc.Value > 0).ToList();
 
-        /// <summary>The handler puts the chosen lots (with their price) of the document's goods on it: each good's first on
-        /// its position, the others on new positions of that good.</summary>
+        /// <summary>The handler puts the chosen lots (with their price) of the position's good on it: the first on the
+        /// position, the others on new positions of that good.</summary>
         public object WybierzDostawe()
         {
-            var dok = Pozycja.Dokument;
+            var poz = Pozycja;
+            var dok = poz.Dokument;
             Action apply = () =>
             {
                 var wybrane = Soneta.Magazyny.Dostawy.DostawaWorker.Wybrane(dok.Session);
                 var hm = HandelModule.GetInstance(dok.Session);
-                foreach (var poz in dok.Pozycje.ToList())
+                var biezaca = poz;
+                foreach (var kv in wybrane.Where(k => k.Key.Towar == poz.Towar && k.Key.Magazyn == dok.Magazyn).ToList())
                 {
-                    var biezaca = poz;
-                    foreach (var kv in wybrane.Where(k => k.Key.Towar == poz.Towar && k.Key.Magazyn == dok.Magazyn).ToList())
+                    if (biezaca == null)
                     {
-                        if (biezaca == null)
-                        {
-                            biezaca = new PozycjaDokHandlowego(dok);
-                            hm.PozycjeDokHan.AddRow(biezaca);
-                            biezaca.Towar = poz.Towar;
-                        }
-                        biezaca.Dostawa = kv.Key.Partia.Pozycja;
-                        biezaca.Cena = kv.Key.Cena;
-                        biezaca.Ilosc = kv.Value;
-                        biezaca = null;
-                        wybrane.Remove(kv.Key);
+                        biezaca = new PozycjaDokHandlowego(dok);
+                        hm.PozycjeDokHan.AddRow(biezaca);
+                        biezaca.Towar = poz.Towar;
                     }
+                    biezaca.Dostawa = kv.Key.Partia.Pozycja;
+                    biezaca.Cena = kv.Key.Cena;
+                    biezaca.Ilosc = kv.Value;
+                    biezaca = null;
+                    wybrane.Remove(kv.Key);
                 }
             };
             return new QueryContextInformation(apply);

@@ -61,10 +61,10 @@ namespace DachyExt
                         t.Commit();
                     }
                 }
+
+                QueryContextInformation qinfo = (QueryContextInformation)dos.WybierzDostawe();
+                qinfo.GetHandler().DynamicInvoke();
             }
-            
-            QueryContextInformation qinfo = (QueryContextInformation)dos.WybierzDostawe();
-            qinfo.GetHandler().DynamicInvoke();
         }
     }
 }

@@ -215,7 +215,8 @@ namespace DachyExt
 						pozRozliczeniaWkr.Pozycja = pozRozl;
 						if (pozRozl.WartoscCy != (Currency)pozRozliczeniaWkr.WartoscNettoDokCalc)
 						{
-							pozRozl.Cena = (DoubleCy)new Currency(pozRozliczeniaWkr.WartoscNettoDokCalc / (decimal)pozRozl.Ilosc.Value);
+							if (pozRozl.Ilosc.Value != 0)
+								pozRozl.Cena = (DoubleCy)new Currency(pozRozliczeniaWkr.WartoscNettoDokCalc / (decimal)pozRozl.Ilosc.Value);
 							pozRozl.WartoscCy = new Currency(pozRozliczeniaWkr.WartoscNettoDokCalc);
 						}
                         
@@ -376,7 +377,7 @@ namespace DachyExt
                             Towar towar = null;
 							try
 							{
-								k = ((string)pd.Towar.Features["Kolor"]).Substring(0, 3);
+								k = ((string)poz.Towar.Features["Kolor"]).Substring(0, 3);
 
 							}
 							catch (Exception)

@@ -60,6 +60,7 @@ namespace DachyExt
                 }
                 
             }
+            List<string> bledy = new List<string>();
             foreach (DokumentHandlowy dok in doks)
             {
                 try
@@ -78,10 +79,13 @@ namespace DachyExt
                 catch (Exception ex)
                 {
                     Trace.WriteLine("Korekta PWP " + dok + " , " + ex, "Korekta PWP");
+                    bledy.Add(dok + ": " + ex.Message);
                 }
 
 
             }
+            if (bledy.Count > 0)
+                throw new Exception("Nie skorygowano dokumentów: " + string.Join("; ", bledy));
 
         }
 
