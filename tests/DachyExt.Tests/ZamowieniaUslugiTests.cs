@@ -259,6 +259,15 @@ namespace DachyExt.Tests
             w2.Towar = profil;
             Assert.Same(wyrob, p2.Towar);
             Assert.Equal("RAL8017", p2.Features["Kolor"]);
+            wyrob.Features["Dlugosc"] = 2500;
+            Assert.Equal(2.5, w2.WymiarMin.Value);
+            Assert.Equal(2.5, w2.WymiarMax.Value);
+
+            var p3 = b.Pozycja(zo, krag, 100);
+            var w3 = (PozZamDachuWorker)Host.CreateWorker("PozZamDachu", p3);
+            w3.Kolor = "RAL9005";
+            Assert.Null(p3.Towar);
+            Assert.True(w3.IsReadOnlyIlosc());
         }
 
         private static DokumentHandlowy Podrzedny(Baza b, DokumentHandlowy d, string symbol, string magazyn = null)

@@ -63,14 +63,14 @@ namespace DachyExt
                         }
 
                     }
-                    else
+                    else if (value != null)
                     {
                         Pozycja.Features["SurowiecKrag"] = (Towar)value.Features["SurowiecKrag"];
                         KopiujParametry(value);
                     }
                         ZmianaWlasciwosci();
 
-                    if (DachWorker.ZamowienieWymiary)
+                    if (value != null && DachWorker.ZamowienieWymiary)
                     {
                         foreach (WymiarDachu wd in DachyExtModule.GetInstance(Pozycja.Module).WymiaryDachu.WgPozycja[Pozycja])
                         {
@@ -224,7 +224,7 @@ namespace DachyExt
         {
             get
             {
-                return DachyKartotekaWorker.KodKreguFN(DachyKartotekaWorker.TypFN(Towar, true),DachWorker.KodSzerokoscProfil, Material, Grubosc, Kolor, Huta,Gatunek, Cynk, Towar.Session);
+                return DachyKartotekaWorker.KodKreguFN(DachyKartotekaWorker.TypFN(Towar, true),DachWorker.KodSzerokoscProfil, Material, Grubosc, Kolor, Huta,Gatunek, Cynk, Pozycja.Session);
             }
         }
 
@@ -293,7 +293,7 @@ namespace DachyExt
                     return Quantity.Zero;
                 else if (IloscWymiarow == 0)
                 {
-                    return new Quantity((int)DachWorker.Towar.Features["Dlugosc"] / 1000, "mb");
+                    return new Quantity((int)DachWorker.Towar.Features["Dlugosc"] / 1000.0, "mb");
                 }
                 else
                 {
@@ -321,7 +321,7 @@ namespace DachyExt
                 }
                 else if (IloscWymiarow == 0)
                 {
-                    return new Quantity((int)DachWorker.Towar.Features["Dlugosc"]/1000, "mb");
+                    return new Quantity((int)DachWorker.Towar.Features["Dlugosc"]/1000.0, "mb");
                 }
                 else
                 {
@@ -490,7 +490,7 @@ namespace DachyExt
                 }
                 else
                 {
-                    return (bool)(Pozycja as Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow).Towar["ZamowienieWymiary"];
+                    return Towar != null && (bool)(Pozycja as Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow).Towar["ZamowienieWymiary"];
                 }
                 
             }
