@@ -417,6 +417,8 @@ namespace DachyExt.Tests
             Assert.Equal("Budowa Lipowa", w.NazwaDostawa);
             Assert.Same(budowa.Adres, w.AdresDostawy);
             Assert.Equal("Jan Nowak[Kierownik] tel. 600100200", w.KontaktInfo);
+            osoba.Adres.Telefon = "22 100";
+            Assert.Equal("600100200, 22 100", w.TelefonInfo);
 
             var inne = new Lokalizacja { Kontrahent = k, Nazwa = "Plac Kowalskiego" };
             crm.Lokalizacje.AddRow(inne);
@@ -428,7 +430,11 @@ namespace DachyExt.Tests
             Assert.Equal(3, wdd.Pozycje.Count);
             Assert.Same(zo, wdd.ZO);
             Assert.Equal("Plac Kowalskiego", wdd.NazwaDostawa);
-            Assert.Equal("50081 700", wdd.TelefonInfo);
+            Assert.Equal("500, 81 700", wdd.TelefonInfo);
+            var bez = (ZamWydrukInfoWorker)Host.CreateWorker("ZamWydrukInfo", b.Dokument("ZO", "MWG", null));
+            Assert.Equal(" tel. ", bez.KontaktInfo);
+            Assert.Null(bez.NazwaDostawa);
+            Assert.Null(bez.AdresDostawy);
         }
 
         private static Towar Obrobka(Baza b)

@@ -167,7 +167,7 @@ namespace DachyExt
                 }
                 else
                 {
-                    return ZO.Kontrahent.Nazwa;
+                    return ZO.Kontrahent?.Nazwa;
                 }
 
             }
@@ -190,7 +190,7 @@ namespace DachyExt
                 }
                 else
                 {
-                    return ZO.Kontrahent.Adres;
+                    return ZO.Kontrahent?.Adres;
                 }
 
             }
@@ -225,7 +225,7 @@ namespace DachyExt
                 {
                     string tel = "";
                     if (ZO.OsobaKontrahenta.Kontakt.TelefonKomorkowy != "") tel += ZO.OsobaKontrahenta.Kontakt.TelefonKomorkowy;
-                    if (ZO.OsobaKontrahenta.Adres.Telefon != "") tel += ZO.OsobaKontrahenta.Adres.Telefon;
+                    if (ZO.OsobaKontrahenta.Adres.Telefon != "") tel += (tel != "" ? ", " : "") + ZO.OsobaKontrahenta.Adres.Telefon;
                     return tel;
                 }
                 else if (!string.IsNullOrEmpty(ZO.Dostawa.Odpowiedzialny))
@@ -238,9 +238,9 @@ namespace DachyExt
 
                     if ((ZO.Kontrahent != null) && (ZO.Kontrahent.Kontakt.TelefonKomorkowy != ""))
                         tel += ZO.Kontrahent.Kontakt.TelefonKomorkowy;
-                    if ((ZO.Kontrahent.Adres.Telefon != "") && (ZO.Kontrahent.Adres.Telefon != tel))
+                    if ((ZO.Kontrahent != null) && (ZO.Kontrahent.Adres.Telefon != "") && (ZO.Kontrahent.Adres.Telefon != tel))
 
-                        tel += ZO.Kontrahent.Adres.Telefon;
+                        tel += (tel != "" ? ", " : "") + ZO.Kontrahent.Adres.Telefon;
                     return tel;
                 }
             }
