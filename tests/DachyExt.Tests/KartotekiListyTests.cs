@@ -328,6 +328,7 @@ namespace DachyExt.Tests
             }
 
             Assert.Equal(new[] { zo[1] }, Lista(Kod("ZO", zo[1])));
+            Assert.Equal(new[] { zo[1] }, Lista("ZO000ABC123;" + Kod("ZO", zo[1])));
             Assert.Equal(new[] { zo[0] }, Lista(Kod("DD", dd)));
             Assert.Equal(new[] { zo[1] }, Lista(Kod("ZL", zl)));
             Assert.Equal(new[] { zo[0], zo[2] }, Lista(Kod("WZ", wz) + ";ZO1;" + Kod("ZO", zo[0]) + ";ZO000000000"));

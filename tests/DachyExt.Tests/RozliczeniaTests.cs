@@ -205,6 +205,7 @@ namespace DachyExt.Tests
             var wybor = f.WskazKragLista();
             Assert.Equal(new Quantity(600, "kg"), wybor.MasaNorma);
             Assert.Single(wybor.Kregi);
+            Assert.Equal("Nie wskazano kręgu", Assert.Throws<Exception>(() => wybor.OnCommitting(p.B.Cx)).Message);
 
             var info = (string)wybor.Enter(p.B.Cx, p.Dostawa.ID.ToString().PadLeft(11, '0'), 1);
 

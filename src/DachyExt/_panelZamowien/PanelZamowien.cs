@@ -92,7 +92,7 @@ namespace DachyExt
                 {
                     if (kod.Length!=11)
                         continue;
-                    Int32 iD = Int32.Parse(kod.Substring(5,6));
+                    Int32.TryParse(kod.Substring(5,6), out Int32 iD);
                     if (iD!=0){
                         if (kod.StartsWith("ZO"))
                         {
@@ -118,7 +118,7 @@ namespace DachyExt
 
             if (pars.Status == ZamowieniaParms.StatusZamowienia.Aktywne)
             {
-                view.Condition &= new Soneta.Business.FieldCondition.Null("Features.Archiwalna", true);
+                view.Condition &= new Soneta.Business.RowCondition.Or(new RowCondition[] { new FieldCondition.Null("Features.Archiwalna", true), new FieldCondition.NotEqual("Features.Archiwalna", true) });
             }
             else if (pars.Status == ZamowieniaParms.StatusZamowienia.Archiwalne)
             {
@@ -238,6 +238,8 @@ namespace DachyExt
             PozycjaRozliczeniaWorker poz = new PozycjaRozliczeniaWorker();
             poz.Pozycja = p;
             RozDachElem el = null;
+            if (WybranyKrag == null)
+                throw new Exception("Nie wskazano kręgu");
             using (ITransaction tran = Rozliczenie.Session.Logout(true))
             {
                 el = new RozDachElem(p);
@@ -612,6 +614,7 @@ namespace DachyExt
                                     folia.Typ = TypElementuRozliczenia.Folia;
                                     folia.KierunekMagazynu = Soneta.Magazyny.KierunekPartii.Rozchód;
                                     folia.Magazyn = m;
+                                    folia.DontCalc = DontCalc;
                                     module.RozDachElementy.AddRow(folia);
                                     folia.Towar = towar_f;
                                     folia.Ilosc = folie_ile;
