@@ -259,6 +259,15 @@ namespace DachyExt.Tests
             w2.Towar = profil;
             Assert.Same(wyrob, p2.Towar);
             Assert.Equal("RAL8017", p2.Features["Kolor"]);
+            wyrob.Features["Dlugosc"] = 2500;
+            Assert.Equal(2.5, w2.WymiarMin.Value);
+            Assert.Equal(2.5, w2.WymiarMax.Value);
+
+            var p3 = b.Pozycja(zo, krag, 100);
+            var w3 = (PozZamDachuWorker)Host.CreateWorker("PozZamDachu", p3);
+            w3.Kolor = "RAL9005";
+            Assert.Null(p3.Towar);
+            Assert.True(w3.IsReadOnlyIlosc());
         }
 
         private static DokumentHandlowy Podrzedny(Baza b, DokumentHandlowy d, string symbol, string magazyn = null)
@@ -408,6 +417,8 @@ namespace DachyExt.Tests
             Assert.Equal("Budowa Lipowa", w.NazwaDostawa);
             Assert.Same(budowa.Adres, w.AdresDostawy);
             Assert.Equal("Jan Nowak[Kierownik] tel. 600100200", w.KontaktInfo);
+            osoba.Adres.Telefon = "22 100";
+            Assert.Equal("600100200, 22 100", w.TelefonInfo);
 
             var inne = new Lokalizacja { Kontrahent = k, Nazwa = "Plac Kowalskiego" };
             crm.Lokalizacje.AddRow(inne);
@@ -419,7 +430,11 @@ namespace DachyExt.Tests
             Assert.Equal(3, wdd.Pozycje.Count);
             Assert.Same(zo, wdd.ZO);
             Assert.Equal("Plac Kowalskiego", wdd.NazwaDostawa);
-            Assert.Equal("50081 700", wdd.TelefonInfo);
+            Assert.Equal("500, 81 700", wdd.TelefonInfo);
+            var bez = (ZamWydrukInfoWorker)Host.CreateWorker("ZamWydrukInfo", b.Dokument("ZO", "MWG", null));
+            Assert.Equal(" tel. ", bez.KontaktInfo);
+            Assert.Null(bez.NazwaDostawa);
+            Assert.Null(bez.AdresDostawy);
         }
 
         private static Towar Obrobka(Baza b)
