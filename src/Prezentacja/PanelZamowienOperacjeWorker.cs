@@ -14,7 +14,7 @@ namespace DachyExt {
     public class PanelZamowienOperacjeWorker
     {
 
-        public static bool nieUwzgledniajDostaw = false;
+        public static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Login, object> nieUwzgledniajDostaw = new System.Runtime.CompilerServices.ConditionalWeakTable<Login, object>();
 
         [Context()]
         public Context Cx { get; set; }
@@ -36,7 +36,7 @@ namespace DachyExt {
         }
         public static object TworzFaktureStatic(PozycjaDokHandlowego[] Pozycje, Boolean Paraon)
         {
-            ListaDokumentow WZ = TworzWZNew(Pozycje, nieUwzgledniajDostaw);
+            ListaDokumentow WZ = TworzWZNew(Pozycje, nieUwzgledniajDostaw.TryGetValue(Pozycje[0].Session.Login, out _));
             WZ.ZatwierdzWszystkie();
             List<DokumentHandlowy> d = WZ.Dokumenty;
             Dictionary<Kontrahent, List<DokumentHandlowy>> Dict = new Dictionary<Kontrahent, List<DokumentHandlowy>>();
@@ -229,7 +229,7 @@ namespace DachyExt {
         [Action("WZ", Mode = ActionMode.SingleSession, Target = ActionTarget.ToolbarWithText)]
         public object WZ()
         {
-            ListaDokumentow lista = TworzWZNew(Pozycje, nieUwzgledniajDostaw);
+            ListaDokumentow lista = TworzWZNew(Pozycje, nieUwzgledniajDostaw.TryGetValue(Cx.Session.Login, out _));
             lista.PrzepiszSesje(Cx.Session);  
             
             if (lista != null && lista.Dokumenty.Count == 1)
@@ -257,7 +257,8 @@ namespace DachyExt {
                 }
                 else
                 {
-                    PozycjeBezWZ.Add(p);
+                    if ((worker.isZO && worker.StanMagazynowy.Value >= p.Ilosc.Value) || (worker.isZF && worker.StanMagazynowyFiia.Value >= p.Ilosc.Value))
+                        PozycjeBezWZ.Add(p);
                     Tuple<Kontrahent, Magazyn> tuple = null;
                     if (worker.isZO)
                     {
@@ -371,7 +372,8 @@ namespace DachyExt {
             }
 
 
-            Doks.PrzepiszSesje(Pozycje[0].Session);
+            if (Pozycje.Length > 0)
+                Doks.PrzepiszSesje(Pozycje[0].Session);
             return Doks;
         }
         
@@ -808,7 +810,7 @@ namespace DachyExt {
         [Action("MM", Mode = ActionMode.SingleSession, Target = ActionTarget.ToolbarWithText)]
         public object MM()
         {
-            ListaDokumentow lista = TworzMM(Pozycje, nieUwzgledniajDostaw);
+            ListaDokumentow lista = TworzMM(Pozycje, nieUwzgledniajDostaw.TryGetValue(Cx.Session.Login, out _));
             if (lista != null && lista.Dokumenty.Count == 1)
             {
                 return lista.Dokumenty[0];
@@ -964,7 +966,7 @@ namespace DachyExt {
         [Action("WylaczDostawy", Mode = ActionMode.SingleSession)]
         public void WylaczDostawy()
         {
-            nieUwzgledniajDostaw = true;           
+            nieUwzgledniajDostaw.AddOrUpdate(Cx.Session.Login, null);
         }
     }
 }

@@ -79,6 +79,11 @@ namespace DachyExt.Tests
             Assert.Equal(60, Poz(wz).Ilosc.Value);
             Assert.Null(Poz(zo).Podrzędne["Rezerwacja"].Pozycja);
             Assert.DoesNotContain(rd, b.HM.DokHandlowe);
+            // a line short of stock keeps its reservation
+            var zo2 = ZO(b, zo.Kontrahent, krag, 150);
+            b.Akcja("Rezerwuj", zo2);
+            b.Akcja("WZ", zo2);
+            Assert.NotNull(Poz(zo2).Podrzędne["Rezerwacja"].Pozycja);
         }
 
         [Fact]
@@ -193,6 +198,11 @@ namespace DachyExt.Tests
             Assert.Equal(StanDokumentuHandlowego.Zatwierdzony, zo.Stan);
             Assert.False((bool)p1.Features["Archiwalna"]);
             Assert.True((bool)p2.Features["Archiwalna"]);
+            b.Akcja("Archiwum", b.Dokument("FV", "MWG", k));
+            var dd = (DokumentHandlowy)b.Akcja("Dowód dostawy", zo);
+            b.Pozycja(dd, rynna, 5); // a line entered by hand, with no order position
+            b.Akcja("Archiwum", dd);
+            Assert.True((bool)p1.Features["Archiwalna"]);
         }
 
         [Fact]
@@ -247,6 +257,14 @@ namespace DachyExt.Tests
             Assert.Equal(new[] { "Faktura", "Dowód dostawy", "WZ" }, Akcje(zoFirmy));
             Assert.Equal(new[] { "Faktura", "Paragon", "Dowód dostawy", "WZ" }, Akcje(zoOsoby));
             Assert.Equal(new[] { "Dowód dostawy", "WZ", "MM" }, Akcje(zoFilii));
+            var ddOsoby = (DokumentHandlowy)b.Akcja("Dowód dostawy", zoOsoby);
+            b.Zatwierdz(ddOsoby);
+            Assert.Equal(new[] { "Faktura", "Paragon", "WZ" }, Akcje(ddOsoby));
+            var ddReczny = b.Dokument("DD", "MWG", osoba); // entered by hand, without an order
+            b.Pozycja(ddReczny, rynna, 1);
+            b.Zatwierdz(ddReczny);
+            Assert.Equal(new[] { "WZ" }, Akcje(ddReczny));
+            Assert.Empty(((ListaDokumentow)b.Akcja("WZ", ddReczny)).Dokumenty);
         }
 
         [Fact]
@@ -296,10 +314,16 @@ namespace DachyExt.Tests
                 b.Zatwierdz(wzf);
                 Assert.Equal(new[] { mmpB }, Partie(wzf));
                 Assert.Equal(3, Poz(wzf).Ilosc.Value);
+
+                // another user's login: the WZ still takes the order's PWP lot
+                var b2 = new Baza();
+                var zoD = ZO(b2, b2.Kontrahent("NOWAK"), b2.Towar("BL.T18", "m2", TypTowaru.Wyrób), 2);
+                var pwpD = PWP(b2, zoD, 5);
+                Assert.Equal(pwpD, Poz((DokumentHandlowy)b2.Akcja("WZ", zoD)).Dostawa);
             }
             finally
             {
-                PanelZamowienOperacjeWorker.nieUwzgledniajDostaw = false;
+                PanelZamowienOperacjeWorker.nieUwzgledniajDostaw.Remove(b.Login);
             }
             var wzB = (DokumentHandlowy)b.Akcja("WZ", zoB);
             Assert.Equal(pwpB, Poz(wzB).Dostawa);

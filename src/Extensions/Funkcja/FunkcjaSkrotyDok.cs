@@ -30,7 +30,8 @@ namespace DachyExt
                     var result = new List<PozycjaDokHandlowego>();
                     foreach (var poz in Dokument.Pozycje)
                     {
-                        result.Add(poz.Nadrzędne[TypRelacjiHandlowej.Zamówienie]);
+                        if (poz.Nadrzędne[TypRelacjiHandlowej.Zamówienie] != null)
+                            result.Add(poz.Nadrzędne[TypRelacjiHandlowej.Zamówienie]);
                     }
                     return result.ToArray();
                 }
@@ -48,7 +49,7 @@ namespace DachyExt
 
         public static bool IsVisibleTworzFakture(DokumentHandlowy dok)
         {
-            return !dok.Bufor && ((dok.Definicja.Kategoria == KategoriaHandlowa.ZamówienieOdbiorcy && dok.Nadrzędne[TypRelacjiHandlowej.Zamówienie] == null) || (dok.Definicja.Symbol == "DD" && dok.Nadrzędne[TypRelacjiHandlowej.Zamówienie].Nadrzędne[TypRelacjiHandlowej.Zamówienie] == null));
+            return !dok.Bufor && ((dok.Definicja.Kategoria == KategoriaHandlowa.ZamówienieOdbiorcy && dok.Nadrzędne[TypRelacjiHandlowej.Zamówienie] == null) || (dok.Definicja.Symbol == "DD" && dok.Nadrzędne[TypRelacjiHandlowej.Zamówienie] != null && dok.Nadrzędne[TypRelacjiHandlowej.Zamówienie].Nadrzędne[TypRelacjiHandlowej.Zamówienie] == null));
         }
         #endregion
 
@@ -62,7 +63,7 @@ namespace DachyExt
 
         public static bool IsVisibleTworzParagon(DokumentHandlowy dok)
         {
-            return !dok.Bufor && dok.Kontrahent != null && dok.Kontrahent.StatusPodmiotu == StatusPodmiotu.Finalny && ((dok.Definicja.Kategoria == KategoriaHandlowa.ZamówienieOdbiorcy && dok.Nadrzędne[TypRelacjiHandlowej.Zamówienie] == null) || (dok.Definicja.Symbol == "DD" && dok.Nadrzędne[TypRelacjiHandlowej.Zamówienie].Nadrzędne[TypRelacjiHandlowej.Zamówienie] == null));
+            return !dok.Bufor && dok.Kontrahent != null && dok.Kontrahent.StatusPodmiotu == StatusPodmiotu.Finalny && ((dok.Definicja.Kategoria == KategoriaHandlowa.ZamówienieOdbiorcy && dok.Nadrzędne[TypRelacjiHandlowej.Zamówienie] == null) || (dok.Definicja.Symbol == "DD" && dok.Nadrzędne[TypRelacjiHandlowej.Zamówienie] != null && dok.Nadrzędne[TypRelacjiHandlowej.Zamówienie].Nadrzędne[TypRelacjiHandlowej.Zamówienie] == null));
         }
         #endregion
 
@@ -112,7 +113,7 @@ namespace DachyExt
         {
    
             var result =
-         PanelZamowienOperacjeWorker.TworzWZNew(PozycjeZamowien, PanelZamowienOperacjeWorker.nieUwzgledniajDostaw);
+         PanelZamowienOperacjeWorker.TworzWZNew(PozycjeZamowien, PanelZamowienOperacjeWorker.nieUwzgledniajDostaw.TryGetValue(Dokument.Session.Login, out _));
 
             if (result != null && result.Dokumenty.Count == 1)
             {
@@ -185,14 +186,14 @@ namespace DachyExt
           
         {
 
-            return PanelZamowienOperacjeWorker.TworzMM(PozycjeZamowien, PanelZamowienOperacjeWorker.nieUwzgledniajDostaw);
+            return PanelZamowienOperacjeWorker.TworzMM(PozycjeZamowien, PanelZamowienOperacjeWorker.nieUwzgledniajDostaw.TryGetValue(Dokument.Session.Login, out _));
         }
 
         public static bool IsVisibleMM(DokumentHandlowy Dok)
         {
 
             return !Dok.Bufor && ((Dok.Definicja.Symbol == "ZO" && Dok.Nadrzędne[TypRelacjiHandlowej.Zamówienie] != null) || 
-                                  (Dok.Definicja.Symbol == "DD" && Dok.Nadrzędne[TypRelacjiHandlowej.Zamówienie].Nadrzędne[TypRelacjiHandlowej.Zamówienie] != null));
+                                  (Dok.Definicja.Symbol == "DD" && Dok.Nadrzędne[TypRelacjiHandlowej.Zamówienie] != null && Dok.Nadrzędne[TypRelacjiHandlowej.Zamówienie].Nadrzędne[TypRelacjiHandlowej.Zamówienie] != null));
         }
         #endregion
 
@@ -200,7 +201,7 @@ namespace DachyExt
         [Action("Archiwum", Mode = ActionMode.SingleSession, Target = ActionTarget.ToolbarWithText)]
         public void Archiwum()
         {
-            if (PozycjeZamowien.Length > 0)
+            if (PozycjeZamowien != null && PozycjeZamowien.Length > 0)
             {
                 using (Session session = PozycjeZamowien[0].Session.Login.CreateSession(false, false))
                 {
