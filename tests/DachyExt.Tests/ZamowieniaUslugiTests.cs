@@ -201,9 +201,13 @@ namespace DachyExt.Tests
             var fvZSeria = b.Dokument("FV", "MWG", k);
             fvZSeria.Seria = "X";
             Assert.Equal(seria, zo.Seria);
-            Assert.Equal(seria, pz.Seria);
+            Assert.Equal("F02", pz.Seria);
             Assert.Equal(seria, pzMH.Seria);
             Assert.Equal("F03", pzZZD.Seria);
+            var zdBezMagazynu = b.Dokument("ZD", "MH", k);
+            zdBezMagazynu.Magazyn = null;
+            b.Pozycja(zdBezMagazynu, b.Towar("RY.150", "szt"), 1, 20);
+            Assert.Equal(seria, ((IRelacjeService)b.Session.GetService(typeof(IRelacjeService))).NowyPodrzednyIndywidualny(new[] { zdBezMagazynu }, "PZ", null, null).Single().Seria);
             Assert.Equal("", dd.Seria);
             Assert.Equal("", fv.Seria);
 

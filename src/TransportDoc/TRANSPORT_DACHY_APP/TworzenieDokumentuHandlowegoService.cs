@@ -17,6 +17,11 @@ namespace DachyExt
         {
             
             var handl = new UstawieniaHandloweWorker(args.Dokument.Session);
+            if(args.Dokument.Kategoria == KategoriaHandlowa.Zakup && args.Dokument.Magazyn != null && args.Dokument.Seria == "" && args.Dokument.Magazyn.Symbol.StartsWith("F"))
+            {
+                args.Dokument.Seria = args.Dokument.Magazyn.Symbol;
+            }
+
             if ((args.Dokument.Kategoria == KategoriaHandlowa.Zakup || args.Dokument.Definicja.Symbol == "ZO") && args.Dokument.Seria == "")
             {
                 if (handl.StandardowyMagazyn.Symbol.StartsWith("F"))
@@ -25,11 +30,6 @@ namespace DachyExt
                 }
                 else
                     args.Dokument.Seria = "F01";
-            }
-
-            if(args.Dokument.Kategoria == KategoriaHandlowa.Zakup && args.Dokument.Magazyn != null && args.Dokument.Seria == "" && args.Dokument.Magazyn.Symbol.StartsWith("F"))
-            {
-                args.Dokument.Seria = args.Dokument.Magazyn.Symbol;
             }
         }
 

@@ -10,7 +10,7 @@ namespace DachyExt
         public void TworzenieRelacji(TworzenieRelacjiHandlowejArgs args)
         {
 
-            if ((args.Relacja.Podrzedny.Kategoria == KategoriaHandlowa.Zakup) && args.Relacja.Podrzedny.Seria == "" && args.Relacja.Nadrzedny.Magazyn.Symbol.StartsWith("F"))
+            if ((args.Relacja.Podrzedny.Kategoria == KategoriaHandlowa.Zakup) && args.Relacja.Podrzedny.Seria == "" && args.Relacja.Nadrzedny.Magazyn != null && args.Relacja.Nadrzedny.Magazyn.Symbol.StartsWith("F"))
             {
                 args.Relacja.Podrzedny.Seria = args.Relacja.Nadrzedny.Magazyn.Symbol;
             }
