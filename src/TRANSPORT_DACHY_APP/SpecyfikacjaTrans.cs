@@ -151,7 +151,7 @@ namespace DachyExt
                             dok.Dokument = value;
                             Specyfikacja.Module.DokumentyCRM.AddRow(dok);
                             dok.Zadanie = Specyfikacja;
-                            dok.Features["SpecKolejnosc"] = ListaDokumenty.Count + 1;
+                            dok.Features["SpecKolejnosc"] = ListaDokumenty.Count;
                             tr.CommitUI();
                         }
                     }

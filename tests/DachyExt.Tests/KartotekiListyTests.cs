@@ -278,6 +278,7 @@ namespace DachyExt.Tests
             spec.DodajDowod = dd3;
             spec.DodajDowod = dd1;
             Assert.Equal(new[] { dd2, dd1, dd3 }, Kolejnosc());
+            Assert.Equal(new[] { 1, 2, 3 }, spec.ListaDokumenty.Select(d => (int)d.Features["SpecKolejnosc"]));
             spec.Sortuj();
             Assert.Equal(new[] { 1, 2, 3 }, spec.ListaDokumenty.Select(d => (int)d.Features["SpecKolejnosc"]));
 
@@ -460,6 +461,7 @@ namespace DachyExt.Tests
             Assert.Equal(new[] { "DD", "DD" }, lista.Dokumenty.Select(d => d.Definicja.Symbol));
             Assert.Equal(pozycje.Select(p => p.Dokument.Kontrahent), lista.Dokumenty.Select(d => d.Kontrahent));
             Assert.Equal(lista.Dokumenty[0].Pozycje, (SubTable<PozycjaDokHandlowego>)lista.PozycjeDokumentu);
+            Assert.Equal(lista.Dokumenty, (DokumentHandlowy[])lista.DrukujWszystkie().Context[typeof(DokumentHandlowy[])]);
             lista.WybranyDokument = lista.Dokumenty[1];
             Assert.Same(lista.Dokumenty[1], lista.PokazDokument());
             Assert.Equal(10, ((SubTable<PozycjaDokHandlowego>)lista.PozycjeDokumentu).Single().Ilosc.Value);

@@ -96,7 +96,7 @@ namespace DachyExt
         }
         public ReportResult DrukujWszystkie()
         {
-            Context doki = Context.Empty.Clone(WybranyDokument.Session);
+            Context doki = Context.Empty.Clone(ses);
             doki.Set(DokumentySesji(doki.Session).ToArray());
             return new ReportResult { TemplateFileSource = AspxSource.File, TemplateFileName = "aspx/EtykietaWyrobu.aspx", Context = doki };
         }
