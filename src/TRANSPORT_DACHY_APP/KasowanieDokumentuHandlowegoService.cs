@@ -6,17 +6,17 @@ namespace DachyExt
 {
     class KasowanieDokumentuHandlowegoService : IKasowanieDokumentuHandlowego
     {
-        public static DokumentHandlowy RW;
+        public static readonly System.Runtime.CompilerServices.ConditionalWeakTable<DokumentHandlowy, DokumentHandlowy> RW = new System.Runtime.CompilerServices.ConditionalWeakTable<DokumentHandlowy, DokumentHandlowy>();
         public void DokumentSkasowany(KasowanieDokumentuHandlowegoArgs args)
         {
-            if (args.Dokument.Definicja.Symbol == "ROZ" && RW != null)
+            if (args.Dokument.Definicja.Symbol == "ROZ" && RW.TryGetValue(args.Dokument, out DokumentHandlowy rw))
             {
-                using(ITransaction tr = RW.Session.Logout(true))
+                using(ITransaction tr = rw.Session.Logout(true))
                 {
-                    RW.Delete();
+                    rw.Delete();
                     tr.CommitUI();
                 }
-                RW = null;
+                RW.Remove(args.Dokument);
             }
         }
         public void KasujDokument(KasowanieDokumentuHandlowegoArgs args)
@@ -39,7 +39,7 @@ namespace DachyExt
                                 }
                             }
                         }
-                        RW = rw;
+                        RW.AddOrUpdate(args.Dokument, rw);
                         tr.CommitUI();
                     }
                 }

@@ -9,8 +9,20 @@ using Soneta.Towary;
 using Soneta.Types;
 using Xunit;
 
+[assembly: Service(typeof(IKasowanieDokumentuHandlowego), typeof(DachyExt.Tests.OdmowaKasowania))]
+
 namespace DachyExt.Tests
 {
+    /// <summary>Another service that refuses a delete (after DachyExt's has seen it), which stops the delete.</summary>
+    class OdmowaKasowania : IKasowanieDokumentuHandlowego
+    {
+        public static DokumentHandlowy Odmow;
+        public void KasujDokument(KasowanieDokumentuHandlowegoArgs args) { if (args.Dokument == Odmow) throw new InvalidOperationException("Odmowa"); }
+        public void DokumentSkasowany(KasowanieDokumentuHandlowegoArgs args) { }
+        public void KasujPozycje(KasowaniePozycjiDokumentuArgs args) { }
+        public void PozycjaSkasowana(KasowaniePozycjiDokumentuArgs args) { }
+    }
+
     public class RozliczeniaTests
     {
         /// <summary>A coil of 1000 kg at 5 PLN/kg (4 kg/mb) in MP; an approved ZO for 100 mb at 30 PLN of a product of 4 kg/mb.</summary>
@@ -362,6 +374,13 @@ namespace DachyExt.Tests
             var f = p.Rozlicz();
             p.WskazKrag(f);
             var rwp = p.Dziecko(f.Dokument, "Rozchód");
+            // a refused delete of the ROZ, then another ROZ (without a "Rozchód") deleted: the first one's RWP stays
+            Host.Load(typeof(OdmowaKasowania).Assembly);
+            OdmowaKasowania.Odmow = f.Dokument;
+            Assert.Throws<InvalidOperationException>(() => f.Dokument.Delete());
+            OdmowaKasowania.Odmow = null;
+            p.B.Dokument("ROZ", "MP", null).Delete();
+            Assert.Same(rwp, p.B.HM.DokHandlowe[rwp.ID]);
 
             using (ITransaction t = p.B.Session.Logout(true))
             {
