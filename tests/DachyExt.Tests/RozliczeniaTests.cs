@@ -9,18 +9,32 @@ using Soneta.Towary;
 using Soneta.Types;
 using Xunit;
 
-[assembly: Service(typeof(IKasowanieDokumentuHandlowego), typeof(DachyExt.Tests.OdmowaKasowania))]
+[assembly: Service(typeof(IKasowanieDokumentuHandlowego), typeof(DachyExt.Tests.Odmowa))]
+[assembly: Service(typeof(IZmianaDokumentuHandlowego), typeof(DachyExt.Tests.Odmowa))]
 
 namespace DachyExt.Tests
 {
-    /// <summary>Another service that refuses a delete (after DachyExt's has seen it), which stops the delete.</summary>
-    class OdmowaKasowania : IKasowanieDokumentuHandlowego
+    /// <summary>Another service that refuses a delete of a document (after DachyExt's has seen it), or approving documents
+    /// of a definition (a closed period), which stops the change.</summary>
+    class Odmowa : IKasowanieDokumentuHandlowego, IZmianaDokumentuHandlowego
     {
         public static DokumentHandlowy Odmow;
+        public static string OdmowZatwierdzenia;
         public void KasujDokument(KasowanieDokumentuHandlowegoArgs args) { if (args.Dokument == Odmow) throw new InvalidOperationException("Odmowa"); }
         public void DokumentSkasowany(KasowanieDokumentuHandlowegoArgs args) { }
         public void KasujPozycje(KasowaniePozycjiDokumentuArgs args) { }
         public void PozycjaSkasowana(KasowaniePozycjiDokumentuArgs args) { }
+        public void ZmianaStanu(ZmianaStanuDokumentuHandlowegoArgs args)
+        {
+            if (args.PrzedZmianą && args.NowyStan == StanDokumentuHandlowego.Zatwierdzony && args.Dokument.Definicja.Symbol == OdmowZatwierdzenia)
+                throw new InvalidOperationException("Okres zamknięty");
+        }
+        public void ZmianaWartości(ZmianaDokumentuHandlowegoArgs args) { }
+        public void ZmianaPozycji(ZmianaPozycjiDokumentuArgs args) { }
+        public void WyliczenieCenyPozycji(WyliczenieCenyPozycjiDokumentuArgs args) { }
+        public void ZmianaPłatności(ZmianaDokumentuHandlowegoArgs args) { }
+        public void Zatwierdzanie(ZmianaDokumentuHandlowegoArgs args) { }
+        public void Zatwierdzony(ZmianaDokumentuHandlowegoArgs args) { }
     }
 
     public class RozliczeniaTests
@@ -381,10 +395,10 @@ namespace DachyExt.Tests
             p.WskazKrag(f);
             var rwp = p.Dziecko(f.Dokument, "Rozchód");
             // a refused delete of the ROZ, then another ROZ (without a "Rozchód") deleted: the first one's RWP stays
-            Host.Load(typeof(OdmowaKasowania).Assembly);
-            OdmowaKasowania.Odmow = f.Dokument;
+            Host.Load(typeof(Odmowa).Assembly);
+            Odmowa.Odmow = f.Dokument;
             Assert.Throws<InvalidOperationException>(() => f.Dokument.Delete());
-            OdmowaKasowania.Odmow = null;
+            Odmowa.Odmow = null;
             p.B.Dokument("ROZ", "MP", null).Delete();
             Assert.Same(rwp, p.B.HM.DokHandlowe[rwp.ID]);
 
@@ -452,6 +466,18 @@ namespace DachyExt.Tests
             Assert.NotSame(kpw, kpw2);
             Assert.Equal(Date.Today.AddDays(2), kpw2.Data);
             Assert.Equal(2640m, kpw2.Pozycje.Single().NettoCy.Value);
+
+            // a correction refused (closed period) is reported, not only traced
+            Host.Load(typeof(Odmowa).Assembly);
+            Odmowa.OdmowZatwierdzenia = "KPW";
+            try
+            {
+                Assert.Contains(pwp.ToString(), Assert.Throws<Exception>(() => Host.RunAction("Koryguj stany PWP", cx, p.Wyrob)).Message);
+            }
+            finally
+            {
+                Odmowa.OdmowZatwierdzenia = null;
+            }
         }
 
         [Fact]
