@@ -1,5 +1,5 @@
 // Stands in for the maker's own import library (EnovaDocumentLib / DokumentLibraryCore), which is not available;
-// written from its callers in src/ (src/Dachy/Rozliczenie/FakturaRozliczenia.cs).
+// written from its callers in src/ (src/Dachy/Rozliczenie/SchematRozliczeniaWorker.cs).
 
 using System;
 using Soneta.Business;

@@ -1,5 +1,5 @@
 // Stands in for the maker's own import library (EnovaDocumentLib / DokumentLibraryCore), which is not available;
-// written from its callers in src/ (src/Dachy/Rozliczenie/FakturaRozliczenia.cs).
+// written from its callers in src/ (src/Dachy/Rozliczenie/SchematRozliczeniaWorker.cs).
 //
 // Erp.conn names an XML file of the roofs-production data, read with System.Data (DataSet.ReadXml, schema of the
 // tables below, XmlReadMode.IgnoreSchema: unknown elements are skipped, a missing column takes its default:

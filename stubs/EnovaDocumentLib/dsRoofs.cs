@@ -1,5 +1,5 @@
 // Stands in for the maker's own import library (EnovaDocumentLib / DokumentLibraryCore), which is not available;
-// written from its callers in src/ (src/Dachy/Rozliczenie/FakturaRozliczenia.cs). XML layout: see Erp.cs.
+// written from its callers in src/ (src/Dachy/Rozliczenie/SchematRozliczeniaWorker.cs). XML layout: see Erp.cs.
 
 using System;
 using System.Collections.Generic;
