@@ -14,9 +14,6 @@ using Soneta.CRM;
 using Soneta.Zadania;
 using DachyExt;
 using DokumentLibraryCore;
-using DokumentHandlowyRow = Soneta.Handel.HandelModule.DokumentHandlowyRow;
-using PozycjaDokHandlowegoRow = Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow;
-using RozDachElemRow = DachyDBExt.DachyExtModule.RozDachElemRow;
 
 
 namespace DachyExt {
@@ -49,12 +46,12 @@ namespace DachyExt {
 
 			if (
 				args.PrzedZmianą == true &&
-				(int)((DokumentHandlowyRow)args.Dokument).Kategoria == 302 &&
+				(int)args.Dokument.Kategoria == 302 &&
 				args.Dokument.Stan == StanDokumentuHandlowego.Bufor && args.NowyStan == StanDokumentuHandlowego.Zatwierdzony
 				) {
 				PozZamDachuWorker p = new PozZamDachuWorker();
-				foreach (PozycjaDokHandlowego pdh in ((DokumentHandlowyRow)args.Dokument).Pozycje) {
-					if (((PozycjaDokHandlowegoRow)pdh).Towar.Typ == TypTowaru.Usługa) {
+				foreach (PozycjaDokHandlowego pdh in args.Dokument.Pozycje) {
+					if (pdh.Towar.Typ == TypTowaru.Usługa) {
 						p.Pozycja = pdh;
 						p.UstawKartotekeTowar();
 					}
@@ -79,15 +76,15 @@ namespace DachyExt {
 				using (ITransaction trans = args.Dokument.Session.Logout(true)) {
 					foreach (DokumentHandlowy dh in args.Dokument.Podrzędne["Przyjęcie"].Dokumenty) {
 
-						foreach (PozycjaDokHandlowego poz in ((DokumentHandlowyRow)dh).Pozycje) {
+						foreach (PozycjaDokHandlowego poz in dh.Pozycje) {
 							//Szukanie powstałego dokumentu RD rozliczenia
-							foreach (PozycjaDokHandlowego posRD in ((HandelModule)HandelModule.GetInstance((ISessionable)args.Dokument)).PozycjeDokHan.WgDostawa[poz]) {
+							foreach (PozycjaDokHandlowego posRD in HandelModule.GetInstance(args.Dokument).PozycjeDokHan.WgDostawa[poz]) {
 								//Usunięcie dodatkowo powstałej pozycji RD
-								if (((PozycjaDokHandlowegoRow)posRD).Dokument.Definicja.Symbol == "RD")
-									((PozycjaDokHandlowegoRow)posRD).Delete();
+								if (posRD.Dokument.Definicja.Symbol == "RD")
+									posRD.Delete();
 								//Usuwanie dokumentu, który został bez pozycji
-								if (((DokumentHandlowyRow)((PozycjaDokHandlowegoRow)posRD).Dokument).Pozycje.Count == 0)
-									((DokumentHandlowyRow)((PozycjaDokHandlowegoRow)posRD).Dokument).Delete();
+								if (posRD.Dokument.Pozycje.Count == 0)
+									posRD.Dokument.Delete();
 
 
 							}
@@ -95,25 +92,23 @@ namespace DachyExt {
 
 
 						dh.Stan = StanDokumentuHandlowego.Bufor;
-						((DokumentHandlowyRow)dh).Delete();
+						dh.Delete();
 					}
 					//Cofanie stanu dokumentów przyjęcia odpadów
 					foreach (DokumentHandlowy dh in args.Dokument.Podrzędne["Przyjęcie odpadów"].Dokumenty) {
 						dh.Stan = StanDokumentuHandlowego.Bufor;
 					}
 					//Zdjęcie archwizacji dla powstałek po rozliczeniu
-					foreach (PozycjaDokHandlowego poz in ((DokumentHandlowyRow)args.Dokument).Pozycje) {
+					foreach (PozycjaDokHandlowego poz in args.Dokument.Pozycje) {
 						PozycjaDokHandlowego pozD = null;
 						try {
 							pozD =
-							((PozycjaDokHandlowego.PozycjeSubTable)
-							((PozycjaDokHandlowego.PozycjeSubTable)
-							poz.Nadrzędne)[TypRelacjiHandlowej.Rozliczenie].Nadrzędne)[TypRelacjiHandlowej.Rozliczenie];
+							poz.Nadrzędne[TypRelacjiHandlowej.Rozliczenie].Nadrzędne[TypRelacjiHandlowej.Rozliczenie];
 
 						} catch { }
 						if (pozD != null &&
-							((DokumentHandlowyRow)((PozycjaDokHandlowegoRow)pozD).Dokument).Kontrahent.Kod == "UNIBLACH") {
-							((Row)pozD).Features["Archiwalna"] = false;
+							pozD.Dokument.Kontrahent.Kod == "UNIBLACH") {
+							pozD.Features["Archiwalna"] = false;
 						}
 					}
 					trans.CommitUI();
@@ -126,7 +121,7 @@ namespace DachyExt {
 			if (args.PrzedZmianą == false && args.Dokument.Definicja.Symbol == "ROZ" &&
 				args.Dokument.Stan == StanDokumentuHandlowego.Bufor && args.NowyStan == StanDokumentuHandlowego.Bufor) {
 				//Porządek typu wpisanie wartości po wyliczeniu
-				foreach (PozycjaDokHandlowego poz in ((DokumentHandlowyRow)args.Dokument).Pozycje) {
+				foreach (PozycjaDokHandlowego poz in args.Dokument.Pozycje) {
 					RozliczenieWorker.PrzeliczPozycje(poz);
 				}
 
@@ -136,12 +131,12 @@ namespace DachyExt {
 				List<DokumentHandlowy> ldhR = new List<DokumentHandlowy>();
 				using (ITransaction trans = args.Dokument.Session.Logout(true)) {
 
-					foreach (PozycjaDokHandlowego poz in ((DokumentHandlowyRow)args.Dokument).Pozycje) {
+					foreach (PozycjaDokHandlowego poz in args.Dokument.Pozycje) {
 						prw.Pozycja = poz;
 						foreach (RozDachElem rde in prw.PozycjeOdpadow) {
-							if (((RozDachElemRow)rde).RealizacjaPozycja != null && !ldhR.Contains(((RozDachElemRow)rde).RealizacjaPozycja.Dokument))
-								ldhR.Add(((RozDachElemRow)rde).RealizacjaPozycja.Dokument);
-							((RozDachElemRow)rde).RealizacjaPozycja = null;
+							if (rde.RealizacjaPozycja != null && !ldhR.Contains(rde.RealizacjaPozycja.Dokument))
+								ldhR.Add(rde.RealizacjaPozycja.Dokument);
+							rde.RealizacjaPozycja = null;
 						}
 					}
 					trans.CommitUI();
@@ -149,7 +144,7 @@ namespace DachyExt {
 				using (ITransaction trans = args.Dokument.Session.Logout(true)) {
 					foreach (DokumentHandlowy dhR in ldhR) {
 						dhR.Stan = StanDokumentuHandlowego.Bufor;
-						((DokumentHandlowyRow)dhR).Delete();
+						dhR.Delete();
 					}
 					trans.CommitUI();
 				}
@@ -161,24 +156,21 @@ namespace DachyExt {
 				args.Dokument.Stan == StanDokumentuHandlowego.Zatwierdzony && args.NowyStan == StanDokumentuHandlowego.Zatwierdzony
 				) {
 				List<PozycjaDokHandlowego> lSuRez = new List<PozycjaDokHandlowego>();
-				foreach (PozycjaDokHandlowego poz in ((DokumentHandlowyRow)args.Dokument).Pozycje) {
+				foreach (PozycjaDokHandlowego poz in args.Dokument.Pozycje) {
 					PozycjaDokHandlowego pozZ = null;
 					try {
 						pozZ =
-						((PozycjaDokHandlowego.PozycjeSubTable)
-						((PozycjaDokHandlowego.PozycjeSubTable)
-						((PozycjaDokHandlowego.PozycjeSubTable)
-						poz.Nadrzędne)[TypRelacjiHandlowej.Rozliczenie].Nadrzędne)[TypRelacjiHandlowej.Rozliczenie].Nadrzędne)[TypRelacjiHandlowej.Rozliczenie];
+						poz.Nadrzędne[TypRelacjiHandlowej.Rozliczenie].Nadrzędne[TypRelacjiHandlowej.Rozliczenie].Nadrzędne[TypRelacjiHandlowej.Rozliczenie];
 
 					} catch { }
 					if (pozZ != null &&
-						(bool)((Row)poz).Features["Rezerwowac"]) {
+						(bool)poz.Features["Rezerwowac"]) {
 						lSuRez.Add(pozZ);
 					}
 
 					if (pozZ != null &&
-						((DokumentHandlowyRow)((PozycjaDokHandlowegoRow)pozZ).Dokument).Kontrahent.Kod == "UNIBLACH") {
-						((Row)pozZ).Features["Archiwalna"] = true;
+						pozZ.Dokument.Kontrahent.Kod == "UNIBLACH") {
+						pozZ.Features["Archiwalna"] = true;
 					}
 				}
 
@@ -191,10 +183,10 @@ namespace DachyExt {
 
 			//archiwizacja zamówień przy zatwierdzaniu i cofaniu dokumentów
 			if (args.PrzedZmianą &&
-				(((DokumentHandlowyRow)args.Dokument).Kategoria == KategoriaHandlowa.SprzedażKraj ||
-				((DokumentHandlowyRow)args.Dokument).Kategoria == KategoriaHandlowa.ZakupKraj)) {
+				(args.Dokument.Kategoria == KategoriaHandlowa.SprzedażKraj ||
+				args.Dokument.Kategoria == KategoriaHandlowa.ZakupKraj)) {
 				bool zatwierdzenie, cofniecie;
-				if (((DokumentHandlowyRow)args.Dokument).Kategoria == KategoriaHandlowa.SprzedażKraj) {
+				if (args.Dokument.Kategoria == KategoriaHandlowa.SprzedażKraj) {
 					if (args.Dokument.Seria == "") {
 						Soneta.Handel.Config.UstawieniaHandloweWorker uhw = new Soneta.Handel.Config.UstawieniaHandloweWorker(args.Dokument.Session);
 						if (uhw.StandardowyMagazyn.Symbol.StartsWith("F"))
@@ -207,26 +199,24 @@ namespace DachyExt {
 				cofniecie = args.Dokument.Stan == StanDokumentuHandlowego.Zatwierdzony && args.NowyStan == StanDokumentuHandlowego.Bufor;
 				if (zatwierdzenie | cofniecie) {
 					using (ITransaction trans = args.Dokument.Session.Logout(true)) {
-						foreach (PozycjaDokHandlowego poz in ((DokumentHandlowyRow)args.Dokument).Pozycje) {
+						foreach (PozycjaDokHandlowego poz in args.Dokument.Pozycje) {
 							PozycjaDokHandlowego pozZam = null;
-							if (((DokumentHandlowyRow)args.Dokument).Kategoria == KategoriaHandlowa.SprzedażKraj) {
+							if (args.Dokument.Kategoria == KategoriaHandlowa.SprzedażKraj) {
 								try {
 									pozZam =
-									((PozycjaDokHandlowego.PozycjeSubTable)
-									((PozycjaDokHandlowego.PozycjeSubTable)
-									poz.Nadrzędne)["Magazynowy"].Pozycja.Nadrzędne)["Zamówienie"].Pozycja;
+									poz.Nadrzędne["Magazynowy"].Pozycja.Nadrzędne["Zamówienie"].Pozycja;
 								} catch { }
 							}
-							if (((DokumentHandlowyRow)args.Dokument).Kategoria == KategoriaHandlowa.ZakupKraj) {
+							if (args.Dokument.Kategoria == KategoriaHandlowa.ZakupKraj) {
 								try {
-									pozZam = ((PozycjaDokHandlowego.PozycjeSubTable)poz.Nadrzędne)["Zamówienie"].Pozycja;
+									pozZam = poz.Nadrzędne["Zamówienie"].Pozycja;
 								} catch { }
 							}
 							if (pozZam != null) {
 								if (zatwierdzenie)
-									((Row)pozZam).Features["Archiwalna"] = true;
+									pozZam.Features["Archiwalna"] = true;
 								if (cofniecie)
-									((Row)pozZam).Features["Archiwalna"] = false;
+									pozZam.Features["Archiwalna"] = false;
 							}
 						}
 						trans.CommitUI();
@@ -236,18 +226,18 @@ namespace DachyExt {
 
 
 			if (args.PrzedZmianą &&
-				(((DokumentHandlowyRow)args.Dokument).Kategoria == KategoriaHandlowa.SprzedażKraj ||
-				(int)((DokumentHandlowyRow)args.Dokument).Kategoria == 302) &&
+				(args.Dokument.Kategoria == KategoriaHandlowa.SprzedażKraj ||
+				(int)args.Dokument.Kategoria == 302) &&
 				(args.NowyStan == StanDokumentuHandlowego.Zatwierdzony && args.Dokument.Stan == StanDokumentuHandlowego.Bufor)
-				&& !((DokumentHandlowyRow)args.Dokument).Kontrahent.JestIncydentalny
-				&& ((DokumentHandlowyRow)args.Dokument).Kontrahent.StatusPodmiotu != StatusPodmiotu.Finalny) {
+				&& !args.Dokument.Kontrahent.JestIncydentalny
+				&& args.Dokument.Kontrahent.StatusPodmiotu != StatusPodmiotu.Finalny) {
 				try {
 					DaneZViesWorker vies = new DaneZViesWorker();
-					vies.Kontrahent = ((DokumentHandlowyRow)args.Dokument).Kontrahent;
+					vies.Kontrahent = args.Dokument.Kontrahent;
 					vies.DaneZVies();
 				} catch (Exception e) {
 					System.Diagnostics.Trace.Write("SHOWOUTPUT", "Błędy");
-					System.Diagnostics.Trace.WriteLine("Błąd podczas weryfikacji kontrahenta w VIES:" + ((DokumentHandlowyRow)args.Dokument).Kontrahent + ". " + e.ToString(), "Błędy");
+					System.Diagnostics.Trace.WriteLine("Błąd podczas weryfikacji kontrahenta w VIES:" + args.Dokument.Kontrahent + ". " + e.ToString(), "Błędy");
 				}
 			}
 
@@ -261,7 +251,7 @@ namespace DachyExt {
 				DokumentHandlowy[] dZO = rds.NowyPodrzednyIndywidualny(new DokumentHandlowy[] { args.Dokument }, "ZO", null,
 				new Soneta.Handel.RelacjeDokumentow.Api.HandlerSet() {
 					WybierzMagazynCallback = delegate (Context cx) {
-						return ((Soneta.Magazyny.MagazynyModule.MagazynTable)(Soneta.Magazyny.MagazynyModule.GetInstance((ISessionable)cx).Magazyny)).WgSymbol["MWG"];
+						return Soneta.Magazyny.MagazynyModule.GetInstance(cx).Magazyny.WgSymbol["MWG"];
 					}
 				});
 
@@ -277,7 +267,7 @@ namespace DachyExt {
 			}
 
 			if (args.PrzedZmianą == true && args.Dokument.Stan == StanDokumentuHandlowego.Bufor && args.NowyStan == StanDokumentuHandlowego.Zatwierdzony) {
-				((Row)args.Dokument).Features["Zatwierdzajacy"] = ((Row)args.Dokument).Session.Login.Operator;
+				args.Dokument.Features["Zatwierdzajacy"] = args.Dokument.Session.Login.Operator;
 			}
 
 			if (args.PrzedZmianą == true && args.Dokument.Stan == StanDokumentuHandlowego.Bufor && args.NowyStan == StanDokumentuHandlowego.Zatwierdzony) {
@@ -290,17 +280,17 @@ namespace DachyExt {
 			if (dokument.Definicja.Symbol.StartsWith("PZ")) {
 				int numer = -1;
 
-				foreach (PozycjaDokHandlowego pdh in ((DokumentHandlowyRow)dokument).Pozycje) {
-					if ((pdh).Towar != null && ((pdh).Towar.Kod.StartsWith("KR.") || (pdh).Towar.Kod.StartsWith("TA.")) && string.IsNullOrEmpty((string)((Row)pdh).Features["NrPartii"])) {
+				foreach (PozycjaDokHandlowego pdh in dokument.Pozycje) {
+					if (pdh.Towar != null && (pdh.Towar.Kod.StartsWith("KR.") || pdh.Towar.Kod.StartsWith("TA.")) && string.IsNullOrEmpty((string)pdh.Features["NrPartii"])) {
 						if (numer < 0)
 							numer = kalkulujNumerKregu(dokument.Session, ((pdh).Towar.Kod.StartsWith("TA.")));
 
 						numer++;
 						string partia = numer.ToString().PadLeft(4, '0') + "_" +
 						((pdh).Data.Year).ToString().Substring(2, 2) + "_" + (pdh).Towar.Kod.Substring(0, 2) + "_" +
-						(string)((Row)(pdh).Towar).Features["Szerokość"];
+						(string)pdh.Towar.Features["Szerokość"];
 
-						((Row)pdh).Features["NrPartii"] = partia;
+						pdh.Features["NrPartii"] = partia;
 					}
 				}
 			}
@@ -323,7 +313,7 @@ namespace DachyExt {
 			foreach (PozycjaDokHandlowego pdh in hm.PozycjeDokHan.WgDokument[rc]) {
 				if ((pdh).Towar.Kod.StartsWith("KR.") || (!tasma || (pdh).Towar.Kod.StartsWith("TA."))) {
 
-					string partia = (string)((Row)pdh).Features["NrPartii"];
+					string partia = (string)pdh.Features["NrPartii"];
 					if (!string.IsNullOrEmpty(partia)) {
 						string[] lPart = partia.Split('_');
 						int nrP = 0;
