@@ -128,23 +128,23 @@ namespace DachyExt {
 
 				//Usunięcie przyjęć zewnętrznych
 				PozycjaRozliczeniaWorker prw = new PozycjaRozliczeniaWorker();
-				List<DokumentHandlowy> ldhR = new List<DokumentHandlowy>();
+				List<DokumentHandlowy> dokumentyRealizacji = new List<DokumentHandlowy>();
 				using (ITransaction trans = args.Dokument.Session.Logout(true)) {
 
 					foreach (PozycjaDokHandlowego poz in args.Dokument.Pozycje) {
 						prw.Pozycja = poz;
 						foreach (RozDachElem rde in prw.PozycjeOdpadow) {
-							if (rde.RealizacjaPozycja != null && !ldhR.Contains(rde.RealizacjaPozycja.Dokument))
-								ldhR.Add(rde.RealizacjaPozycja.Dokument);
+							if (rde.RealizacjaPozycja != null && !dokumentyRealizacji.Contains(rde.RealizacjaPozycja.Dokument))
+								dokumentyRealizacji.Add(rde.RealizacjaPozycja.Dokument);
 							rde.RealizacjaPozycja = null;
 						}
 					}
 					trans.CommitUI();
 				}
 				using (ITransaction trans = args.Dokument.Session.Logout(true)) {
-					foreach (DokumentHandlowy dhR in ldhR) {
-						dhR.Stan = StanDokumentuHandlowego.Bufor;
-						dhR.Delete();
+					foreach (DokumentHandlowy dokRealizacji in dokumentyRealizacji) {
+						dokRealizacji.Stan = StanDokumentuHandlowego.Bufor;
+						dokRealizacji.Delete();
 					}
 					trans.CommitUI();
 				}
@@ -155,7 +155,7 @@ namespace DachyExt {
 			if (args.PrzedZmianą == false && args.Dokument.Definicja.Symbol == "PWP" &&
 				args.Dokument.Stan == StanDokumentuHandlowego.Zatwierdzony && args.NowyStan == StanDokumentuHandlowego.Zatwierdzony
 				) {
-				List<PozycjaDokHandlowego> lSuRez = new List<PozycjaDokHandlowego>();
+				List<PozycjaDokHandlowego> pozycjeDoRezerwacji = new List<PozycjaDokHandlowego>();
 				foreach (PozycjaDokHandlowego poz in args.Dokument.Pozycje) {
 					PozycjaDokHandlowego pozZ = null;
 					try {
@@ -165,7 +165,7 @@ namespace DachyExt {
 					} catch { }
 					if (pozZ != null &&
 						(bool)poz.Features["Rezerwowac"]) {
-						lSuRez.Add(pozZ);
+						pozycjeDoRezerwacji.Add(pozZ);
 					}
 
 					if (pozZ != null &&
@@ -174,8 +174,8 @@ namespace DachyExt {
 					}
 				}
 
-				if (lSuRez.Count > 0) {
-					PanelZamowienOperacjeWorker.RezerwujPozycje(lSuRez.ToArray());
+				if (pozycjeDoRezerwacji.Count > 0) {
+					PanelZamowienOperacjeWorker.RezerwujPozycje(pozycjeDoRezerwacji.ToArray());
 				}
 
 			}
