@@ -17,15 +17,15 @@ namespace DachyExt
             public TransportyViewInfo()
             {
                 this.ResourceName = "Transporty";
-                this.InitContext += new ContextEventHandler(MyViewInfo1ViewInfo_InitContext);
-                this.CreateView += new CreateViewEventHandler(MyViewInfo1ViewInfo_CreateView);
+                this.InitContext += new ContextEventHandler(TransportyViewInfo_InitContext);
+                this.CreateView += new CreateViewEventHandler(TransportyViewInfo_CreateView);
             }
-            void MyViewInfo1ViewInfo_InitContext(object sender, ContextEventArgs args)
+            void TransportyViewInfo_InitContext(object sender, ContextEventArgs args)
             {
                 args.Context.TryAdd<TransportParms>(() => new TransportParms(args.Context));
             }
 
-            void MyViewInfo1ViewInfo_CreateView(object sender, CreateViewEventArgs args)
+            void TransportyViewInfo_CreateView(object sender, CreateViewEventArgs args)
             {
                 TransportParms parms;
                 if (!args.Context.Get<TransportParms>(out parms))
