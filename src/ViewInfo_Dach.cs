@@ -94,7 +94,7 @@ namespace DachyExt
 				foreach (PozycjaDokHandlowego poz in zlec.Pozycje)
 				{
 					var Worker = new PozycjaRozliczeniaWorker();
-					Worker.Pozycja = (PozycjaDokHandlowego)poz.Podrzędne["Rozliczenie"].Pozycja;
+					Worker.Pozycja = poz.Podrzędne["Rozliczenie"].Pozycja;
 					Worker.DodajFolie(false);
 					break;
 				}
@@ -237,7 +237,7 @@ namespace DachyExt
 
 				DachyDBExt.DachyExtModule module;
 				module = DachyDBExt.DachyExtModule.GetInstance(Rozliczenie);
-				Dictionary<PozycjaDokHandlowego, PozycjaDokHandlowego> DictDos = new Dictionary<PozycjaDokHandlowego, PozycjaDokHandlowego>();
+				Dictionary<PozycjaDokHandlowego, PozycjaDokHandlowego> konceKregow = new Dictionary<PozycjaDokHandlowego, PozycjaDokHandlowego>();
 
 				foreach (PozycjaDokHandlowego poz in Rozliczenie.Pozycje)
 				{
@@ -245,9 +245,9 @@ namespace DachyExt
 					{
 						if (el.KoniecKregu)
 						{
-							if (!DictDos.ContainsKey(el.Dostawa))
+							if (!konceKregow.ContainsKey(el.Dostawa))
 							{
-								DictDos.Add(el.Dostawa, null);
+								konceKregow.Add(el.Dostawa, null);
 							}
 						}
 					}
@@ -256,8 +256,8 @@ namespace DachyExt
 				HandelModule mod = HandelModule.GetInstance(Rozliczenie.Session);
 				using (var tr = Rozliczenie.Session.Logout(true))
 				{
-					List<PozycjaDokHandlowego> ss = new List<PozycjaDokHandlowego>(DictDos.Keys);
-					foreach (PozycjaDokHandlowego poz in ss)
+					List<PozycjaDokHandlowego> dostawy = new List<PozycjaDokHandlowego>(konceKregow.Keys);
+					foreach (PozycjaDokHandlowego poz in dostawy)
 					{
 						PozycjaDokHandlowego pd = new PozycjaDokHandlowego(rozchod);
 
@@ -274,7 +274,7 @@ namespace DachyExt
 
 						}
 						pd.Ilosc = il;
-						DictDos[poz] = pd;
+						konceKregow[poz] = pd;
 					}
 					tr.CommitUI();
 				}
@@ -302,22 +302,22 @@ namespace DachyExt
                         if (poz.Towar.Kod.StartsWith("TA."))
                         {
 							DachyDBExt.DachyExtModule dach = DachyDBExt.DachyExtModule.GetInstance(poz.Session);
-							foreach (var element in dach.RozDachElementy.WgPozycja[((PozycjaDokHandlowego.PozycjeSubTable)poz.Nadrzędne)[TypRelacjiHandlowej.Dostawa]])
+							foreach (var element in dach.RozDachElementy.WgPozycja[poz.Nadrzędne[TypRelacjiHandlowej.Dostawa]])
 							{
                                 if(element.Dostawa != null)
                                 {
-									string s = (string)element.Dostawa.Features["NrPartii"];
-									int i = s.IndexOf("_KR");
+									string partiaDostawy = (string)element.Dostawa.Features["NrPartii"];
+									int i = partiaDostawy.IndexOf("_KR");
 									if (i<0)
 									{
-										i = s.IndexOf("_TA");
+										i = partiaDostawy.IndexOf("_TA");
 									}
-									string p = "";
+									string partia = "";
 									if (i >= 0)
                                     {
-										 p = s.Substring(0, i);
+										 partia = partiaDostawy.Substring(0, i);
                                     }
-									p += "_TA_" + poz.Towar.Features["Szerokość"];
+									partia += "_TA_" + poz.Towar.Features["Szerokość"];
 									RowCondition warunek = new FieldCondition.Equal("KierunekMagazynu", KierunekPartii.Dodatni)
 										& new FieldCondition.Equal("Dokument.TypPartii", TypPartii.Dostawa);
 									warunek &= new FieldCondition.Equal("Dokument.Definicja", poz.Module.DefDokHandlowych.WgSymbolu["PW"]);
@@ -325,24 +325,24 @@ namespace DachyExt
 										& new FieldCondition.Like("Towar.Kod", "TA.%");
 
 									int numer = 0;
-									foreach (PozycjaDokHandlowego magazyno in HandelModule.GetInstance(poz.Session).PozycjeDokHan.WgDokument[warunek])
+									foreach (PozycjaDokHandlowego pozycjaPW in HandelModule.GetInstance(poz.Session).PozycjeDokHan.WgDokument[warunek])
 									{
-										if (magazyno.Towar.Kod.StartsWith("TA."))
+										if (pozycjaPW.Towar.Kod.StartsWith("TA."))
 										{
-											string nrPartii = (string)magazyno.Features["NrPartii"];
+											string nrPartii = (string)pozycjaPW.Features["NrPartii"];
 											if (!string.IsNullOrEmpty(nrPartii))
 											{
-												if (!nrPartii.StartsWith(p))
+												if (!nrPartii.StartsWith(partia))
 												{
 													continue;
 												}
-												string[] more = nrPartii.Split('_');
+												string[] czesci = nrPartii.Split('_');
 												int nrP=0;
-												if (more.Length>0)
+												if (czesci.Length>0)
 												{
 													try
 													{
-														nrP = Int32.Parse(more[more.Length-1]);
+														nrP = Int32.Parse(czesci[czesci.Length-1]);
                                                     }
 													catch (Exception)
 													{
@@ -356,10 +356,10 @@ namespace DachyExt
 										}
 									}
 									numer++;
-									p += "_" + numer.ToString().PadLeft(2, '0');
+									partia += "_" + numer.ToString().PadLeft(2, '0');
 									using (var tr = Rozliczenie.Session.Logout(true))
 									{
-										poz.Features["NrPartii"] = p;
+										poz.Features["NrPartii"] = partia;
 										tr.CommitUI();
 									}
 								}
@@ -369,21 +369,20 @@ namespace DachyExt
 					TowaryModule towaryModule = TowaryModule.GetInstance(Rozliczenie.Session);
 					using (var tr = Rozliczenie.Session.Logout(true))
 					{
-						foreach (PozycjaDokHandlowego poz in DictDos.Values)
+						foreach (PozycjaDokHandlowego poz in konceKregow.Values)
 						{
 							PozycjaDokHandlowego pd = new PozycjaDokHandlowego(pwp[0]);
 							mod.PozycjeDokHan.AddRow(pd);
-							string k = "KR.";
-                            Towar towar = null;
+							string kod = "KR.";
 							try
 							{
-								k = ((string)poz.Towar.Features["Kolor"]).Substring(0, 3);
+								kod = ((string)poz.Towar.Features["Kolor"]).Substring(0, 3);
 
 							}
 							catch (Exception)
 							{
                             }
-							pd.Towar = towaryModule.Towary.WgKodu[k];
+							pd.Towar = towaryModule.Towary.WgKodu[kod];
 							pd.Ilosc = poz.Ilosc;
 							pd.Cena = poz.Cena;
 							pd.WartoscCy = poz.WartoscCy;
@@ -397,16 +396,16 @@ namespace DachyExt
 						tr.CommitUI();
 					}
 				}
-				PozycjaRozliczeniaWorker poz1 = new PozycjaRozliczeniaWorker();
+				PozycjaRozliczeniaWorker pozRoz = new PozycjaRozliczeniaWorker();
 				DokumentHandlowy pwo = null;
 				using (var tr = Rozliczenie.Session.Logout(true))
 				{
 
 					foreach (PozycjaDokHandlowego poz in Rozliczenie.Pozycje)
 					{
-						poz1.Pozycja = poz;
+						pozRoz.Pozycja = poz;
 						
-						foreach (var el in poz1.PozycjeOdpadow)
+						foreach (var el in pozRoz.PozycjeOdpadow)
 						{
 							if (el.RealizacjaPozycja == null)
 							{
@@ -448,16 +447,16 @@ namespace DachyExt
 			{
 				foreach (PozycjaDokHandlowego poz in PWP.Pozycje)
 				{
-					PozycjaDokHandlowego s = null ;
+					PozycjaDokHandlowego dostawa = null ;
 					try
 					{
-						s = ((PozycjaDokHandlowego.PozycjeSubTable)((PozycjaDokHandlowego.PozycjeSubTable)((PozycjaDokHandlowego.PozycjeSubTable)poz.Nadrzędne)[TypRelacjiHandlowej.Dostawa].Nadrzędne)[TypRelacjiHandlowej.Dostawa].Nadrzędne)[TypRelacjiHandlowej.Dostawa];
+						dostawa = poz.Nadrzędne[TypRelacjiHandlowej.Dostawa].Nadrzędne[TypRelacjiHandlowej.Dostawa].Nadrzędne[TypRelacjiHandlowej.Dostawa];
 					}
 					catch (Exception)
 					{
 
 					}
-					if (s != null)
+					if (dostawa != null)
 					{
 					}
 				}
@@ -536,16 +535,16 @@ namespace DachyExt
 				}
 				if (Dokument.Stan != StanDokumentuHandlowego.Bufor&& Dokument.Stan != StanDokumentuHandlowego.Anulowany)
 				{
-					DokumentHandlowy smMm = null;
-					foreach (DokumentHandlowy c in Dokument.Podrzędne["Rozchód"].Dokumenty)
+					DokumentHandlowy rozchod = null;
+					foreach (DokumentHandlowy rozch in Dokument.Podrzędne["Rozchód"].Dokumenty)
 					{
-						smMm = c;
+						rozchod = rozch;
 					}
-					if (smMm.Stan == StanDokumentuHandlowego.Bufor)
+					if (rozchod.Stan == StanDokumentuHandlowego.Bufor)
 					{
 						using (var tr = Dokument.Session.Logout(true))
 						{
-							smMm.Stan = StanDokumentuHandlowego.Zatwierdzony;
+							rozchod.Stan = StanDokumentuHandlowego.Zatwierdzony;
 							tr.CommitUI();
 						}
 					}
