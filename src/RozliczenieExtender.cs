@@ -19,7 +19,7 @@ namespace DachyExt
         PozycjaDokHandlowego aktualnaPozycja;
 
 
-        RozDachElem wybelem;
+        RozDachElem wybranyElement;
         public Context Context { get; set; }
         public static string FO_MAT = "OP.FO.MAT";
         public static string FO_RAL = "OP.FO.RAL";
@@ -231,15 +231,15 @@ namespace DachyExt
         {
             get
             {
-                return wybelem;
+                return wybranyElement;
             }
             set
             {
-                wybelem = value;
+                wybranyElement = value;
 
-                var tt = RozDachElem.TypParm;
+                var typParm = RozDachElem.TypParm;
                 Dokument.Session.InvokeChanged();
-                RozDachElem.TypParm = tt;
+                RozDachElem.TypParm = typParm;
             }
         }
 
@@ -278,10 +278,10 @@ namespace DachyExt
                     if ((value.Kartoteka.Jednostka.Kod == "kg") && (WybranaPozycjaRozliczenia.Ilosc.Value == 0))
                     {
                         Soneta.Towary.Quantity q = WybranaPozycja.MasaNetto;
-                        double x = (double)value.Zasob.PartiaPierwotna.Pozycja.Features["MbKg"];
-                        if ((x != 0) && (WybranaPozycjaRozliczenia.IloscMB.Value != 0))
+                        double mbKg = (double)value.Zasob.PartiaPierwotna.Pozycja.Features["MbKg"];
+                        if ((mbKg != 0) && (WybranaPozycjaRozliczenia.IloscMB.Value != 0))
                         {
-                            q = new Quantity(x * WybranaPozycjaRozliczenia.IloscMB.Value, "kg");
+                            q = new Quantity(mbKg * WybranaPozycjaRozliczenia.IloscMB.Value, "kg");
                         }
                         WybranaPozycjaRozliczenia.Ilosc = q;
                     }
@@ -388,10 +388,9 @@ namespace DachyExt
         public DokumentHandlowy Zlecenie { get; set; }
         public object GetListZlecenie()
         {
-            var H = HandelModule.GetInstance(Dokument.Session);
-            var def = H.DefDokHandlowych.WgSymbolu["ZLECP"];
-            RowCondition r = RowCondition.Empty;
-            return (H.DokHandlowe.WgDefinicja[def][r].CreateView());
+            var hm = HandelModule.GetInstance(Dokument.Session);
+            var def = hm.DefDokHandlowych.WgSymbolu["ZLECP"];
+            return (hm.DokHandlowe.WgDefinicja[def][RowCondition.Empty].CreateView());
         }
 
         public void DodajZlecenie()
