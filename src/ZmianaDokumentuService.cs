@@ -26,9 +26,9 @@ namespace DachyExt {
 		}
 
 		public void WyliczenieCenyPozycji(WyliczenieCenyPozycjiDokumentuArgs args) {
-			PozZamDachuWorker p = new PozZamDachuWorker();
-			p.Pozycja = args.Pozycja;
-			Currency c = p.Cena;
+			PozZamDachuWorker worker = new PozZamDachuWorker();
+			worker.Pozycja = args.Pozycja;
+			Currency c = worker.Cena;
 			if (c.Value != decimal.Zero) {
 				args.Cena = c;
 			}
@@ -49,11 +49,11 @@ namespace DachyExt {
 				(int)args.Dokument.Kategoria == 302 &&
 				args.Dokument.Stan == StanDokumentuHandlowego.Bufor && args.NowyStan == StanDokumentuHandlowego.Zatwierdzony
 				) {
-				PozZamDachuWorker p = new PozZamDachuWorker();
+				PozZamDachuWorker worker = new PozZamDachuWorker();
 				foreach (PozycjaDokHandlowego pdh in args.Dokument.Pozycje) {
 					if (pdh.Towar.Typ == TypTowaru.Usługa) {
-						p.Pozycja = pdh;
-						p.UstawKartotekeTowar();
+						worker.Pozycja = pdh;
+						worker.UstawKartotekeTowar();
 					}
 				}
 			}
@@ -283,11 +283,11 @@ namespace DachyExt {
 				foreach (PozycjaDokHandlowego pdh in dokument.Pozycje) {
 					if (pdh.Towar != null && (pdh.Towar.Kod.StartsWith("KR.") || pdh.Towar.Kod.StartsWith("TA.")) && string.IsNullOrEmpty((string)pdh.Features["NrPartii"])) {
 						if (numer < 0)
-							numer = kalkulujNumerKregu(dokument.Session, ((pdh).Towar.Kod.StartsWith("TA.")));
+							numer = kalkulujNumerKregu(dokument.Session, pdh.Towar.Kod.StartsWith("TA."));
 
 						numer++;
 						string partia = numer.ToString().PadLeft(4, '0') + "_" +
-						((pdh).Data.Year).ToString().Substring(2, 2) + "_" + (pdh).Towar.Kod.Substring(0, 2) + "_" +
+						pdh.Data.Year.ToString().Substring(2, 2) + "_" + pdh.Towar.Kod.Substring(0, 2) + "_" +
 						(string)pdh.Towar.Features["Szerokość"];
 
 						pdh.Features["NrPartii"] = partia;
@@ -311,7 +311,7 @@ namespace DachyExt {
 				rc &= new RowCondition.Or(new FieldCondition.Like("Towar.Kod", "KR.%"), new FieldCondition.Like("Towar.Kod", "TA.%"));
 			int numer = 0;
 			foreach (PozycjaDokHandlowego pdh in hm.PozycjeDokHan.WgDokument[rc]) {
-				if ((pdh).Towar.Kod.StartsWith("KR.") || (!tasma || (pdh).Towar.Kod.StartsWith("TA."))) {
+				if (pdh.Towar.Kod.StartsWith("KR.") || (!tasma || pdh.Towar.Kod.StartsWith("TA."))) {
 
 					string partia = (string)pdh.Features["NrPartii"];
 					if (!string.IsNullOrEmpty(partia)) {
