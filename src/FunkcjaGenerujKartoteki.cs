@@ -48,21 +48,21 @@ namespace DachyExt
             , Mode = ActionMode.SingleSession, Target = ActionTarget.ToolbarWithText)]
         public Towar Funkcja()
         {
-            List<Towar> l = new List<Towar>();
+            List<Towar> kartoteki = new List<Towar>();
             if (Parms != null)
             {
-                foreach (var item in Parms.Profile)
+                foreach (var profil in Parms.Profile)
                 {
-                    var ret = DachyKartotekaWorker.TworzKartotekeWyrobu(item, Krag);
-                    if (ret != null)
+                    var kartoteka = DachyKartotekaWorker.TworzKartotekeWyrobu(profil, Krag);
+                    if (kartoteka != null)
                     {
-                        l.Add(ret);
+                        kartoteki.Add(kartoteka);
                     }
                 }
             }
-            if (l.Count > 0)
+            if (kartoteki.Count > 0)
             {
-                return l[0];
+                return kartoteki[0];
             }
             else
             {
