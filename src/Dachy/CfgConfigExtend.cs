@@ -116,10 +116,10 @@ namespace DachyExt
         {
             CfgManager cfgManager = new CfgManager(session);
 
-            CfgNode pastelNode = cfgManager.Root.FindSubNode("DachyExt", false);
-            if (pastelNode == null)
+            CfgNode node = cfgManager.Root.FindSubNode("DachyExt", false);
+            if (node == null)
                 return def;
-            CfgNode subNode = pastelNode.FindSubNode("Baza", false);
+            CfgNode subNode = node.FindSubNode("Baza", false);
             if (subNode == null)
                 return def;
             CfgAttribute attr = subNode.FindAttribute(name, false);
