@@ -13,16 +13,16 @@ namespace DachyExt
     public class KartaKregu
     {
         private Soneta.Towary.Towar profil = null;
-        private Quantity kilosc = new(1);
+        private Quantity kalkIlosc = new(1);
 
         public KartaKregu(PozycjaDokHandlowego poz)
         {
             Soneta.Business.Session ses = poz.Session;
-            Soneta.Handel.PozycjaDokHandlowego p1 = Soneta.Handel.HandelModule.GetInstance(ses).PozycjeDokHan[poz.ID];
-            Zasob = (Soneta.Magazyny.Zasob)p1.Zasoby.GetNext(Array.Empty<object>());
+            Soneta.Handel.PozycjaDokHandlowego pozycja = Soneta.Handel.HandelModule.GetInstance(ses).PozycjeDokHan[poz.ID];
+            Zasob = pozycja.Zasoby.GetNext();
             if (Zasob == null)
             {
-                foreach (Zasob zasob in Soneta.Magazyny.MagazynyModule.GetInstance(p1.Session).Zasoby.WgPartiaPierwotnaDokument[p1.Dokument, p1.Ident])
+                foreach (Zasob zasob in Soneta.Magazyny.MagazynyModule.GetInstance(pozycja.Session).Zasoby.WgPartiaPierwotnaDokument[pozycja.Dokument, pozycja.Ident])
                 {
                     Zasob = zasob;
                     break;
@@ -34,7 +34,7 @@ namespace DachyExt
             }
             else
             {
-                this.Pozycja = p1;
+                this.Pozycja = pozycja;
             }
         }
         public KartaKregu(Zasob zasob)
@@ -200,11 +200,11 @@ namespace DachyExt
             get
             {
                 Currency ret = Currency.Zero;
-                RozDachElemWorker db = new();
+                RozDachElemWorker worker = new();
                 foreach (RozDachElem el in this.Przeroby)
                 {
-                    db.Elem = el;
-                    ret += db.WartoscSprzedazy;
+                    worker.Elem = el;
+                    ret += worker.WartoscSprzedazy;
                 }
                 return ret;
             }
@@ -298,7 +298,7 @@ namespace DachyExt
                     {
                         Amount waga = DachyKartotekaWorker.WagaProfilu(Profil, Kartoteka);
 
-                        return (Currency)(waga.Value * Cena);
+                        return waga.Value * Cena;
                     }
                 }
                 catch { }
@@ -344,7 +344,7 @@ namespace DachyExt
             }
         }
 
-        public Quantity KalkIlosc { get => kilosc; set => kilosc = value; }
+        public Quantity KalkIlosc { get => kalkIlosc; set => kalkIlosc = value; }
 
         public Currency KalkWartosc
         {
@@ -355,8 +355,7 @@ namespace DachyExt
 
                     if (Profil != null)
                     {
-                        Quantity ilosc = KalkIlosc;
-                        return (Currency)(ilosc.Value * CenaProfilu);
+                        return KalkIlosc.Value * CenaProfilu;
                     }
                 }
                 catch { }
