@@ -98,16 +98,16 @@ namespace DachyExt
                 {
                     grupa = tow.Features["Asortyment"] as string;
                 }
-                string[] strr = grupa.Replace("\\", "|").Split('|');
-                if (strr.Length > 1)
+                string[] czesci = grupa.Replace("\\", "|").Split('|');
+                if (czesci.Length > 1)
                 {
-                    string ret = strr[1];
-                    if (ret == "Akcesoria" && strr.Length > 2)
+                    string ret = czesci[1];
+                    if (ret == "Akcesoria" && czesci.Length > 2)
                     {
-                        if (strr[strr.Length - 1] == "")
-                            return strr[strr.Length - 2];
+                        if (czesci[czesci.Length - 1] == "")
+                            return czesci[czesci.Length - 2];
                         else
-                            return strr[strr.Length - 1];
+                            return czesci[czesci.Length - 1];
                     }
                     return ret;
                 }
@@ -657,9 +657,9 @@ namespace DachyExt
 
         public static string KodAutomatycznyFN(TypKaroteki Typ, Towar Profil, Towar Krag)
         {
-            DachyKartotekaWorker rob = new DachyKartotekaWorker();
-            rob.Towar = Krag;
-            return KodAutomatycznyFN(Typ, Profil, rob.Szerokosc, rob.SzerokoscObrobki, rob.Material, rob.Grubosc, rob.Kolor, rob.Huta, rob.Gatunek, rob.Cynk, "", Krag.Session);
+            DachyKartotekaWorker kart = new DachyKartotekaWorker();
+            kart.Towar = Krag;
+            return KodAutomatycznyFN(Typ, Profil, kart.Szerokosc, kart.SzerokoscObrobki, kart.Material, kart.Grubosc, kart.Kolor, kart.Huta, kart.Gatunek, kart.Cynk, "", Krag.Session);
         }
 
         public static string KodAutomatycznyFN(TypKaroteki Typ, Towar Kartoteka, string Szerokosc, string SzerokoscObrobki, string Materiał, string Grubosc, string Kolor, string Huta, string Gatunek, string Cynk, string Grupa, Session sess)
