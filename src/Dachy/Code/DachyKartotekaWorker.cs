@@ -181,41 +181,41 @@ namespace DachyExt
                 if (value == TypKaroteki.Blacha)
                 {
                     Asortyment = "Blachy";
-                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["m2"] as Jednostka;
+                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["m2"];
                     Towar.WyborPartiiOpcje.Opcje = WyborPartiiOpcje.Wszystkie;
                     Towar.Typ = TypTowaru.Wyrób;
                 }
                 else if (value == TypKaroteki.Krąg)
                 {
                     Asortyment = "Kręgi";
-                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["kg"] as Jednostka;
+                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["kg"];
                     Towar.WyborPartiiOpcje.Opcje = WyborPartiiOpcje.Wszystkie;
                     Towar.Typ = TypTowaru.Towar;
                 }
                 else if (value == TypKaroteki.Taśma)
                 {
                     Asortyment = "Taśma";
-                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["mb"] as Jednostka;
+                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["mb"];
                     Towar.WyborPartiiOpcje.Opcje = WyborPartiiOpcje.Wszystkie;
                     Towar.Typ = TypTowaru.Towar;
                 }
                 else if (value == TypKaroteki.Obróbka)
                 {
                     Asortyment = "Obróbki";
-                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["szt"] as Jednostka;
+                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["szt"];
                     Towar.Typ = TypTowaru.Wyrób;
                 }
                 else if (value == TypKaroteki.ObróbkaUsługa)
                 {
                     Asortyment = "ObróbkiUsługa";
-                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["mb"] as Jednostka;
+                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["mb"];
                     Towar.Typ = TypTowaru.Usługa;
                     ZlecajNaProdukcje = true;
                 }
                 else if (value == TypKaroteki.Parapet)
                 {
                     Asortyment = "Parapety";
-                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["mb"] as Jednostka;
+                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["mb"];
                     Towar.Typ = TypTowaru.Usługa;
                     ZlecajNaProdukcje = true;
                 }
@@ -314,8 +314,7 @@ namespace DachyExt
                         Towar.Features["DlugoscModułu"] = (int)value.Features["DlugoscModułu"];
                         Towar.Features["MaksymalnaDługość"] = (int)value.Features["MaksymalnaDługość"];
                         Towar.Features["DlugoscPoczatekKoniec"] = (int)value.Features["DlugoscPoczatekKoniec"];
-                        Percent procPrzep = (Percent)value.Features["Statnosc"];
-                        Towar.Features["Statnosc"] = procPrzep;
+                        Towar.Features["Statnosc"] = (Percent)value.Features["Statnosc"];
                         Towar.Features["DeklaracjaZgodnosci"] = (string)value.Features["DeklaracjaZgodnosci"];
                         Towar.Features["Norma"] = (string)value.Features["Norma"];
                         Towar.Features["ZamowienieWymiary"] = (bool)value.Features["ZamowienieWymiary"];
@@ -417,7 +416,7 @@ namespace DachyExt
         public static string KodSzerokoscFN(string Szerokosc)
         {
             int sz = 0;
-            try { sz = int.Parse(Szerokosc); } catch { };
+            try { sz = int.Parse(Szerokosc); } catch { }
 
             if (sz != 0)
             {
