@@ -305,7 +305,6 @@ namespace DachyExt
         {
             get
             {
-                string kod = KodAutomatyczny;
                 if (KodAutomatyczny != "" && Towar.Kod.StartsWith(KodAutomatyczny))
                 {
                     return Towar.Kod.Substring(KodAutomatyczny.Length);
