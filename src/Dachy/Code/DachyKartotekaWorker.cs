@@ -98,16 +98,16 @@ namespace DachyExt
                 {
                     grupa = tow.Features["Asortyment"] as string;
                 }
-                string[] strr = grupa.Replace("\\", "|").Split('|');
-                if (strr.Length > 1)
+                string[] czesci = grupa.Replace("\\", "|").Split('|');
+                if (czesci.Length > 1)
                 {
-                    string ret = strr[1];
-                    if (ret == "Akcesoria" && strr.Length > 2)
+                    string ret = czesci[1];
+                    if (ret == "Akcesoria" && czesci.Length > 2)
                     {
-                        if (strr[strr.Length - 1] == "")
-                            return strr[strr.Length - 2];
+                        if (czesci[czesci.Length - 1] == "")
+                            return czesci[czesci.Length - 2];
                         else
-                            return strr[strr.Length - 1];
+                            return czesci[czesci.Length - 1];
                     }
                     return ret;
                 }
@@ -181,41 +181,41 @@ namespace DachyExt
                 if (value == TypKaroteki.Blacha)
                 {
                     Asortyment = "Blachy";
-                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["m2"] as Jednostka;
+                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["m2"];
                     Towar.WyborPartiiOpcje.Opcje = WyborPartiiOpcje.Wszystkie;
                     Towar.Typ = TypTowaru.Wyrób;
                 }
                 else if (value == TypKaroteki.Krąg)
                 {
                     Asortyment = "Kręgi";
-                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["kg"] as Jednostka;
+                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["kg"];
                     Towar.WyborPartiiOpcje.Opcje = WyborPartiiOpcje.Wszystkie;
                     Towar.Typ = TypTowaru.Towar;
                 }
                 else if (value == TypKaroteki.Taśma)
                 {
                     Asortyment = "Taśma";
-                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["mb"] as Jednostka;
+                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["mb"];
                     Towar.WyborPartiiOpcje.Opcje = WyborPartiiOpcje.Wszystkie;
                     Towar.Typ = TypTowaru.Towar;
                 }
                 else if (value == TypKaroteki.Obróbka)
                 {
                     Asortyment = "Obróbki";
-                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["szt"] as Jednostka;
+                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["szt"];
                     Towar.Typ = TypTowaru.Wyrób;
                 }
                 else if (value == TypKaroteki.ObróbkaUsługa)
                 {
                     Asortyment = "ObróbkiUsługa";
-                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["mb"] as Jednostka;
+                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["mb"];
                     Towar.Typ = TypTowaru.Usługa;
                     ZlecajNaProdukcje = true;
                 }
                 else if (value == TypKaroteki.Parapet)
                 {
                     Asortyment = "Parapety";
-                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["mb"] as Jednostka;
+                    Towar.Jednostka = Towar.Module.Jednostki.WgKodu["mb"];
                     Towar.Typ = TypTowaru.Usługa;
                     ZlecajNaProdukcje = true;
                 }
@@ -314,8 +314,7 @@ namespace DachyExt
                         Towar.Features["DlugoscModułu"] = (int)value.Features["DlugoscModułu"];
                         Towar.Features["MaksymalnaDługość"] = (int)value.Features["MaksymalnaDługość"];
                         Towar.Features["DlugoscPoczatekKoniec"] = (int)value.Features["DlugoscPoczatekKoniec"];
-                        Percent procPrzep = (Percent)value.Features["Statnosc"];
-                        Towar.Features["Statnosc"] = procPrzep;
+                        Towar.Features["Statnosc"] = (Percent)value.Features["Statnosc"];
                         Towar.Features["DeklaracjaZgodnosci"] = (string)value.Features["DeklaracjaZgodnosci"];
                         Towar.Features["Norma"] = (string)value.Features["Norma"];
                         Towar.Features["ZamowienieWymiary"] = (bool)value.Features["ZamowienieWymiary"];
@@ -417,7 +416,7 @@ namespace DachyExt
         public static string KodSzerokoscFN(string Szerokosc)
         {
             int sz = 0;
-            try { sz = int.Parse(Szerokosc); } catch { };
+            try { sz = int.Parse(Szerokosc); } catch { }
 
             if (sz != 0)
             {
@@ -657,9 +656,9 @@ namespace DachyExt
 
         public static string KodAutomatycznyFN(TypKaroteki Typ, Towar Profil, Towar Krag)
         {
-            DachyKartotekaWorker rob = new DachyKartotekaWorker();
-            rob.Towar = Krag;
-            return KodAutomatycznyFN(Typ, Profil, rob.Szerokosc, rob.SzerokoscObrobki, rob.Material, rob.Grubosc, rob.Kolor, rob.Huta, rob.Gatunek, rob.Cynk, "", Krag.Session);
+            DachyKartotekaWorker kart = new DachyKartotekaWorker();
+            kart.Towar = Krag;
+            return KodAutomatycznyFN(Typ, Profil, kart.Szerokosc, kart.SzerokoscObrobki, kart.Material, kart.Grubosc, kart.Kolor, kart.Huta, kart.Gatunek, kart.Cynk, "", Krag.Session);
         }
 
         public static string KodAutomatycznyFN(TypKaroteki Typ, Towar Kartoteka, string Szerokosc, string SzerokoscObrobki, string Materiał, string Grubosc, string Kolor, string Huta, string Gatunek, string Cynk, string Grupa, Session sess)
