@@ -19,8 +19,8 @@ namespace DachyExt
         public PanelZamowien()
         {
             this.ResourceName = "PanelZamowien";
-            InitContext += MyViewInfo1ViewInfo_InitContext;
-            CreateView += MyViewInfo1ViewInfo_CreateView;
+            InitContext += PanelZamowien_InitContext;
+            CreateView += PanelZamowien_CreateView;
             Action += new EventHandler<Soneta.Business.ActionEventArgs>(PanelZamowien_Action);
         }
 
@@ -32,12 +32,12 @@ namespace DachyExt
         }
 
 
-        void MyViewInfo1ViewInfo_InitContext(object sender, ContextEventArgs args)
+        void PanelZamowien_InitContext(object sender, ContextEventArgs args)
         {
             args.Context.TryAdd(() => new ZamowieniaParms(args.Context));
         }
 
-        void MyViewInfo1ViewInfo_CreateView(object sender, CreateViewEventArgs args)
+        void PanelZamowien_CreateView(object sender, CreateViewEventArgs args)
         {
             ZamowieniaParms parms;
             if (!args.Context.Get(out parms))
@@ -235,8 +235,8 @@ namespace DachyExt
         
         public void przypiszPozycjiIlosci(PozycjaDokHandlowego p, Quantity masaNorma)
         {
-            PozycjaRozliczeniaWorker poz = new PozycjaRozliczeniaWorker();
-            poz.Pozycja = p;
+            PozycjaRozliczeniaWorker worker = new PozycjaRozliczeniaWorker();
+            worker.Pozycja = p;
             RozDachElem el = null;
             if (WybranyKrag == null)
                 throw new Exception("Nie wskazano kręgu");
@@ -244,7 +244,7 @@ namespace DachyExt
             {
                 el = new RozDachElem(p);
                 DachyExtModule.GetInstance(Rozliczenie.Session).RozDachElementy.AddRow(el);
-                el.IloscWyrobu = poz.PozostalaIloscWyrobu;
+                el.IloscWyrobu = worker.PozostalaIloscWyrobu;
                 el.Dostawa = WybranyKrag.Partia.Pozycja;
                 double dzielenie = masaNorma.Value;
 
@@ -252,17 +252,17 @@ namespace DachyExt
                 {
                     dzielenie = p.Ilosc.Value;
                 }
-                double poz_bra = poz.IloscBrakujacaNorma.Value;
-                if (poz_bra == 0)
+                double brakujaca = worker.IloscBrakujacaNorma.Value;
+                if (brakujaca == 0)
                 {
-                    poz_bra = poz.PozostalaIloscWyrobu.Value;
+                    brakujaca = worker.PozostalaIloscWyrobu.Value;
                 }
 
                 if (IloscUzytaMB.Value != 0)
                 {
-                    if (poz_bra != 0 && dzielenie != 0)
+                    if (brakujaca != 0 && dzielenie != 0)
                     {
-                        el.IloscMBEdit = new Quantity(Math.Round(poz_bra / dzielenie, 2) * IloscUzytaMB.Value, "mb");
+                        el.IloscMBEdit = new Quantity(Math.Round(brakujaca / dzielenie, 2) * IloscUzytaMB.Value, "mb");
                     }
                     else
                     {
@@ -271,9 +271,9 @@ namespace DachyExt
                 }
                 else
                 {
-                    if (poz_bra != 0 && dzielenie != 0)
+                    if (brakujaca != 0 && dzielenie != 0)
                     {
-                        el.Ilosc = new Quantity(Math.Round(poz_bra / dzielenie, 2) * iloscUzyta.Value, "kg");
+                        el.Ilosc = new Quantity(Math.Round(brakujaca / dzielenie, 2) * iloscUzyta.Value, "kg");
                     }
                     else
                     {
@@ -315,11 +315,11 @@ namespace DachyExt
         {
             try
             {
-                HandelModule _handelwodule = HandelModule.GetInstance(cx.Session);
+                HandelModule handelModule = HandelModule.GetInstance(cx.Session);
                 int id = Int32.Parse(code);
                 if (Rozliczenie == null)
                 {
-                    PozycjaDokHandlowego p = _handelwodule.PozycjeDokHan[id];
+                    PozycjaDokHandlowego p = handelModule.PozycjeDokHan[id];
                     if (p != null)
                     {
                         return new KartaKregu(p);
@@ -563,13 +563,13 @@ namespace DachyExt
 
                     if (foliowac)
                     {
-                        string kod_foli = (string)Pozycja.Towar.Features["Kolor"];
-                        string foli = RozliczenieExtender.FO_RAL;
-                        if (kod_foli.StartsWith("D"))
+                        string kolor = (string)Pozycja.Towar.Features["Kolor"];
+                        string kod_towaru = RozliczenieExtender.FO_RAL;
+                        if (kolor.StartsWith("D"))
                         {
-                            foli = RozliczenieExtender.FO_MAT;
+                            kod_towaru = RozliczenieExtender.FO_MAT;
                         }
-                        Towar towar_f = TowaryModule.GetInstance(Pozycja.Session).Towary.WgKodu[foli];
+                        Towar towar_f = TowaryModule.GetInstance(Pozycja.Session).Towary.WgKodu[kod_towaru];
                         if (towar_f != null)
                         {
                             StanMagazynuWorker stan_mag = new StanMagazynuWorker();
@@ -597,8 +597,8 @@ namespace DachyExt
 
                     if (antykondensat)
                     {
-                        string foli = RozliczenieExtender.FO_FILC;
-                        Towar towar_f = TowaryModule.GetInstance(Pozycja.Session).Towary.WgKodu[foli];
+                        string kod_towaru = RozliczenieExtender.FO_FILC;
+                        Towar towar_f = TowaryModule.GetInstance(Pozycja.Session).Towary.WgKodu[kod_towaru];
                         if (towar_f != null)
                         {
                             StanMagazynuWorker stan_mag = new StanMagazynuWorker();
@@ -636,8 +636,7 @@ namespace DachyExt
             {
                 try
                 {
-                    PozycjaDokHandlowego pozzam = Pozycja.Nadrzędne[TypRelacjiHandlowej.Handlowa].Nadrzędne[TypRelacjiHandlowej.Handlowa];
-                    return pozzam;
+                    return Pozycja.Nadrzędne[TypRelacjiHandlowej.Handlowa].Nadrzędne[TypRelacjiHandlowej.Handlowa];
                 }
                 catch { }
                 return null;
@@ -697,14 +696,14 @@ namespace DachyExt
             {
                 CfgDachyConfigExtender cfg = new CfgDachyConfigExtender();
                 cfg.Session = this.Pozycja.Session;
-                PozycjaDokHandlowego temp = this.Pozycja;
+                PozycjaDokHandlowego pozRozliczenia = this.Pozycja;
                 if (this.Pozycja.Dokument.Kategoria == DokumentHandlowyModuleExtender.KATEGORIA_ROZLCIENIE_KOREKTA)
                 {
-                    temp = this.Pozycja.Nadrzędne[TypRelacjiHandlowej.Korekcyjna];
+                    pozRozliczenia = this.Pozycja.Nadrzędne[TypRelacjiHandlowej.Korekcyjna];
                 }
-                if (temp.Dokument.Kategoria == DokumentHandlowyModuleExtender.KATEGORIA_ROZLICZENIE)
+                if (pozRozliczenia.Dokument.Kategoria == DokumentHandlowyModuleExtender.KATEGORIA_ROZLICZENIE)
                 {
-                    PozycjaDokHandlowego poz = temp.Nadrzędne[TypRelacjiHandlowej.Handlowa];
+                    PozycjaDokHandlowego poz = pozRozliczenia.Nadrzędne[TypRelacjiHandlowej.Handlowa];
                     Currency kw = (Currency)poz.Features["KW"];
                     Currency kr = (Currency)poz.Features["KR"];
                     if (kw.Value != 0)
@@ -723,12 +722,10 @@ namespace DachyExt
                 }
                 else if (this.Pozycja.Dokument.Kategoria == DokumentHandlowyModuleExtender.KATEGORIA_KOSZTY_INNE || this.Pozycja.Dokument.Kategoria == DokumentHandlowyModuleExtender.KATEGORIA_KOSZTY_TRASPORT)
                 {
-                    Currency wynik = Currency.Zero;
                     Currency podst = (Currency)this.Pozycja.WartośćWCenieZakupuBufor;
                     Currency CenaRobocizna = podst * cfg.WspRobocizna;
                     Currency CenaWydzial = (podst + CenaRobocizna) * cfg.WspKosztyWydzialowe;
-                    wynik = podst + CenaRobocizna + CenaWydzial;
-                    return wynik;
+                    return podst + CenaRobocizna + CenaWydzial;
                 }
                 return Currency.Zero;
             }
