@@ -29,17 +29,17 @@ namespace DachyExt
         {
             get
             {
-                return (Pozycja as Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow).Towar;
+                return Pozycja.Towar;
             }
             set
             {
-                if ((Pozycja as Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow).Towar != value)
+                if (Pozycja.Towar != value)
                 {
                     
 
-                    (Pozycja as Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow).Towar = value;
+                    Pozycja.Towar = value;
 
-                    DachWorker.Towar = (Pozycja as Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow).Towar;
+                    DachWorker.Towar = Pozycja.Towar;
 
                     if (DachWorker.Profil != null)
                     {
@@ -77,18 +77,16 @@ namespace DachyExt
                             wd.przeliczM2(true);
                         }
                         if (Towar.Jednostka.Kod == "mb")
-                            (Pozycja as Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow).Ilosc = IloscMB;
+                            Pozycja.Ilosc = IloscMB;
                         if (Towar.Jednostka.Kod == "m2")
-                            (Pozycja as Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow).Ilosc = IloscM2;
+                            Pozycja.Ilosc = IloscM2;
                     }
                 }
             }
         }
         public object GetListTowar()
         {
-            TowaryModule tm = TowaryModule.GetInstance(Pozycja.Session);
-
-            return tm.Towary.CreateView();
+            return TowaryModule.GetInstance(Pozycja.Session).Towary.CreateView();
         }
 
         public bool IsReadOnlyTowar()
@@ -124,25 +122,25 @@ namespace DachyExt
         {
 
             List<PozycjaDokHandlowego> ret = new List<PozycjaDokHandlowego>();
-            foreach(PozycjaDokHandlowego item in (Pozycja as Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow).Dokument.Pozycje)
+            foreach(PozycjaDokHandlowego item in Pozycja.Dokument.Pozycje)
             {
                 if (item == Pozycja)
                     continue;
                 DachyKartotekaWorker w = new DachyKartotekaWorker();
-                w.Towar = (item as Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow).Towar;
+                w.Towar = item.Towar;
                 if (w.Typ != DachyKartotekaWorker.TypKaroteki.Akcesoria &&
                     w.Typ != DachyKartotekaWorker.TypKaroteki.Opakowania &&
                     w.Typ != DachyKartotekaWorker.TypKaroteki.Usługi)
                 {
-                    bool bret = true;
+                    bool unikalne = true;
                     foreach (PozycjaDokHandlowego item2 in ret)
                     {
                         if(CzyTeSameParametry(item2, item))
                         {
-                            bret = false;
+                            unikalne = false;
                         }
                     }
-                    if (bret)
+                    if (unikalne)
                     {
                         ret.Add(item);
                     }
@@ -350,7 +348,7 @@ namespace DachyExt
             get
             {
                 int ret = 0;
-                foreach (WymiarDachu wd in DachyExtModule.GetInstance((Pozycja as Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow).Session).WymiaryDachu.WgPozycja[Pozycja])
+                foreach (WymiarDachu wd in DachyExtModule.GetInstance(Pozycja.Session).WymiaryDachu.WgPozycja[Pozycja])
                 {
          
                     ret += wd.Arkuszy;
@@ -490,7 +488,7 @@ namespace DachyExt
                 }
                 else
                 {
-                    return Towar != null && (bool)(Pozycja as Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow).Towar["ZamowienieWymiary"];
+                    return Towar != null && (bool)Pozycja.Towar["ZamowienieWymiary"];
                 }
                 
             }
@@ -506,17 +504,17 @@ namespace DachyExt
         {
             get
             {
-                return (this.Pozycja as Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow).Ilosc;
+                return this.Pozycja.Ilosc;
             }
             set
             {
-               (this.Pozycja as Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow).Ilosc =value;
+               this.Pozycja.Ilosc =value;
             }
         }
 
         public bool IsReadOnlyIlosc()
         {
-            return ZamowienieWymiary || (this.Pozycja as Soneta.Handel.HandelModule.PozycjaDokHandlowegoRow).Towar==null;
+            return ZamowienieWymiary || this.Pozycja.Towar==null;
         }
 
         public void ZmianaWlasciwosci()
@@ -597,9 +595,9 @@ namespace DachyExt
         {
             if (DachWorker.Typ == DachyKartotekaWorker.TypKaroteki.Profil)
             {
-                TowaryModule wm = TowaryModule.GetInstance(poz.Session);
+                TowaryModule tm = TowaryModule.GetInstance(poz.Session);
             
-                Towar towWaz = wm.Towary.WgKodu[KodWyrobu];
+                Towar towWaz = tm.Towary.WgKodu[KodWyrobu];
 
                 if (towWaz == null)
                 {
@@ -609,22 +607,22 @@ namespace DachyExt
                     }
                     else
                     {
-                        CfgDachyConfigExtender mc = new CfgDachyConfigExtender();
-                        mc.Session = Pozycja.Session.Login.ConfigSession;
+                        CfgDachyConfigExtender cfg = new CfgDachyConfigExtender();
+                        cfg.Session = Pozycja.Session.Login.ConfigSession;
 
-                        if ((Material == ""    && mc.UzywajMaterial)
+                        if ((Material == ""    && cfg.UzywajMaterial)
                             || Grubosc == ""
                             || Kolor == ""
-                            || (Huta == ""  && mc.GetUzywajHute(towWaz))
-                            || (Gatunek == ""   && mc.UzywajGatuek)
-                            || (Cynk == ""    && mc.UzywajCynk))
+                            || (Huta == ""  && cfg.GetUzywajHute(towWaz))
+                            || (Gatunek == ""   && cfg.UzywajGatuek)
+                            || (Cynk == ""    && cfg.UzywajCynk))
                         {
                             throw new Exception("Dla pozycji " + Pozycja.Lp + " " + Pozycja.Towar.Kod + " nie ustawiono prawidłowo wszystkich właściwości");
                         }
                         using (ITransaction t = Pozycja.Session.Logout(true))
                         {
                             towWaz = new Towar();
-                            wm.Towary.AddRow(towWaz);
+                            tm.Towary.AddRow(towWaz);
                             towWaz.Kod = KodWyrobu;
                             towWaz.Features["Material"] = Material;
                             towWaz.Features["Grubosc"] = Grubosc;
