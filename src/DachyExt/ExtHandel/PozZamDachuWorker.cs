@@ -519,12 +519,12 @@ namespace DachyExt
 
         public void ZmianaWlasciwosci()
         {
-            Towar towWaz = Soneta.Towary.TowaryModule.GetInstance(Pozycja.Session).Towary.WgKodu[KodWyrobu];
-            if (towWaz != Towar)
+            Towar towarWyrobu = Soneta.Towary.TowaryModule.GetInstance(Pozycja.Session).Towary.WgKodu[KodWyrobu];
+            if (towarWyrobu != Towar)
             {
-                if (towWaz != null)
+                if (towarWyrobu != null)
                 {
-                    Towar = towWaz;
+                    Towar = towarWyrobu;
                 }
                 else
                 {
@@ -597,13 +597,13 @@ namespace DachyExt
             {
                 TowaryModule tm = TowaryModule.GetInstance(poz.Session);
             
-                Towar towWaz = tm.Towary.WgKodu[KodWyrobu];
+                Towar towarWyrobu = tm.Towary.WgKodu[KodWyrobu];
 
-                if (towWaz == null)
+                if (towarWyrobu == null)
                 {
                     if (SurowiecKrag != null)
                     {
-                        towWaz = DachyKartotekaWorker.TworzKartotekeWyrobu(Profil, SurowiecKrag);
+                        towarWyrobu = DachyKartotekaWorker.TworzKartotekeWyrobu(Profil, SurowiecKrag);
                     }
                     else
                     {
@@ -613,7 +613,7 @@ namespace DachyExt
                         if ((Material == ""    && cfg.UzywajMaterial)
                             || Grubosc == ""
                             || Kolor == ""
-                            || (Huta == ""  && cfg.GetUzywajHute(towWaz))
+                            || (Huta == ""  && cfg.GetUzywajHute(towarWyrobu))
                             || (Gatunek == ""   && cfg.UzywajGatuek)
                             || (Cynk == ""    && cfg.UzywajCynk))
                         {
@@ -621,31 +621,31 @@ namespace DachyExt
                         }
                         using (ITransaction t = Pozycja.Session.Logout(true))
                         {
-                            towWaz = new Towar();
-                            tm.Towary.AddRow(towWaz);
-                            towWaz.Kod = KodWyrobu;
-                            towWaz.Features["Material"] = Material;
-                            towWaz.Features["Grubosc"] = Grubosc;
-                            towWaz.Features["Kolor"] = Kolor;
-                            towWaz.Features["Huta"] = Huta;
-                            towWaz.Features["Gatunek"] = Gatunek;
-                            towWaz.Features["Cynk"] = Cynk;
-                            DachWorker.Towar = towWaz;
+                            towarWyrobu = new Towar();
+                            tm.Towary.AddRow(towarWyrobu);
+                            towarWyrobu.Kod = KodWyrobu;
+                            towarWyrobu.Features["Material"] = Material;
+                            towarWyrobu.Features["Grubosc"] = Grubosc;
+                            towarWyrobu.Features["Kolor"] = Kolor;
+                            towarWyrobu.Features["Huta"] = Huta;
+                            towarWyrobu.Features["Gatunek"] = Gatunek;
+                            towarWyrobu.Features["Cynk"] = Cynk;
+                            DachWorker.Towar = towarWyrobu;
                             DachWorker.Profil = this.Towar;
                             DachWorker.AutoNazwa =true;
-                            towWaz.Nazwa = DachWorker.NazwaAutomatyczna;
+                            towarWyrobu.Nazwa = DachWorker.NazwaAutomatyczna;
                             t.CommitUI();
                         }
                     }
                 }
                
-                if (towWaz != null)
+                if (towarWyrobu != null)
                 {
                     using (ITransaction t = Pozycja.Session.Logout(true))
                     {
                         Quantity ilosc = Pozycja.Ilosc;
                         Currency cena = Pozycja.WartoscCy;
-                        Pozycja.Towar = towWaz;
+                        Pozycja.Towar = towarWyrobu;
                         Pozycja.Ilosc = ilosc;
                         Pozycja.WartoscCy = cena;
                         t.CommitUI();
