@@ -21,56 +21,56 @@ namespace DachyExt
         {
             get
             {
-                StatuPozycjiZamowien k = StatuPozycjiZamowien.Faktura;
+                StatuPozycjiZamowien status = StatuPozycjiZamowien.Faktura;
 
                 PozycjaZamInfoWorker pZ = new PozycjaZamInfoWorker();
                 foreach (PozycjaDokHandlowego poz in Zamowienie.Pozycje)
                 {
                     pZ.Pozycja = poz;
-                    if (k > pZ.StatusProdukcja) k = pZ.StatusProdukcja;
+                    if (status > pZ.StatusProdukcja) status = pZ.StatusProdukcja;
                 }
 
-                return k;
+                return status;
             }
         }
         public DataAppearance GetAppearanceStatusPodstawowy()
         {
-            DataAppearance danex = new DataAppearance();
+            DataAppearance wyglad = new DataAppearance();
 
             string kolor = StatusKolorFn(StatusPodstawowy);
-            danex.SetForeColorFromName(kolor);
+            wyglad.SetForeColorFromName(kolor);
 
-            return danex;
+            return wyglad;
         }
 
         public string StatusInfo
         {
             get
             {
-                List<StatuPozycjiZamowien> lpz = new List<StatuPozycjiZamowien>();
+                List<StatuPozycjiZamowien> listaStatusow = new List<StatuPozycjiZamowien>();
 
                 PozycjaZamInfoWorker pZ = new PozycjaZamInfoWorker();
 
                 foreach (PozycjaDokHandlowego poz in Zamowienie.Pozycje)
                 {
                     pZ.Pozycja = poz;
-                    if (!lpz.Contains(pZ.StatusProdukcja))
+                    if (!listaStatusow.Contains(pZ.StatusProdukcja))
                     {
-                        lpz.Add(pZ.StatusProdukcja);
+                        listaStatusow.Add(pZ.StatusProdukcja);
                     }
 
 
                 }
 
-                lpz.Sort();
+                listaStatusow.Sort();
 
                 string statusy = "";
                 bool pierwszy = true;
-                foreach (StatuPozycjiZamowien ssz in lpz)
+                foreach (StatuPozycjiZamowien status in listaStatusow)
                 {
                     if (pierwszy) pierwszy = false;
                     else statusy += ",";
-                    statusy += ssz.ToString();
+                    statusy += status.ToString();
                 }
 
                 return statusy;

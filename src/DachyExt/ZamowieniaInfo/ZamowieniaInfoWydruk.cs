@@ -75,7 +75,7 @@ namespace DachyExt
             IloscRazem = wymiar.IloscM2;
             WymIlosc = new Quantity((double)wymiar.Arkuszy, "szt");
             WymDlugosc = wymiar.Dlugosc;
-            WymMB = new Quantity((double)(double)wymiar.MB, "mb");
+            WymMB = new Quantity(wymiar.MB, "mb");
         }
     }
     public class ZamWydrukInfoWorker
@@ -89,28 +89,28 @@ namespace DachyExt
             {
 
                 PozZamDachuWorker pZD = new PozZamDachuWorker();
-                List<ZamWydrukInfo> llpz = new List<ZamWydrukInfo>();
+                List<ZamWydrukInfo> lista = new List<ZamWydrukInfo>();
                 foreach (PozycjaDokHandlowego poz in Zamowienie.Pozycje)
                 {
-                    PozycjaDokHandlowego pp = poz;
+                    PozycjaDokHandlowego pozZam = poz;
                     if (Zamowienie.Definicja.Symbol == "DD")
                     {
-                        pp = poz.Nadrzędne[TypRelacjiHandlowej.ZaplataPojedyncza];
+                        pozZam = poz.Nadrzędne[TypRelacjiHandlowej.ZaplataPojedyncza];
                     }
-                    llpz.Add(new ZamWydrukInfo(pp));
-                    pZD.Pozycja = pp;
+                    lista.Add(new ZamWydrukInfo(pozZam));
+                    pZD.Pozycja = pozZam;
                     if (pZD.ZamowienieWymiary)
                     {
-                        foreach (WymiarDachu pwym in pZD.Wymiary)
+                        foreach (WymiarDachu wymiar in pZD.Wymiary)
                         {
-                            llpz.Add(new ZamWydrukInfo(pwym));
+                            lista.Add(new ZamWydrukInfo(wymiar));
                         }
                     }
 
 
 
                 }
-                return llpz;
+                return lista;
             }
         }
         public string FiliaInfo
@@ -118,12 +118,12 @@ namespace DachyExt
             get
             {
                 string s = "";
-                foreach (ZamWydrukInfo a in Pozycje)
+                foreach (ZamWydrukInfo info in Pozycje)
                 {
-                    if ((a.Filia != null) && (a.Filia.Symbol.StartsWith("F")))
+                    if ((info.Filia != null) && (info.Filia.Symbol.StartsWith("F")))
                     {
-                        if (s == "") s = a.Filia.Symbol;
-                        else if ((s != "") && (s != a.Filia.Symbol))
+                        if (s == "") s = info.Filia.Symbol;
+                        else if ((s != "") && (s != info.Filia.Symbol))
                         {
                             s = "wiele";
                             break;
