@@ -10,14 +10,14 @@ namespace DachyExt
     {
         public void WybierzPartie(WybórPartiiTowaruArgs args)
         {
-            if (((PozycjaDokHandlowego)args.Pozycja).Dokument.Definicja.Symbol.StartsWith("INW", StringComparison.CurrentCulture))
+            if (args.Pozycja.Dokument.Definicja.Symbol.StartsWith("INW", StringComparison.CurrentCulture))
             {
             
             }
-            else if (args.Pozycja.Towar.Typ == TypTowaru.Wyrób && (((DokumentHandlowy)args.Pozycja.Dokument).KierunekMagazynu == KierunekMagazynu.Rozchód))
+            else if (args.Pozycja.Towar.Typ == TypTowaru.Wyrób && (args.Pozycja.Dokument.KierunekMagazynu == KierunekMagazynu.Rozchód))
             {
 
-                List<Zasob> wart = new List<Zasob>();
+                List<Zasob> zasoby = new List<Zasob>();
                 foreach (Zasob zas in args.DostępneZasoby)
                 {
                     if (zas.Partia.Typ != TypPartii.Normalna) continue;
@@ -45,21 +45,21 @@ namespace DachyExt
                             }
                             if (wybzam == elementzamówienia)
                             {
-                                wart.Add(zas);
+                                zasoby.Add(zas);
                             }
                             else
                             {
-                                PozycjaZamInfoWorker pzd = new PozycjaZamInfoWorker();
-                                pzd.Pozycja = elementzamówienia;
-                                if ((bool)elementzamówienia.Features["Archiwalna"] || pzd.WZ != null)
+                                PozycjaZamInfoWorker zamInfo = new PozycjaZamInfoWorker();
+                                zamInfo.Pozycja = elementzamówienia;
+                                if ((bool)elementzamówienia.Features["Archiwalna"] || zamInfo.WZ != null)
                                 {
-                                    wart.Add(zas);
+                                    zasoby.Add(zas);
                                 }
                             }
                         }
                         catch
                         {
-                            wart.Add(zas);
+                            zasoby.Add(zas);
                         }
                     }
                     else if(pozycja.Dokument.Definicja.Symbol == "MMP")
@@ -78,32 +78,32 @@ namespace DachyExt
                             }
                             if (wybzam == elementzamówienia)
                             {
-                                wart.Add(zas);
+                                zasoby.Add(zas);
                             }
                             else
                             {
-                                PozycjaZamInfoWorker pzd = new PozycjaZamInfoWorker();
-                                pzd.Pozycja = elementzamówienia;
-                                if ((bool)elementzamówienia.Features["Archiwalna"] || pzd.WZ != null)
+                                PozycjaZamInfoWorker zamInfo = new PozycjaZamInfoWorker();
+                                zamInfo.Pozycja = elementzamówienia;
+                                if ((bool)elementzamówienia.Features["Archiwalna"] || zamInfo.WZ != null)
                                 {
-                                    wart.Add(zas);
+                                    zasoby.Add(zas);
                                 }
                             }
                         }
                         catch (Exception)
                         {
-                            wart.Add(zas);
+                            zasoby.Add(zas);
                         }
                     }
                     else
                     {
-                        wart.Add(zas);
+                        zasoby.Add(zas);
                     }
                     
                    
                    
                 }
-                args.Zasoby = wart;
+                args.Zasoby = zasoby;
               
             }
 
