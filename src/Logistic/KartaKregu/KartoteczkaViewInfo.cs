@@ -13,12 +13,12 @@ namespace DachyExt
         public KartyKreguView()
         {
             ResourceName = "KartyKreguView";
-            this.InitContext += new ContextEventHandler(MyViewInfo1ViewInfo_InitContext);
-            this.CreateView += new CreateViewEventHandler(MyViewInfo1ViewInfo_CreateView);
-            this.Action += PanelZamowien_Action;
+            this.InitContext += new ContextEventHandler(KartyKreguView_InitContext);
+            this.CreateView += new CreateViewEventHandler(KartyKreguView_CreateView);
+            this.Action += KartyKreguView_Action;
         }
 
-        private void PanelZamowien_Action(object sender, ActionEventArgs e)
+        private void KartyKreguView_Action(object sender, ActionEventArgs e)
         {
             if (e.Action == ActionEventArgs.Actions.OpenData)
             {
@@ -26,12 +26,12 @@ namespace DachyExt
             }
         }
 
-        private void MyViewInfo1ViewInfo_InitContext(object sender, ContextEventArgs args)
+        private void KartyKreguView_InitContext(object sender, ContextEventArgs args)
         {
             args.Context.TryAdd<KarrtyKregowParams>(() => new KarrtyKregowParams(args.Context));
         }
 
-        private void MyViewInfo1ViewInfo_CreateView(object sender, CreateViewEventArgs args)
+        private void KartyKreguView_CreateView(object sender, CreateViewEventArgs args)
         {
             if (!args.Context.Get(out KarrtyKregowParams pars))
                 return;

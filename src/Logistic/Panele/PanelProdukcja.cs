@@ -48,16 +48,16 @@ namespace DachyExt
         public PanelProdukcja()
         {
             ResourceName = "PanelProdukcja";
-            this.InitContext += new ContextEventHandler(MyViewInfo1ViewInfo_InitContext);
-            this.CreateView += new CreateViewEventHandler(MyViewInfo1ViewInfo_CreateView);
+            this.InitContext += new ContextEventHandler(PanelProdukcja_InitContext);
+            this.CreateView += new CreateViewEventHandler(PanelProdukcja_CreateView);
         }
 
-        private void MyViewInfo1ViewInfo_InitContext(object sender, ContextEventArgs args)
+        private void PanelProdukcja_InitContext(object sender, ContextEventArgs args)
         {
             args.Context.TryAdd<ZleceniaParms>(() => new ZleceniaParms(args.Context));
         }
 
-        private void MyViewInfo1ViewInfo_CreateView(object sender, CreateViewEventArgs args)
+        private void PanelProdukcja_CreateView(object sender, CreateViewEventArgs args)
         {
             if (!args.Context.Get(out ZleceniaParms pars))
                 return;

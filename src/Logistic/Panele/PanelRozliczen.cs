@@ -52,16 +52,16 @@ namespace DachyExt
         public RozliczeniaViewInfo()
         {
             ResourceName = "Rozliczenia";
-            this.InitContext += new ContextEventHandler(MyViewInfo1ViewInfo_InitContext);
-            this.CreateView += new CreateViewEventHandler(MyViewInfo1ViewInfo_CreateView);
+            this.InitContext += new ContextEventHandler(RozliczeniaViewInfo_InitContext);
+            this.CreateView += new CreateViewEventHandler(RozliczeniaViewInfo_CreateView);
         }
 
-        private void MyViewInfo1ViewInfo_InitContext(object sender, ContextEventArgs args)
+        private void RozliczeniaViewInfo_InitContext(object sender, ContextEventArgs args)
         {
             args.Context.TryAdd<RozliczeniaParms>(() => new RozliczeniaParms(args.Context));
         }
 
-        private void MyViewInfo1ViewInfo_CreateView(object sender, CreateViewEventArgs args)
+        private void RozliczeniaViewInfo_CreateView(object sender, CreateViewEventArgs args)
         {
             if (!args.Context.Get(out RozliczeniaParms pars))
                 return;

@@ -30,15 +30,15 @@ namespace DachyExt
         public DowodyDostawyViewInfo()
         {
             this.ResourceName = "DowodyDostawy";
-            this.InitContext += new ContextEventHandler(MyViewInfo1ViewInfo_InitContext);
-            this.CreateView += new CreateViewEventHandler(MyViewInfo1ViewInfo_CreateView);
+            this.InitContext += new ContextEventHandler(DowodyDostawyViewInfo_InitContext);
+            this.CreateView += new CreateViewEventHandler(DowodyDostawyViewInfo_CreateView);
             
         }
-        void MyViewInfo1ViewInfo_InitContext(object sender, ContextEventArgs args)
+        void DowodyDostawyViewInfo_InitContext(object sender, ContextEventArgs args)
         {
             args.Context.TryAdd(() => new DDParms(args.Context));
         }
-        void MyViewInfo1ViewInfo_CreateView(object sender, CreateViewEventArgs args)
+        void DowodyDostawyViewInfo_CreateView(object sender, CreateViewEventArgs args)
         {
             DDParms Param;
             if (!args.Context.Get(out Param)) return;

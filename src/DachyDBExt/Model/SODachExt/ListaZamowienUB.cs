@@ -20,21 +20,21 @@ namespace DachyExt
         public ListaZamowienUB()
         {
             this.ResourceName = "ListaZamowienUB";
-            this.InitContext += new ContextEventHandler(MyViewInfo1ViewInfo_InitContext);
-            this.CreateView += new CreateViewEventHandler(MyViewInfo1ViewInfo_CreateView);
-            this.Action += PanelZamowien_Action;
+            this.InitContext += new ContextEventHandler(ListaZamowienUB_InitContext);
+            this.CreateView += new CreateViewEventHandler(ListaZamowienUB_CreateView);
+            this.Action += ListaZamowienUB_Action;
         }
 
-        private void PanelZamowien_Action(object sender, ActionEventArgs e)
+        private void ListaZamowienUB_Action(object sender, ActionEventArgs e)
         {
         }
 
-        void MyViewInfo1ViewInfo_InitContext(object sender, ContextEventArgs args)
+        void ListaZamowienUB_InitContext(object sender, ContextEventArgs args)
         {
             args.Context.TryAdd(() => new ZamowieniaParms(args.Context));
         }
 
-        void MyViewInfo1ViewInfo_CreateView(object sender, CreateViewEventArgs args)
+        void ListaZamowienUB_CreateView(object sender, CreateViewEventArgs args)
         {
             ZamowieniaParms Param;
             if (!args.Context.Get(out Param)) return;
