@@ -19,16 +19,16 @@ namespace DachyExt
         [Action("Generuj zlecenia produkcyjne", Mode = ActionMode.SingleSession, Target = ActionTarget.ToolbarWithText)]
         public void Funkcja()
         {
-            DachyKartotekaWorker fdk = new();
+            DachyKartotekaWorker kartoteka = new();
             foreach (PozycjaDokHandlowego poz in Dokument.Pozycje)
             {
                 if (poz.Dostawa == null)
                 {
-                    fdk.Towar = poz.Towar;
-                    if ((fdk.Typ == DachyKartotekaWorker.TypKaroteki.Normalna ||
-                        fdk.Typ == DachyKartotekaWorker.TypKaroteki.Obróbka ||
-                        fdk.Typ == DachyKartotekaWorker.TypKaroteki.ObróbkaUsługa ||
-                        fdk.Typ == DachyKartotekaWorker.TypKaroteki.Parapet) &&
+                    kartoteka.Towar = poz.Towar;
+                    if ((kartoteka.Typ == DachyKartotekaWorker.TypKaroteki.Normalna ||
+                        kartoteka.Typ == DachyKartotekaWorker.TypKaroteki.Obróbka ||
+                        kartoteka.Typ == DachyKartotekaWorker.TypKaroteki.ObróbkaUsługa ||
+                        kartoteka.Typ == DachyKartotekaWorker.TypKaroteki.Parapet) &&
                         (bool)poz.Features["ZlecajNaProdukcje"])
                     {
                         TworzZlecpDlaPozycji(poz);
@@ -42,9 +42,8 @@ namespace DachyExt
         public static DokumentHandlowy TworzZlecpDlaPozycji(PozycjaDokHandlowego pozycja)
         {
             DokumentHandlowy dok = null;
-            using (Session session1 = pozycja.Session.Login.CreateSession(false, false))
+            using (Session session = pozycja.Session.Login.CreateSession(false, false))
             {
-                Session session = session1;
                 HandelModule hm = HandelModule.GetInstance(session);
                 PozycjaDokHandlowego poz = hm.PozycjeDokHan[pozycja.ID];
 
@@ -63,7 +62,7 @@ namespace DachyExt
                 }
 
                 pozBiezaca = poz;
-                IRelacjeService svc = (IRelacjeService)((Row)dok).Session.GetService(typeof(IRelacjeService));
+                IRelacjeService svc = (IRelacjeService)dok.Session.GetService(typeof(IRelacjeService));
                 HandlerSet handler = new()
                 {
                     WybierzDokumentyCallback = p => p.DokumentWybrany = dok,
@@ -91,15 +90,15 @@ namespace DachyExt
 
         private static void WybierzDostepne(DokumentDocelowy docelowy)
         {
-            RelacjaPozycjiWorker kop1 = new() { Docelowy = docelowy };
-            foreach (PozycjaDokHandlowego poz1 in docelowy.Pozycje)
+            RelacjaPozycjiWorker kopiowanie = new() { Docelowy = docelowy };
+            foreach (PozycjaDokHandlowego pozycja in docelowy.Pozycje)
             {
-                kop1.Pozycja = poz1;
-                kop1.Kopiuj = kop1.Pozostało.IsPlus && poz1.ID == pozBiezaca.ID;
-                if (kop1.Kopiuj)
-                    kop1.Ilość = kop1.Pozostało;
+                kopiowanie.Pozycja = pozycja;
+                kopiowanie.Kopiuj = kopiowanie.Pozostało.IsPlus && pozycja.ID == pozBiezaca.ID;
+                if (kopiowanie.Kopiuj)
+                    kopiowanie.Ilość = kopiowanie.Pozostało;
                 else
-                    kop1.Ilość = Quantity.Zero;
+                    kopiowanie.Ilość = Quantity.Zero;
 
             }
         }
