@@ -30,12 +30,12 @@ namespace DachyExt
         {
             DokumentHandlowy nDok = new DokumentHandlowy();
             HandelModule hand = HandelModule.GetInstance(Parms.Session);
-            TowaryModule towar = TowaryModule.GetInstance(Parms.Session);
+            TowaryModule tm = TowaryModule.GetInstance(Parms.Session);
             StanMagazynuWorker stanMag = new StanMagazynuWorker();
             stanMag.Data = Parms.DataStanu;
             List<DokumentHandlowy> doks = new List<DokumentHandlowy>();
 
-            foreach (Towar tow in towar.Towary)
+            foreach (Towar tow in tm.Towary)
             {
                 if (tow.Typ != TypTowaru.Produkt)
                     continue;
@@ -65,15 +65,15 @@ namespace DachyExt
             {
                 try
                 {
-                    using (Session nses = this.Parms.Context.Login.CreateSession(false, false))
+                    using (Session sesja = this.Parms.Context.Login.CreateSession(false, false))
                     {
-                        DokumentHandlowy docx = (DokumentHandlowy)HandelModule.GetInstance(nses).DokHandlowe[dok.ID];
+                        DokumentHandlowy pwp = HandelModule.GetInstance(sesja).DokHandlowe[dok.ID];
                         KorektaRozliczeniaPWP korekta = new KorektaRozliczeniaPWP();
-                        korekta.ROZ = docx;
+                        korekta.ROZ = pwp;
                         korekta.DataKokrekty = Parms.DataStanu;
 
                         korekta.KorygujPWPKoszt();
-                        nses.Save();
+                        sesja.Save();
                     }
                 }
                 catch (Exception ex)
@@ -94,7 +94,7 @@ namespace DachyExt
         {
             DokumentHandlowy nDok = new DokumentHandlowy();
             HandelModule hand = HandelModule.GetInstance(Parms.Session);
-            TowaryModule towar = TowaryModule.GetInstance(Parms.Session);
+            TowaryModule tm = TowaryModule.GetInstance(Parms.Session);
             StanMagazynuWorker stanMag = new StanMagazynuWorker();
             stanMag.Data = Parms.DataStanu;
             using (var t = Parms.Session.Logout(true))
@@ -105,27 +105,25 @@ namespace DachyExt
                 hand.DokHandlowe.AddRow(nDok);
                 t.CommitUI();
             }
-            foreach (Towar tow in towar.Towary)
+            foreach (Towar tow in tm.Towary)
             {
                 if (tow.Typ != TypTowaru.Produkt)
                     continue;
 
                 stanMag.Towar = tow;
 
-                bool ok = true;
-
-                bool brakZasobu = false;
+                bool jestZasob = false;
 
                 foreach (Zasob zas in tow.Zasoby)
                 {
                     if (zas.Magazyn == Parms.Magazyn && zas.Kierunek == KierunekPartii.Przychód && zas.PartiaPierwotna.DataZasobu < Parms.DataStanu && !zas.Okres.Zamkniety)
                     {
-                        brakZasobu = true;
+                        jestZasob = true;
                         break;
                     }
                 }
 
-                if (!brakZasobu)
+                if (!jestZasob)
                     continue;
 
                 PozycjaDokHandlowego poz = new PozycjaDokHandlowego(nDok);
@@ -157,7 +155,6 @@ namespace DachyExt
                         }
                     }
                 }
-                bool refresh = true;
                 QueryContextInformation qinfo = (QueryContextInformation)dos.WybierzDostawe();
                 qinfo.GetHandler().DynamicInvoke();
                 using (var t = Parms.Session.Logout(true))
