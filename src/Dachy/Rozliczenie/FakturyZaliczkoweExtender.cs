@@ -44,7 +44,7 @@ namespace DachyExt
         [Action("Dodaj Fakturę ZALICZKOWĄ", Mode = ActionMode.SingleSession | ActionMode.SingleRow, Target = ActionTarget.ToolbarWithText)]
         public FormActionResult Funkcja()
         {
-            IRelacjeService prs = (IRelacjeService)this.FV.Session.GetService(typeof(IRelacjeService));
+            IRelacjeService service = (IRelacjeService)this.FV.Session.GetService(typeof(IRelacjeService));
             foreach (var zaliczka in Parms.Dokumenty)
             {
                 HandlerSet callback = new HandlerSet()
@@ -64,13 +64,12 @@ namespace DachyExt
                     },
                 };
 
-                var dk = prs.DolaczNadrzedny(new DokumentHandlowy[] { FV }, "Faktura zaliczkowa", null, callback);
+                service.DolaczNadrzedny(new DokumentHandlowy[] { FV }, "Faktura zaliczkowa", null, callback);
             }
-            FormActionResult fa = new FormActionResult()
+            return new FormActionResult()
             {
                 PageName = "DokumentHandlowy.DokumentRelacjeZaliczek.pageform.xml",
             };
-            return fa;
         }
 
 
@@ -86,25 +85,25 @@ namespace DachyExt
             {
                 HandelModule mod = HandelModule.GetInstance(dok.Session);
 
-                foreach (var item in mod.DokHandlowe.WgKontrahent[dok.Kontrahent])
+                foreach (var zaliczka in mod.DokHandlowe.WgKontrahent[dok.Kontrahent])
                 {
-                    if (item.Definicja.Symbol.Contains("ZAL"))
+                    if (zaliczka.Definicja.Symbol.Contains("ZAL"))
                     {
-                        decimal powiaz = item.BruttoCy.Value;
-                        bool ja = false;
-                        foreach (RelacjaHandlowa item2 in item.PodrzedneRelacje)
+                        decimal doRozliczenia = zaliczka.BruttoCy.Value;
+                        bool dolaczonaDoDok = false;
+                        foreach (RelacjaHandlowa relacja in zaliczka.PodrzedneRelacje)
                         {
-                            if (item2.Typ == TypRelacjiHandlowej.Rozliczenia)
+                            if (relacja.Typ == TypRelacjiHandlowej.Rozliczenia)
                             {
-                                powiaz -= item2.Wartosc.Value;
+                                doRozliczenia -= relacja.Wartosc.Value;
                             }
-                            if(item2.Podrzedny == dok)
-                            {ja=true;}
+                            if(relacja.Podrzedny == dok)
+                            {dolaczonaDoDok=true;}
                         }
                         
-                        if (powiaz != 0 && !ja)
+                        if (doRozliczenia != 0 && !dolaczonaDoDok)
                         {
-                            wynik.Add(item);
+                            wynik.Add(zaliczka);
                         }
                     }
                 }
