@@ -20,9 +20,9 @@ namespace DachyExt
 {
     public class dsRoofsEnova : dsRoofs
     {
-        private DefRelacjiHandlowej GetDefinicjaRelacji(DefDokHandlowego zrd, DefDokHandlowego docelowa)
+        private DefRelacjiHandlowej GetDefinicjaRelacji(DefDokHandlowego zrodlowa, DefDokHandlowego docelowa)
         {
-            foreach (var sub in zrd.Podrzedne)
+            foreach (var sub in zrodlowa.Podrzedne)
             {
                 if (sub.Blokada == false)
                 {
@@ -140,13 +140,13 @@ namespace DachyExt
                     TowaryModule tm = TowaryModule.GetInstance(session);
                     DachyExtModule dm = DachyDBExt.DachyExtModule.GetInstance(session);
 
-                    foreach (var it in ha.DokHandlowe[doc.ID].Pozycje)
+                    foreach (var poz in ha.DokHandlowe[doc.ID].Pozycje)
                     {
-                        foreach (var it2 in dm.RozDachElementy.WgPozycja[it])
+                        foreach (var elem in dm.RozDachElementy.WgPozycja[poz])
                         {
                             using (ITransaction tran = session.Logout(true))
                             {
-                                it2.Ilosc = it2.Ilosc;
+                                elem.Ilosc = elem.Ilosc;
 
                                 tran.CommitUI();
                             }
@@ -177,10 +177,10 @@ namespace DachyExt
         {
             EnovaDocumentLib.EnovaApp.StartEnovaFunction(Cx);
 
-            DokumentLibraryCore.dsSchematyImportu s = new DokumentLibraryCore.dsSchematyImportu();
-            s.Init(DokumentLibraryCore.Erp.conn);
+            DokumentLibraryCore.dsSchematyImportu schematy = new DokumentLibraryCore.dsSchematyImportu();
+            schematy.Init(DokumentLibraryCore.Erp.conn);
 
-            foreach (var item in s.ImportSchemat)
+            foreach (var item in schematy.ImportSchemat)
             {
                 if (item.Isc_Name == "Rozliczenia")
                 {

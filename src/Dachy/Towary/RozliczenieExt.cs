@@ -18,9 +18,9 @@ namespace DachyExt
             if (IsVisibleRozliczDokument(Dokument))
             {
                 var service = (Soneta.Handel.RelacjeDokumentow.Api.IRelacjeService)this.Dokument.Session.GetService(typeof(Soneta.Handel.RelacjeDokumentow.Api.IRelacjeService));
-                var dkt = service.NowyPodrzednyIndywidualny(new DokumentHandlowy[] { Dokument }, "ROZ", null, null);
-                if (dkt.Length > 0)
-                    return dkt[0];
+                var dokumenty = service.NowyPodrzednyIndywidualny(new DokumentHandlowy[] { Dokument }, "ROZ", null, null);
+                if (dokumenty.Length > 0)
+                    return dokumenty[0];
             }
             return "Brak możliwości rozliczenia tego dokumentu";
         }
@@ -30,11 +30,11 @@ namespace DachyExt
             HandelModule ha = HandelModule.GetInstance(dok.Session);
             if (dok.Stan == StanDokumentuHandlowego.Zatwierdzony)
             {
-                var dekElem = ha.DefDokHandlowych.WgSymbolu["ROZ"];
+                var defRoz = ha.DefDokHandlowych.WgSymbolu["ROZ"];
                 DefRelacjiHandlowej defRel = null;
                 foreach (var sub in dok.Definicja.PodrzedneDefinicje)
                 {
-                    if (sub.Podrzedna == dekElem)
+                    if (sub.Podrzedna == defRoz)
                     {
                         defRel = sub.Definicja;
                         break;
