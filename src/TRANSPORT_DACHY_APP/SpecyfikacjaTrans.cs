@@ -93,15 +93,14 @@ namespace DachyExt
         {
             get
             {
-                List<DokumentCRM> col = new List<DokumentCRM>();
+                List<DokumentCRM> lista = new List<DokumentCRM>();
                 
                 foreach (DokumentCRM dok in Specyfikacja.DokumentyCRM)
                 {
-                    col.Add(dok);
+                    lista.Add(dok);
                 }
-                DokumentyCRMComparer dc = new DokumentyCRMComparer();
-                col.Sort(dc);
-                return col;
+                lista.Sort(new DokumentyCRMComparer());
+                return lista;
             }
         }
         public DokumentHandlowy Pokaz()

@@ -96,9 +96,9 @@ namespace DachyExt
         }
         public ReportResult DrukujWszystkie()
         {
-            Context doki = Context.Empty.Clone(ses);
-            doki.Set(DokumentySesji(doki.Session).ToArray());
-            return new ReportResult { TemplateFileSource = AspxSource.File, TemplateFileName = "aspx/EtykietaWyrobu.aspx", Context = doki };
+            Context cx = Context.Empty.Clone(ses);
+            cx.Set(DokumentySesji(cx.Session).ToArray());
+            return new ReportResult { TemplateFileSource = AspxSource.File, TemplateFileName = "aspx/EtykietaWyrobu.aspx", Context = cx };
         }
     }
 }

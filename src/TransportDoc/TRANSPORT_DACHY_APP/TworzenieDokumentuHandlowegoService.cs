@@ -16,7 +16,7 @@ namespace DachyExt
         public void DokumentUtworzony(TworzenieDokumentuHandlowegoArgs args)
         {
             
-            var handl = new UstawieniaHandloweWorker(args.Dokument.Session);
+            var ustawienia = new UstawieniaHandloweWorker(args.Dokument.Session);
             if(args.Dokument.Kategoria == KategoriaHandlowa.Zakup && args.Dokument.Magazyn != null && args.Dokument.Seria == "" && args.Dokument.Magazyn.Symbol.StartsWith("F"))
             {
                 args.Dokument.Seria = args.Dokument.Magazyn.Symbol;
@@ -24,9 +24,9 @@ namespace DachyExt
 
             if ((args.Dokument.Kategoria == KategoriaHandlowa.Zakup || args.Dokument.Definicja.Symbol == "ZO") && args.Dokument.Seria == "")
             {
-                if (handl.StandardowyMagazyn.Symbol.StartsWith("F"))
+                if (ustawienia.StandardowyMagazyn.Symbol.StartsWith("F"))
                 {
-                    args.Dokument.Seria = handl.StandardowyMagazyn.Symbol;
+                    args.Dokument.Seria = ustawienia.StandardowyMagazyn.Symbol;
                 }
                 else
                     args.Dokument.Seria = "F01";
