@@ -17,7 +17,7 @@ namespace DachyExt
         private Kontrahent knt;
         private Operator zatwierdzajacy;
         private ZamowieniaParms.StatusZamowienia status = ZamowieniaParms.StatusZamowienia.Aktywne;
-        private FromTo ft = FromTo.Year(Date.Today);
+        private FromTo okres = FromTo.Year(Date.Today);
         private string kody = "";
         private DokumentHandlowy dd = null;
         private string filia = "";
@@ -66,11 +66,11 @@ namespace DachyExt
         {
             get
             {
-                return ft;
+                return okres;
             }
             set
             {
-                ft = value;
+                okres = value;
                 OnChanged();
             }
         }

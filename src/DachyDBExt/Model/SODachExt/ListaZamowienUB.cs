@@ -80,7 +80,7 @@ namespace DachyExt
             if (pars.KodyKreskowe != "")
             {
                 // Podział na tablicę fragmentów zwróconych w string
-                List<RowCondition> litaCon = new List<RowCondition>();
+                List<RowCondition> listaCon = new List<RowCondition>();
                 String[] fragments = pars.KodyKreskowe.Split(new char[] { ';' });
                 foreach (String fragment in fragments)
                 {
@@ -93,17 +93,17 @@ namespace DachyExt
                     if (id != 0)
                     {
                         if (fragment.StartsWith("ZO"))
-                            litaCon.Add(new Soneta.Business.FieldCondition.Equal("ID", id));
+                            listaCon.Add(new Soneta.Business.FieldCondition.Equal("ID", id));
                         else if (fragment.StartsWith("DD"))
-                            litaCon.Add(new Soneta.Business.FieldCondition.Equal("Workers.ZamDachInfo.DD.ID", id));
+                            listaCon.Add(new Soneta.Business.FieldCondition.Equal("Workers.ZamDachInfo.DD.ID", id));
                         else if (fragment.StartsWith("ZL"))
-                            litaCon.Add(new Soneta.Business.FieldCondition.Equal("Workers.ZamDachInfo.Zlecenie.ID", id));
+                            listaCon.Add(new Soneta.Business.FieldCondition.Equal("Workers.ZamDachInfo.Zlecenie.ID", id));
                         else if (fragment.StartsWith("WZ"))
-                            litaCon.Add(new Soneta.Business.FieldCondition.Equal("Workers.ZamDachInfo.WZ.ID", id));
+                            listaCon.Add(new Soneta.Business.FieldCondition.Equal("Workers.ZamDachInfo.WZ.ID", id));
                     }
                 }
-                if(litaCon.Count != 0)
-                    v.Condition &= new RowCondition.Or(litaCon.ToArray());
+                if(listaCon.Count != 0)
+                    v.Condition &= new RowCondition.Or(listaCon.ToArray());
             }
 
             v.NewRows = new NewRowAttribute[1] { new MyNewRozliczenieAttribute("Zamówienie", symbol) };
