@@ -20,21 +20,21 @@ namespace DachyExt
         public ListaZamowienUB()
         {
             this.ResourceName = "ListaZamowienUB";
-            this.InitContext += new ContextEventHandler(MyViewInfo1ViewInfo_InitContext);
-            this.CreateView += new CreateViewEventHandler(MyViewInfo1ViewInfo_CreateView);
-            this.Action += PanelZamowien_Action;
+            this.InitContext += new ContextEventHandler(ListaZamowienUB_InitContext);
+            this.CreateView += new CreateViewEventHandler(ListaZamowienUB_CreateView);
+            this.Action += ListaZamowienUB_Action;
         }
 
-        private void PanelZamowien_Action(object sender, ActionEventArgs e)
+        private void ListaZamowienUB_Action(object sender, ActionEventArgs e)
         {
         }
 
-        void MyViewInfo1ViewInfo_InitContext(object sender, ContextEventArgs args)
+        void ListaZamowienUB_InitContext(object sender, ContextEventArgs args)
         {
             args.Context.TryAdd(() => new ZamowieniaParms(args.Context));
         }
 
-        void MyViewInfo1ViewInfo_CreateView(object sender, CreateViewEventArgs args)
+        void ListaZamowienUB_CreateView(object sender, CreateViewEventArgs args)
         {
             ZamowieniaParms Param;
             if (!args.Context.Get(out Param)) return;
@@ -80,7 +80,7 @@ namespace DachyExt
             if (pars.KodyKreskowe != "")
             {
                 // Podział na tablicę fragmentów zwróconych w string
-                List<RowCondition> litaCon = new List<RowCondition>();
+                List<RowCondition> listaCon = new List<RowCondition>();
                 String[] fragments = pars.KodyKreskowe.Split(new char[] { ';' });
                 foreach (String fragment in fragments)
                 {
@@ -93,17 +93,17 @@ namespace DachyExt
                     if (id != 0)
                     {
                         if (fragment.StartsWith("ZO"))
-                            litaCon.Add(new Soneta.Business.FieldCondition.Equal("ID", id));
+                            listaCon.Add(new Soneta.Business.FieldCondition.Equal("ID", id));
                         else if (fragment.StartsWith("DD"))
-                            litaCon.Add(new Soneta.Business.FieldCondition.Equal("Workers.ZamDachInfo.DD.ID", id));
+                            listaCon.Add(new Soneta.Business.FieldCondition.Equal("Workers.ZamDachInfo.DD.ID", id));
                         else if (fragment.StartsWith("ZL"))
-                            litaCon.Add(new Soneta.Business.FieldCondition.Equal("Workers.ZamDachInfo.Zlecenie.ID", id));
+                            listaCon.Add(new Soneta.Business.FieldCondition.Equal("Workers.ZamDachInfo.Zlecenie.ID", id));
                         else if (fragment.StartsWith("WZ"))
-                            litaCon.Add(new Soneta.Business.FieldCondition.Equal("Workers.ZamDachInfo.WZ.ID", id));
+                            listaCon.Add(new Soneta.Business.FieldCondition.Equal("Workers.ZamDachInfo.WZ.ID", id));
                     }
                 }
-                if(litaCon.Count != 0)
-                    v.Condition &= new RowCondition.Or(litaCon.ToArray());
+                if(listaCon.Count != 0)
+                    v.Condition &= new RowCondition.Or(listaCon.ToArray());
             }
 
             v.NewRows = new NewRowAttribute[1] { new MyNewRozliczenieAttribute("Zamówienie", symbol) };
