@@ -34,73 +34,72 @@ namespace DachyExt {
 
             return TworzFaktureStatic(Pozycje,true);
         }
-        public static object TworzFaktureStatic(PozycjaDokHandlowego[] Pozycje, Boolean Paraon)
+        public static object TworzFaktureStatic(PozycjaDokHandlowego[] Pozycje, Boolean paragon)
         {
             ListaDokumentow WZ = TworzWZNew(Pozycje, nieUwzgledniajDostaw.TryGetValue(Pozycje[0].Session.Login, out _));
             WZ.ZatwierdzWszystkie();
-            List<DokumentHandlowy> d = WZ.Dokumenty;
-            Dictionary<Kontrahent, List<DokumentHandlowy>> Dict = new Dictionary<Kontrahent, List<DokumentHandlowy>>();
-            foreach (var doks in d)
+            Dictionary<Kontrahent, List<DokumentHandlowy>> wzWgKontrahenta = new Dictionary<Kontrahent, List<DokumentHandlowy>>();
+            foreach (var dok in WZ.Dokumenty)
             {
-                if (!Dict.ContainsKey(doks.Kontrahent) )
+                if (!wzWgKontrahenta.ContainsKey(dok.Kontrahent) )
                 {
-                    Dict.Add(doks.Kontrahent, new List<DokumentHandlowy>());
+                    wzWgKontrahenta.Add(dok.Kontrahent, new List<DokumentHandlowy>());
                 }
-                if (Dict.ContainsKey(doks.Kontrahent))
+                if (wzWgKontrahenta.ContainsKey(dok.Kontrahent))
                 {
-                    if (!Dict[doks.Kontrahent].Contains(doks)) {
-                        Dict[doks.Kontrahent].Add(doks); ;
+                    if (!wzWgKontrahenta[dok.Kontrahent].Contains(dok)) {
+                        wzWgKontrahenta[dok.Kontrahent].Add(dok);
                     }
                 }
             }
             ListaDokumentow Doks = new ListaDokumentow();
-            foreach (Kontrahent key in Dict.Keys)
+            foreach (Kontrahent kontrahent in wzWgKontrahenta.Keys)
             {
                 DokumentHandlowy FV = new DokumentHandlowy();
-                HandelModule HM = Soneta.Handel.HandelModule.GetInstance(key.Session);
-                using (ITransaction tr = key.Session.Logout(true)) 
+                HandelModule HM = Soneta.Handel.HandelModule.GetInstance(kontrahent.Session);
+                using (ITransaction tr = kontrahent.Session.Logout(true)) 
                 {
                     String Symbol = "FV";
-                    if (key.RodzajPodmiotu==RodzajPodmiotu.WspolnotaEuropejska)
+                    if (kontrahent.RodzajPodmiotu==RodzajPodmiotu.WspolnotaEuropejska)
                     {Symbol= "WDT"; }
-                    else if(Paraon)
+                    else if(paragon)
                     {Symbol= "PAR";  }
-                    else if(key.StatusPodmiotu==StatusPodmiotu.Firma){ Symbol = "FF";  }
+                    else if(kontrahent.StatusPodmiotu==StatusPodmiotu.Firma){ Symbol = "FF";  }
 
 
 
                     FV.Definicja = HM.DefDokHandlowych.WgSymbolu[Symbol];
-                    FV.Magazyn = Dict[key][0].Magazyn;
+                    FV.Magazyn = wzWgKontrahenta[kontrahent][0].Magazyn;
                     HM.DokHandlowe.AddRow(FV);
-                    FV.Kontrahent = key;
+                    FV.Kontrahent = kontrahent;
                     tr.CommitUI();
                 }
-                IRelacjeService relacjeService = (IRelacjeService)key.Session.GetService(typeof(IRelacjeService));
+                IRelacjeService relacjeService = (IRelacjeService)kontrahent.Session.GetService(typeof(IRelacjeService));
                 HandlerSet wybierzDokumenty = new HandlerSet
                 {
                     WybierzDokumentyCallback = p => p.DokumentWybrany = FV,
                     WybierzPozycjeCallback = (docelowy) =>
                     {
-                        RelacjaPozycjiWorker doce = new RelacjaPozycjiWorker { Docelowy = docelowy };
-                        foreach (var iii in docelowy.Pozycje)
+                        RelacjaPozycjiWorker relacjaPozycji = new RelacjaPozycjiWorker { Docelowy = docelowy };
+                        foreach (var pozycja in docelowy.Pozycje)
                         {
-                            doce.Pozycja = iii;
-                            doce.Kopiuj = true;
-                            doce.Ilość = doce.Pozostało;
+                            relacjaPozycji.Pozycja = pozycja;
+                            relacjaPozycji.Kopiuj = true;
+                            relacjaPozycji.Ilość = relacjaPozycji.Pozostało;
                         }
                     } 
                     
                 };
-                foreach (var tt in Dict[key]) {
-                    relacjeService.DolaczPodrzednyIndywidualny(new[] { tt }, "Faktura", null, wybierzDokumenty);
+                foreach (var wz in wzWgKontrahenta[kontrahent]) {
+                    relacjeService.DolaczPodrzednyIndywidualny(new[] { wz }, "Faktura", null, wybierzDokumenty);
                 }
 
                 List<DokumentHandlowy> lista = new List<DokumentHandlowy>();
-                foreach (var sss in Pozycje)
+                foreach (var pozycja in Pozycje)
                 {
                     PozycjaZamInfoWorker worker = new PozycjaZamInfoWorker();
-                    if (sss.Dokument.Kontrahent == key ) {
-                        worker.Pozycja = sss;
+                    if (pozycja.Dokument.Kontrahent == kontrahent ) {
+                        worker.Pozycja = pozycja;
                         if (worker.Zaliczka != null)
                         {
                             if (!lista.Contains(worker.Zaliczka))
@@ -116,11 +115,11 @@ namespace DachyExt {
                         WybierzDokumentyCallback = p => p.DokumentyWybrane = new[] { zaliczka },
                         WybierzDokumentyZaliczkoweCallback = (docelowy) =>
                         {
-                            Soneta.Handel.Zaliczki.DokumentHandlowyRealizacjaZaliczkiWorker doce = new Soneta.Handel.Zaliczki.DokumentHandlowyRealizacjaZaliczkiWorker { Docelowy = docelowy };
-                            foreach (var iii in from DokumentHandlowy i in docelowy.DokumentyZaliczkowe select i)
+                            Soneta.Handel.Zaliczki.DokumentHandlowyRealizacjaZaliczkiWorker realizacjaZaliczki = new Soneta.Handel.Zaliczki.DokumentHandlowyRealizacjaZaliczkiWorker { Docelowy = docelowy };
+                            foreach (var dokZaliczkowy in from DokumentHandlowy i in docelowy.DokumentyZaliczkowe select i)
                             {
-                                doce.Dokument = iii;
-                                doce.Wybrany = !iii.Korekta;
+                                realizacjaZaliczki.Dokument = dokZaliczkowy;
+                                realizacjaZaliczki.Wybrany = !dokZaliczkowy.Korekta;
                             }
                         }
 
