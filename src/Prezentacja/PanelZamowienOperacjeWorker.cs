@@ -149,7 +149,7 @@ namespace DachyExt {
         {
             List<PozycjaDokHandlowego> PozycjeBezDD = new List<PozycjaDokHandlowego>();
             PozycjaZamInfoWorker worker = new PozycjaZamInfoWorker();
-            ListaDokumentow CosTam = new ListaDokumentow();
+            ListaDokumentow ListaDD = new ListaDokumentow();
             if (Pozycje.Length > 0)
             {
                 using (var db = Pozycje[0].Session.Login.CreateSession(false, false))
@@ -161,7 +161,7 @@ namespace DachyExt {
                         worker.Pozycja = _p;
                         if (worker.PozycjaDD != null)
                         {
-                            CosTam.Dodaj(worker.PozycjaDD.Dokument);
+                            ListaDD.Dodaj(worker.PozycjaDD.Dokument);
                         }
                         else
                         {
@@ -179,40 +179,40 @@ namespace DachyExt {
                                 dict[p.Dokument.Kontrahent].Add(p.Dokument);
                         }
                     }
-                    foreach (Kontrahent iii in dict.Keys)
+                    foreach (Kontrahent kontrahent in dict.Keys)
                     {
-                        DokumentHandlowy[] d = dict[iii].ToArray();
-                        IRelacjeService dr = (IRelacjeService)Cx.Session.GetService(typeof(IRelacjeService));
-                        DokumentHandlowy[] noweDD = dr.NowyPodrzednyZbiorczy(d, "DD", null, new HandlerSet
+                        DokumentHandlowy[] zamowienia = dict[kontrahent].ToArray();
+                        IRelacjeService relacjeService = (IRelacjeService)Cx.Session.GetService(typeof(IRelacjeService));
+                        DokumentHandlowy[] noweDD = relacjeService.NowyPodrzednyZbiorczy(zamowienia, "DD", null, new HandlerSet
                         {
                             WybierzPozycjeCallback = (docelowy) =>
                             {
-                                RelacjaPozycjiWorker doce = new RelacjaPozycjiWorker { Docelowy = docelowy };
-                                foreach (var ppp in docelowy.Pozycje)
+                                RelacjaPozycjiWorker relacjaPozycji = new RelacjaPozycjiWorker { Docelowy = docelowy };
+                                foreach (var pozycja in docelowy.Pozycje)
                                 {
-                                    doce.Pozycja = ppp;
-                                    doce.Kopiuj = PozycjeBezDD.Contains(ppp) && doce.Pozostało.IsPlus;
-                                    if (doce.Kopiuj)
+                                    relacjaPozycji.Pozycja = pozycja;
+                                    relacjaPozycji.Kopiuj = PozycjeBezDD.Contains(pozycja) && relacjaPozycji.Pozostało.IsPlus;
+                                    if (relacjaPozycji.Kopiuj)
                                     {
-                                        doce.Ilość = doce.Pozostało;
+                                        relacjaPozycji.Ilość = relacjaPozycji.Pozostało;
                                     }
                                 }
                             }
                         });
-                        CosTam.DodajTablice(noweDD);
+                        ListaDD.DodajTablice(noweDD);
                     }
                     db.Save();
                 }
             }
 
-            CosTam.PrzepiszSesje(Cx.Session);
-            if (CosTam.Dokumenty.Count > 1)
+            ListaDD.PrzepiszSesje(Cx.Session);
+            if (ListaDD.Dokumenty.Count > 1)
             {
-                return CosTam;
+                return ListaDD;
             }
-            else if (CosTam.Dokumenty.Count == 1)
+            else if (ListaDD.Dokumenty.Count == 1)
             {
-                return CosTam.Dokumenty[0];
+                return ListaDD.Dokumenty[0];
             }
             return null;
         }
@@ -456,16 +456,15 @@ namespace DachyExt {
                     WybierzDokumentyCallback = p => p.DokumentWybrany = WZ,
                     WybierzPozycjeCallback = (docelowy) =>
                     {
-                        RelacjaPozycjiWorker doce = new RelacjaPozycjiWorker { Docelowy = docelowy };
-                        foreach (var ppp in docelowy.Pozycje)
+                        RelacjaPozycjiWorker relacjaPozycji = new RelacjaPozycjiWorker { Docelowy = docelowy };
+                        foreach (var pozycja in docelowy.Pozycje)
                         {
                             docelowy.Magazyn = WZ.Magazyn;
-                            doce.Pozycja = ppp;
-                            bool a = ZawieraPozycje(PozycjeBezWZ, ppp);
-                            doce.Kopiuj = doce.Pozostało.IsPlus && a && doce.Dostępne.IsPlus;
-                            if (doce.Kopiuj)
+                            relacjaPozycji.Pozycja = pozycja;
+                            relacjaPozycji.Kopiuj = relacjaPozycji.Pozostało.IsPlus && ZawieraPozycje(PozycjeBezWZ, pozycja) && relacjaPozycji.Dostępne.IsPlus;
+                            if (relacjaPozycji.Kopiuj)
                             {
-                                doce.Ilość = doce.Pozostało;
+                                relacjaPozycji.Ilość = relacjaPozycji.Pozostało;
                             }
                         }
                     },
@@ -482,15 +481,15 @@ namespace DachyExt {
                 
                 foreach (PozycjaDokHandlowego p in WZ.Pozycje)
                 {
-                    using (ITransaction g = WZ.Session.Logout(true))
+                    using (ITransaction transaction = WZ.Session.Logout(true))
                     {
-                        PozycjaDokHandlowego pp = ((PozycjaDokHandlowego.PozycjeSubTable)p.Nadrzędne)["Zamówienie"].Pozycja;
-                        worker.Pozycja = pp;
+                        PozycjaDokHandlowego pozycjaZam = p.Nadrzędne["Zamówienie"].Pozycja;
+                        worker.Pozycja = pozycjaZam;
                         if (worker.PozycjaPWP != null)
                         {
                             p.Dostawa = worker.PozycjaPWP;
                         }
-                        g.CommitUI();
+                        transaction.CommitUI();
                     }
                 }
                 Doks.Dodaj(WZ);
@@ -540,20 +539,20 @@ namespace DachyExt {
             foreach (Tuple<Kontrahent, Magazyn> MagKnt in Lista.Keys)
             {
                 
-                DokumentHandlowy[] d = Lista[MagKnt].Item1.ToArray();
-                IRelacjeService dr = (IRelacjeService)d[0].Session.GetService(typeof(IRelacjeService));
-                DokumentHandlowy[] noweWZ = dr.NowyPodrzednyZbiorczy(d, "WZ 2", null, new HandlerSet
+                DokumentHandlowy[] rezerwacje = Lista[MagKnt].Item1.ToArray();
+                IRelacjeService relacjeService = (IRelacjeService)rezerwacje[0].Session.GetService(typeof(IRelacjeService));
+                DokumentHandlowy[] noweWZ = relacjeService.NowyPodrzednyZbiorczy(rezerwacje, "WZ 2", null, new HandlerSet
                 {
                     WybierzPozycjeCallback = (docelowy) =>
                     {
-                        RelacjaPozycjiWorker doce = new RelacjaPozycjiWorker { Docelowy = docelowy };
-                        foreach (var ppp in docelowy.Pozycje)
+                        RelacjaPozycjiWorker relacjaPozycji = new RelacjaPozycjiWorker { Docelowy = docelowy };
+                        foreach (var pozycja in docelowy.Pozycje)
                         {
-                            doce.Pozycja = ppp;
-                            doce.Kopiuj = ZawieraPozycje(Lista[MagKnt].Item2, ppp);
-                            if (doce.Kopiuj)
+                            relacjaPozycji.Pozycja = pozycja;
+                            relacjaPozycji.Kopiuj = ZawieraPozycje(Lista[MagKnt].Item2, pozycja);
+                            if (relacjaPozycji.Kopiuj)
                             {
-                                doce.Ilość = doce.Pozostało;
+                                relacjaPozycji.Ilość = relacjaPozycji.Pozostało;
                             }
                         }
                     }
@@ -626,8 +625,8 @@ namespace DachyExt {
                     HandelModule.GetInstance(Ses).DokHandlowe.AddRow(Rozlicznenie);
                     Transaction.CommitUI();
                 }
-                RozliczenieWorker dp = new RozliczenieWorker();
-                dp.Dokument = Rozlicznenie;
+                RozliczenieWorker rozliczenieWorker = new RozliczenieWorker();
+                rozliczenieWorker.Dokument = Rozlicznenie;
 
                 PozycjaZamInfoWorker worker = new PozycjaZamInfoWorker();
                 foreach (PozycjaDokHandlowego p in Pozycje)
@@ -635,17 +634,17 @@ namespace DachyExt {
                     worker.Pozycja = p;
                     if (worker.Zlecenie != null)
                     {
-                        dp.DodajZlecenieFN(worker.Zlecenie);
+                        rozliczenieWorker.DodajZlecenieFN(worker.Zlecenie);
                     }
                     else
                     {
-                        dp.DodajZlecenieFN(p.Dokument);
+                        rozliczenieWorker.DodajZlecenieFN(p.Dokument);
                     }
                 }
             }
             if (Rozlicznenie != null)
             {
-                return ((DokumentHandlowyTable)Pozycje[0].Module.DokHandlowe)[Rozlicznenie.ID];
+                return Pozycje[0].Module.DokHandlowe[Rozlicznenie.ID];
             }
             return null;
         }
@@ -730,15 +729,14 @@ namespace DachyExt {
                         WybierzDokumentyCallback = p => p.DokumentWybrany = rezerwacja,
                         WybierzPozycjeCallback = (docelowy) =>
                         {
-                            RelacjaPozycjiWorker doce = new RelacjaPozycjiWorker { Docelowy = docelowy };
-                            foreach (var ppp in docelowy.Pozycje)
+                            RelacjaPozycjiWorker relacjaPozycji = new RelacjaPozycjiWorker { Docelowy = docelowy };
+                            foreach (var pozycja in docelowy.Pozycje)
                             {
-                                doce.Pozycja = ppp;
-                                bool a = ZawieraPozycje(dict[zamInfo], ppp);
-                                doce.Kopiuj = doce.Pozostało.IsPlus && a;
-                                if (doce.Kopiuj)
+                                relacjaPozycji.Pozycja = pozycja;
+                                relacjaPozycji.Kopiuj = relacjaPozycji.Pozostało.IsPlus && ZawieraPozycje(dict[zamInfo], pozycja);
+                                if (relacjaPozycji.Kopiuj)
                                 {
-                                    doce.Ilość = doce.Pozostało;
+                                    relacjaPozycji.Ilość = relacjaPozycji.Pozostało;
                                 }
                             }
                         },
@@ -752,12 +750,12 @@ namespace DachyExt {
 
                     using (ITransaction tran1 = rezerwacja.Session.Logout(true))
                     {
-                        foreach (PozycjaDokHandlowego i in rezerwacja.Pozycje) {
-                            PozycjaDokHandlowego _p = ((PozycjaDokHandlowego.PozycjeSubTable)i.Nadrzędne)["Zamówienie"].Pozycja;
-                            worker.Pozycja = _p;
+                        foreach (PozycjaDokHandlowego pozycja in rezerwacja.Pozycje) {
+                            PozycjaDokHandlowego pozycjaZam = pozycja.Nadrzędne["Zamówienie"].Pozycja;
+                            worker.Pozycja = pozycjaZam;
                             if (worker.PozycjaPWP != null)
                             {
-                                i.Dostawa = worker.PozycjaPWP;
+                                pozycja.Dostawa = worker.PozycjaPWP;
                             }
                         }
                         tran1.CommitUI();
