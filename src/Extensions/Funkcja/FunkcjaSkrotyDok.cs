@@ -209,9 +209,9 @@ namespace DachyExt
                     using (ITransaction t = session.Logout(true))
                     {
 
-                        foreach (PozycjaDokHandlowego id in PozycjeZamowien)
+                        foreach (PozycjaDokHandlowego pozycja in PozycjeZamowien)
                         {
-                            PozycjaDokHandlowego poz = HandelModule.GetInstance(session).PozycjeDokHan[id.ID];
+                            PozycjaDokHandlowego poz = HandelModule.GetInstance(session).PozycjeDokHan[pozycja.ID];
                             poz.Features["Archiwalna"] = true;
                         }
                         t.CommitUI();
@@ -242,8 +242,7 @@ namespace DachyExt
                 {
                     if (Pozycja.Podrzędne[TypRelacjiHandlowej.Zamówienie] != null)
                     {
-                        var poz = Pozycja.Podrzędne[TypRelacjiHandlowej.Zamówienie];
-                        return poz;
+                        return Pozycja.Podrzędne[TypRelacjiHandlowej.Zamówienie];
                     }
                     else
                         return null;
@@ -261,8 +260,7 @@ namespace DachyExt
                 {
                     if (Pozycja.Nadrzędne[TypRelacjiHandlowej.Zamówienie] != null)
                     {
-                        var poz = Pozycja.Nadrzędne[TypRelacjiHandlowej.Zamówienie];
-                        return poz;
+                        return Pozycja.Nadrzędne[TypRelacjiHandlowej.Zamówienie];
                     }
                     else
                         return null;
@@ -523,8 +521,7 @@ namespace DachyExt
             {
                 if (PozycjaZO != null)
                 {
-                    var poz = PozycjaZO.Podrzędne["Rezerwacja"].Pozycja;
-                    return poz;
+                    return PozycjaZO.Podrzędne["Rezerwacja"].Pozycja;
                 }
                 return null;
             }
@@ -535,8 +532,7 @@ namespace DachyExt
             {
                 if (PozycjaRezerwacja != null)
                 {
-                    DokumentHandlowy dok = PozycjaRezerwacja.Dokument;
-                    return dok;
+                    return PozycjaRezerwacja.Dokument;
                 }
                 return null;
             }
@@ -549,8 +545,7 @@ namespace DachyExt
             get
             {
 
-                var poz = Pozycja.Podrzędne["Wydanie"].Pozycja;
-                return poz;
+                return Pozycja.Podrzędne["Wydanie"].Pozycja;
 
             }
         }
@@ -561,8 +556,7 @@ namespace DachyExt
             {
                 if (PozycjaWZ != null)
                 {
-                    DokumentHandlowy dok = PozycjaWZ.Dokument;
-                    return dok;
+                    return PozycjaWZ.Dokument;
                 }
                 return null;
             }
@@ -576,8 +570,7 @@ namespace DachyExt
             {
                 if (PozycjaWZ != null)
                 {
-                    var poz = PozycjaWZ.Podrzędne["Faktura"].Pozycja;
-                    return poz;
+                    return PozycjaWZ.Podrzędne["Faktura"].Pozycja;
                 }
                 return null;
             }
@@ -588,8 +581,7 @@ namespace DachyExt
             {
                 if (PozycjaFV != null)
                 {
-                    DokumentHandlowy dok = PozycjaFV.Dokument;
-                    return dok;
+                    return PozycjaFV.Dokument;
                 }
                 return null;
             }
@@ -603,8 +595,7 @@ namespace DachyExt
             {
                 if (PozycjaZO != null)
                 {
-                    var poz = PozycjaZO.Podrzędne["Dowód dostawy"].Pozycja;
-                    return poz;
+                    return PozycjaZO.Podrzędne["Dowód dostawy"].Pozycja;
                 }
                 return null;
             }
@@ -615,8 +606,7 @@ namespace DachyExt
             {
                 if (PozycjaDD != null)
                 {
-                    DokumentHandlowy dok = PozycjaDD.Dokument;
-                    return dok;
+                    return PozycjaDD.Dokument;
                 }
                 return null;
             }
@@ -630,8 +620,7 @@ namespace DachyExt
             {
                 if (PozycjaZO != null)
                 {
-                    var poz = PozycjaZO.Podrzędne["Zlecenie"].Pozycja;
-                    return poz;
+                    return PozycjaZO.Podrzędne["Zlecenie"].Pozycja;
                 }
                 return null;
             }
@@ -642,8 +631,7 @@ namespace DachyExt
             {
                 if (PozycjaZlecp != null)
                 {
-                    DokumentHandlowy dok = PozycjaZlecp.Dokument;
-                    return dok;
+                    return PozycjaZlecp.Dokument;
                 }
                 return null;
             }
@@ -659,8 +647,7 @@ namespace DachyExt
                 {
                     if (PozycjaZlecp != null)
                     {
-                        var poz = PozycjaZlecp.Podrzędne["Rozliczenie"].Pozycja;
-                        return poz;
+                        return PozycjaZlecp.Podrzędne["Rozliczenie"].Pozycja;
                     }
                 }
                 catch
@@ -676,8 +663,7 @@ namespace DachyExt
             {
                 if (PozycjaRozliczenie != null)
                 {
-                    DokumentHandlowy dok = PozycjaRozliczenie.Dokument;
-                    return dok;
+                    return PozycjaRozliczenie.Dokument;
                 }
                 return null;
             }
@@ -703,8 +689,7 @@ namespace DachyExt
             {
                 if (PozycjaZO != null)
                 {
-                    var poz = PozycjaZO.Podrzędne["Przesunięcie"].Pozycja;
-                    return poz;
+                    return PozycjaZO.Podrzędne["Przesunięcie"].Pozycja;
                 }
                 return null;
             }
@@ -715,8 +700,7 @@ namespace DachyExt
             {
                 if (PozycjaMM != null)
                 {
-                    DokumentHandlowy dok = PozycjaMM.Dokument;
-                    return dok;
+                    return PozycjaMM.Dokument;
                 }
                 return null;
             }
@@ -727,8 +711,7 @@ namespace DachyExt
             {
                 if (PozycjaMM != null)
                 {
-                    var poz = PozycjaMM.Podrzędne[TypRelacjiHandlowej.MagazynyMagazynSource];
-                    return poz;
+                    return PozycjaMM.Podrzędne[TypRelacjiHandlowej.MagazynyMagazynSource];
                 }
                 return null;
             }
@@ -746,8 +729,7 @@ namespace DachyExt
                 {
                     if (PozycjaRozliczenie != null)
                     {
-                        var poz = PozycjaRozliczenie.Podrzędne["Przyjęcie"].Pozycja;
-                        return poz;
+                        return PozycjaRozliczenie.Podrzędne["Przyjęcie"].Pozycja;
                     }
                 }
                 catch { }
@@ -786,8 +768,7 @@ namespace DachyExt
         {
             get
             {
-                var dok = Pozycja.Dokument.Podrzędne["Faktura zaliczkowa"].Dokument;
-                return dok;
+                return Pozycja.Dokument.Podrzędne["Faktura zaliczkowa"].Dokument;
             }
         }
 
