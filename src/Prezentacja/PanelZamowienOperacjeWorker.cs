@@ -836,8 +836,8 @@ namespace DachyExt {
 
         public static ListaDokumentow TworzMM(PozycjaDokHandlowego[] Pozycje, Boolean NieUwzgledniajDostawy)
         {
-            Dictionary<Tuple<Magazyn, Magazyn>, List<DokumentHandlowy>> Lista = new Dictionary<Tuple<Magazyn, Magazyn>, List<DokumentHandlowy>>();
-            Dictionary<Tuple<Magazyn, Magazyn>, List<PozycjaDokHandlowego>> Lista2 = new Dictionary<Tuple<Magazyn, Magazyn>, List<PozycjaDokHandlowego>>();
+            Dictionary<Tuple<Magazyn, Magazyn>, List<DokumentHandlowy>> ZamowieniaWgMagazynow = new Dictionary<Tuple<Magazyn, Magazyn>, List<DokumentHandlowy>>();
+            Dictionary<Tuple<Magazyn, Magazyn>, List<PozycjaDokHandlowego>> PozycjeWgMagazynow = new Dictionary<Tuple<Magazyn, Magazyn>, List<PozycjaDokHandlowego>>();
             ListaDokumentow MMs = new ListaDokumentow();
             List<PozycjaDokHandlowego> PozycjeBezMM = new List<PozycjaDokHandlowego>();
             PozycjaZamInfoWorker worker = new PozycjaZamInfoWorker();
@@ -854,54 +854,54 @@ namespace DachyExt {
                 {
                     PozycjeBezMM.Add(p);
                     Tuple<Magazyn, Magazyn> Mag = new Tuple<Magazyn, Magazyn>(worker.MagazynRozchodow, worker.MagazynFilia);
-                    if (!Lista.ContainsKey(Mag))
+                    if (!ZamowieniaWgMagazynow.ContainsKey(Mag))
                     {
-                        Lista.Add(Mag, new List<DokumentHandlowy>());
+                        ZamowieniaWgMagazynow.Add(Mag, new List<DokumentHandlowy>());
                     }
-                    if (!Lista[Mag].Contains(p.Dokument))
+                    if (!ZamowieniaWgMagazynow[Mag].Contains(p.Dokument))
                     {
-                        Lista[Mag].Add(p.Dokument);
+                        ZamowieniaWgMagazynow[Mag].Add(p.Dokument);
                     }
 
 
-                    if (!Lista2.ContainsKey(Mag))
+                    if (!PozycjeWgMagazynow.ContainsKey(Mag))
                     {
-                        Lista2.Add(Mag, new List<PozycjaDokHandlowego>());
+                        PozycjeWgMagazynow.Add(Mag, new List<PozycjaDokHandlowego>());
                     }
-                    if (!Lista2[Mag].Contains(p))
+                    if (!PozycjeWgMagazynow[Mag].Contains(p))
                     {
-                        Lista2[Mag].Add(p);
+                        PozycjeWgMagazynow[Mag].Add(p);
                     }
                 }
             }
             CofnijRezerwacje(PozycjeBezMM);
 
 
-            foreach (Tuple<Magazyn, Magazyn> MagKnt in Lista.Keys)
+            foreach (Tuple<Magazyn, Magazyn> MagazynyZDo in ZamowieniaWgMagazynow.Keys)
             {
-                DokumentHandlowy WZ = new DokumentHandlowy();
-                HandelModule HM = Soneta.Handel.HandelModule.GetInstance(MagKnt.Item1.Session);
-                using (ITransaction transaction = MagKnt.Item1.Session.Logout(true))
+                DokumentHandlowy dokMM = new DokumentHandlowy();
+                HandelModule HM = Soneta.Handel.HandelModule.GetInstance(MagazynyZDo.Item1.Session);
+                using (ITransaction transaction = MagazynyZDo.Item1.Session.Logout(true))
                 {
-                    WZ.Definicja = HM.DefDokHandlowych.WgSymbolu["MM"];
-                    WZ.Magazyn = MagKnt.Item1;
-                    HM.DokHandlowe.AddRow(WZ);
-                    WZ.MagazynDo = MagKnt.Item2;
+                    dokMM.Definicja = HM.DefDokHandlowych.WgSymbolu["MM"];
+                    dokMM.Magazyn = MagazynyZDo.Item1;
+                    HM.DokHandlowe.AddRow(dokMM);
+                    dokMM.MagazynDo = MagazynyZDo.Item2;
                     transaction.CommitUI();
                 }
                 DefRelacjiHandlowej Relacja = HM.DefRelHandlowych[137];
                 var dict = new Dictionary<DokumentHandlowy, RelacjaHandlowa>();
-                foreach (var item in Lista2[MagKnt])
+                foreach (var item in PozycjeWgMagazynow[MagazynyZDo])
                 {
-                    PozycjaDokHandlowego p = new PozycjaDokHandlowego(WZ);
-                    using (ITransaction transaction = WZ.Session.Logout(true))
+                    PozycjaDokHandlowego p = new PozycjaDokHandlowego(dokMM);
+                    using (ITransaction transaction = dokMM.Session.Logout(true))
                     {
                         HM.PozycjeDokHan.AddRow(p);
                         p.Towar = item.Towar;
                         p.Ilosc = item.Ilosc;
                         if (!dict.ContainsKey(item.Dokument))
                         {
-                            RelacjaHandlowa r = new RelacjaHandlowa.Kopiowania(Relacja, item.Dokument, WZ);
+                            RelacjaHandlowa r = new RelacjaHandlowa.Kopiowania(Relacja, item.Dokument, dokMM);
                             HM.RelacjeHandlowe.AddRow(r);
                             dict.Add(item.Dokument, r);
                         }
@@ -925,12 +925,12 @@ namespace DachyExt {
                         catch (Exception) { }
                     }
                 }
-                using (ITransaction transaction = WZ.Session.Logout(true))
+                using (ITransaction transaction = dokMM.Session.Logout(true))
                 {
-                    WZ.Stan = StanDokumentuHandlowego.Zatwierdzony;
+                    dokMM.Stan = StanDokumentuHandlowego.Zatwierdzony;
                     transaction.CommitUI();
                 }
-                MMs.Dodaj(WZ);
+                MMs.Dodaj(dokMM);
             }
 
             MMs.PrzepiszSesje(Pozycje[0].Session);
