@@ -413,10 +413,10 @@ namespace DachyExt
                 Soneta.Types.Date dt = Pozycja.Dokument.Dostawa.Termin;
                 if (dt != Soneta.Types.Date.Empty)
                 {
-                    int l = dt - Date.Today;
-                    if (l < 1)
+                    int dni = dt - Date.Today;
+                    if (dni < 1)
                         return "#CF5050";
-                    if (l < 5)
+                    if (dni < 5)
                         return "#FFA0A0";
 
                 }
