@@ -34,73 +34,72 @@ namespace DachyExt {
 
             return TworzFaktureStatic(Pozycje,true);
         }
-        public static object TworzFaktureStatic(PozycjaDokHandlowego[] Pozycje, Boolean Paraon)
+        public static object TworzFaktureStatic(PozycjaDokHandlowego[] Pozycje, Boolean paragon)
         {
             ListaDokumentow WZ = TworzWZNew(Pozycje, nieUwzgledniajDostaw.TryGetValue(Pozycje[0].Session.Login, out _));
             WZ.ZatwierdzWszystkie();
-            List<DokumentHandlowy> d = WZ.Dokumenty;
-            Dictionary<Kontrahent, List<DokumentHandlowy>> Dict = new Dictionary<Kontrahent, List<DokumentHandlowy>>();
-            foreach (var doks in d)
+            Dictionary<Kontrahent, List<DokumentHandlowy>> wzWgKontrahenta = new Dictionary<Kontrahent, List<DokumentHandlowy>>();
+            foreach (var dok in WZ.Dokumenty)
             {
-                if (!Dict.ContainsKey(doks.Kontrahent) )
+                if (!wzWgKontrahenta.ContainsKey(dok.Kontrahent) )
                 {
-                    Dict.Add(doks.Kontrahent, new List<DokumentHandlowy>());
+                    wzWgKontrahenta.Add(dok.Kontrahent, new List<DokumentHandlowy>());
                 }
-                if (Dict.ContainsKey(doks.Kontrahent))
+                if (wzWgKontrahenta.ContainsKey(dok.Kontrahent))
                 {
-                    if (!Dict[doks.Kontrahent].Contains(doks)) {
-                        Dict[doks.Kontrahent].Add(doks); ;
+                    if (!wzWgKontrahenta[dok.Kontrahent].Contains(dok)) {
+                        wzWgKontrahenta[dok.Kontrahent].Add(dok);
                     }
                 }
             }
             ListaDokumentow Doks = new ListaDokumentow();
-            foreach (Kontrahent key in Dict.Keys)
+            foreach (Kontrahent kontrahent in wzWgKontrahenta.Keys)
             {
                 DokumentHandlowy FV = new DokumentHandlowy();
-                HandelModule HM = Soneta.Handel.HandelModule.GetInstance(key.Session);
-                using (ITransaction tr = key.Session.Logout(true)) 
+                HandelModule HM = Soneta.Handel.HandelModule.GetInstance(kontrahent.Session);
+                using (ITransaction tr = kontrahent.Session.Logout(true)) 
                 {
                     String Symbol = "FV";
-                    if (key.RodzajPodmiotu==RodzajPodmiotu.WspolnotaEuropejska)
+                    if (kontrahent.RodzajPodmiotu==RodzajPodmiotu.WspolnotaEuropejska)
                     {Symbol= "WDT"; }
-                    else if(Paraon)
+                    else if(paragon)
                     {Symbol= "PAR";  }
-                    else if(key.StatusPodmiotu==StatusPodmiotu.Firma){ Symbol = "FF";  }
+                    else if(kontrahent.StatusPodmiotu==StatusPodmiotu.Firma){ Symbol = "FF";  }
 
 
 
                     FV.Definicja = HM.DefDokHandlowych.WgSymbolu[Symbol];
-                    FV.Magazyn = Dict[key][0].Magazyn;
+                    FV.Magazyn = wzWgKontrahenta[kontrahent][0].Magazyn;
                     HM.DokHandlowe.AddRow(FV);
-                    FV.Kontrahent = key;
+                    FV.Kontrahent = kontrahent;
                     tr.CommitUI();
                 }
-                IRelacjeService relacjeService = (IRelacjeService)key.Session.GetService(typeof(IRelacjeService));
+                IRelacjeService relacjeService = (IRelacjeService)kontrahent.Session.GetService(typeof(IRelacjeService));
                 HandlerSet wybierzDokumenty = new HandlerSet
                 {
                     WybierzDokumentyCallback = p => p.DokumentWybrany = FV,
                     WybierzPozycjeCallback = (docelowy) =>
                     {
-                        RelacjaPozycjiWorker doce = new RelacjaPozycjiWorker { Docelowy = docelowy };
-                        foreach (var iii in docelowy.Pozycje)
+                        RelacjaPozycjiWorker relacjaPozycji = new RelacjaPozycjiWorker { Docelowy = docelowy };
+                        foreach (var pozycja in docelowy.Pozycje)
                         {
-                            doce.Pozycja = iii;
-                            doce.Kopiuj = true;
-                            doce.Ilość = doce.Pozostało;
+                            relacjaPozycji.Pozycja = pozycja;
+                            relacjaPozycji.Kopiuj = true;
+                            relacjaPozycji.Ilość = relacjaPozycji.Pozostało;
                         }
                     } 
                     
                 };
-                foreach (var tt in Dict[key]) {
-                    relacjeService.DolaczPodrzednyIndywidualny(new[] { tt }, "Faktura", null, wybierzDokumenty);
+                foreach (var wz in wzWgKontrahenta[kontrahent]) {
+                    relacjeService.DolaczPodrzednyIndywidualny(new[] { wz }, "Faktura", null, wybierzDokumenty);
                 }
 
                 List<DokumentHandlowy> lista = new List<DokumentHandlowy>();
-                foreach (var sss in Pozycje)
+                foreach (var pozycja in Pozycje)
                 {
                     PozycjaZamInfoWorker worker = new PozycjaZamInfoWorker();
-                    if (sss.Dokument.Kontrahent == key ) {
-                        worker.Pozycja = sss;
+                    if (pozycja.Dokument.Kontrahent == kontrahent ) {
+                        worker.Pozycja = pozycja;
                         if (worker.Zaliczka != null)
                         {
                             if (!lista.Contains(worker.Zaliczka))
@@ -116,11 +115,11 @@ namespace DachyExt {
                         WybierzDokumentyCallback = p => p.DokumentyWybrane = new[] { zaliczka },
                         WybierzDokumentyZaliczkoweCallback = (docelowy) =>
                         {
-                            Soneta.Handel.Zaliczki.DokumentHandlowyRealizacjaZaliczkiWorker doce = new Soneta.Handel.Zaliczki.DokumentHandlowyRealizacjaZaliczkiWorker { Docelowy = docelowy };
-                            foreach (var iii in from DokumentHandlowy i in docelowy.DokumentyZaliczkowe select i)
+                            Soneta.Handel.Zaliczki.DokumentHandlowyRealizacjaZaliczkiWorker realizacjaZaliczki = new Soneta.Handel.Zaliczki.DokumentHandlowyRealizacjaZaliczkiWorker { Docelowy = docelowy };
+                            foreach (var dokZaliczkowy in from DokumentHandlowy i in docelowy.DokumentyZaliczkowe select i)
                             {
-                                doce.Dokument = iii;
-                                doce.Wybrany = !iii.Korekta;
+                                realizacjaZaliczki.Dokument = dokZaliczkowy;
+                                realizacjaZaliczki.Wybrany = !dokZaliczkowy.Korekta;
                             }
                         }
 
@@ -150,7 +149,7 @@ namespace DachyExt {
         {
             List<PozycjaDokHandlowego> PozycjeBezDD = new List<PozycjaDokHandlowego>();
             PozycjaZamInfoWorker worker = new PozycjaZamInfoWorker();
-            ListaDokumentow CosTam = new ListaDokumentow();
+            ListaDokumentow ListaDD = new ListaDokumentow();
             if (Pozycje.Length > 0)
             {
                 using (var db = Pozycje[0].Session.Login.CreateSession(false, false))
@@ -162,7 +161,7 @@ namespace DachyExt {
                         worker.Pozycja = _p;
                         if (worker.PozycjaDD != null)
                         {
-                            CosTam.Dodaj(worker.PozycjaDD.Dokument);
+                            ListaDD.Dodaj(worker.PozycjaDD.Dokument);
                         }
                         else
                         {
@@ -180,40 +179,40 @@ namespace DachyExt {
                                 dict[p.Dokument.Kontrahent].Add(p.Dokument);
                         }
                     }
-                    foreach (Kontrahent iii in dict.Keys)
+                    foreach (Kontrahent kontrahent in dict.Keys)
                     {
-                        DokumentHandlowy[] d = dict[iii].ToArray();
-                        IRelacjeService dr = (IRelacjeService)Cx.Session.GetService(typeof(IRelacjeService));
-                        DokumentHandlowy[] noweDD = dr.NowyPodrzednyZbiorczy(d, "DD", null, new HandlerSet
+                        DokumentHandlowy[] zamowienia = dict[kontrahent].ToArray();
+                        IRelacjeService relacjeService = (IRelacjeService)Cx.Session.GetService(typeof(IRelacjeService));
+                        DokumentHandlowy[] noweDD = relacjeService.NowyPodrzednyZbiorczy(zamowienia, "DD", null, new HandlerSet
                         {
                             WybierzPozycjeCallback = (docelowy) =>
                             {
-                                RelacjaPozycjiWorker doce = new RelacjaPozycjiWorker { Docelowy = docelowy };
-                                foreach (var ppp in docelowy.Pozycje)
+                                RelacjaPozycjiWorker relacjaPozycji = new RelacjaPozycjiWorker { Docelowy = docelowy };
+                                foreach (var pozycja in docelowy.Pozycje)
                                 {
-                                    doce.Pozycja = ppp;
-                                    doce.Kopiuj = PozycjeBezDD.Contains(ppp) && doce.Pozostało.IsPlus;
-                                    if (doce.Kopiuj)
+                                    relacjaPozycji.Pozycja = pozycja;
+                                    relacjaPozycji.Kopiuj = PozycjeBezDD.Contains(pozycja) && relacjaPozycji.Pozostało.IsPlus;
+                                    if (relacjaPozycji.Kopiuj)
                                     {
-                                        doce.Ilość = doce.Pozostało;
+                                        relacjaPozycji.Ilość = relacjaPozycji.Pozostało;
                                     }
                                 }
                             }
                         });
-                        CosTam.DodajTablice(noweDD);
+                        ListaDD.DodajTablice(noweDD);
                     }
                     db.Save();
                 }
             }
 
-            CosTam.PrzepiszSesje(Cx.Session);
-            if (CosTam.Dokumenty.Count > 1)
+            ListaDD.PrzepiszSesje(Cx.Session);
+            if (ListaDD.Dokumenty.Count > 1)
             {
-                return CosTam;
+                return ListaDD;
             }
-            else if (CosTam.Dokumenty.Count == 1)
+            else if (ListaDD.Dokumenty.Count == 1)
             {
-                return CosTam.Dokumenty[0];
+                return ListaDD.Dokumenty[0];
             }
             return null;
         }
@@ -457,16 +456,15 @@ namespace DachyExt {
                     WybierzDokumentyCallback = p => p.DokumentWybrany = WZ,
                     WybierzPozycjeCallback = (docelowy) =>
                     {
-                        RelacjaPozycjiWorker doce = new RelacjaPozycjiWorker { Docelowy = docelowy };
-                        foreach (var ppp in docelowy.Pozycje)
+                        RelacjaPozycjiWorker relacjaPozycji = new RelacjaPozycjiWorker { Docelowy = docelowy };
+                        foreach (var pozycja in docelowy.Pozycje)
                         {
                             docelowy.Magazyn = WZ.Magazyn;
-                            doce.Pozycja = ppp;
-                            bool a = ZawieraPozycje(PozycjeBezWZ, ppp);
-                            doce.Kopiuj = doce.Pozostało.IsPlus && a && doce.Dostępne.IsPlus;
-                            if (doce.Kopiuj)
+                            relacjaPozycji.Pozycja = pozycja;
+                            relacjaPozycji.Kopiuj = relacjaPozycji.Pozostało.IsPlus && ZawieraPozycje(PozycjeBezWZ, pozycja) && relacjaPozycji.Dostępne.IsPlus;
+                            if (relacjaPozycji.Kopiuj)
                             {
-                                doce.Ilość = doce.Pozostało;
+                                relacjaPozycji.Ilość = relacjaPozycji.Pozostało;
                             }
                         }
                     },
@@ -483,15 +481,15 @@ namespace DachyExt {
                 
                 foreach (PozycjaDokHandlowego p in WZ.Pozycje)
                 {
-                    using (ITransaction g = WZ.Session.Logout(true))
+                    using (ITransaction transaction = WZ.Session.Logout(true))
                     {
-                        PozycjaDokHandlowego pp = ((PozycjaDokHandlowego.PozycjeSubTable)p.Nadrzędne)["Zamówienie"].Pozycja;
-                        worker.Pozycja = pp;
+                        PozycjaDokHandlowego pozycjaZam = p.Nadrzędne["Zamówienie"].Pozycja;
+                        worker.Pozycja = pozycjaZam;
                         if (worker.PozycjaPWP != null)
                         {
                             p.Dostawa = worker.PozycjaPWP;
                         }
-                        g.CommitUI();
+                        transaction.CommitUI();
                     }
                 }
                 Doks.Dodaj(WZ);
@@ -541,20 +539,20 @@ namespace DachyExt {
             foreach (Tuple<Kontrahent, Magazyn> MagKnt in Lista.Keys)
             {
                 
-                DokumentHandlowy[] d = Lista[MagKnt].Item1.ToArray();
-                IRelacjeService dr = (IRelacjeService)d[0].Session.GetService(typeof(IRelacjeService));
-                DokumentHandlowy[] noweWZ = dr.NowyPodrzednyZbiorczy(d, "WZ 2", null, new HandlerSet
+                DokumentHandlowy[] rezerwacje = Lista[MagKnt].Item1.ToArray();
+                IRelacjeService relacjeService = (IRelacjeService)rezerwacje[0].Session.GetService(typeof(IRelacjeService));
+                DokumentHandlowy[] noweWZ = relacjeService.NowyPodrzednyZbiorczy(rezerwacje, "WZ 2", null, new HandlerSet
                 {
                     WybierzPozycjeCallback = (docelowy) =>
                     {
-                        RelacjaPozycjiWorker doce = new RelacjaPozycjiWorker { Docelowy = docelowy };
-                        foreach (var ppp in docelowy.Pozycje)
+                        RelacjaPozycjiWorker relacjaPozycji = new RelacjaPozycjiWorker { Docelowy = docelowy };
+                        foreach (var pozycja in docelowy.Pozycje)
                         {
-                            doce.Pozycja = ppp;
-                            doce.Kopiuj = ZawieraPozycje(Lista[MagKnt].Item2, ppp);
-                            if (doce.Kopiuj)
+                            relacjaPozycji.Pozycja = pozycja;
+                            relacjaPozycji.Kopiuj = ZawieraPozycje(Lista[MagKnt].Item2, pozycja);
+                            if (relacjaPozycji.Kopiuj)
                             {
-                                doce.Ilość = doce.Pozostało;
+                                relacjaPozycji.Ilość = relacjaPozycji.Pozostało;
                             }
                         }
                     }
@@ -627,8 +625,8 @@ namespace DachyExt {
                     HandelModule.GetInstance(Ses).DokHandlowe.AddRow(Rozlicznenie);
                     Transaction.CommitUI();
                 }
-                RozliczenieWorker dp = new RozliczenieWorker();
-                dp.Dokument = Rozlicznenie;
+                RozliczenieWorker rozliczenieWorker = new RozliczenieWorker();
+                rozliczenieWorker.Dokument = Rozlicznenie;
 
                 PozycjaZamInfoWorker worker = new PozycjaZamInfoWorker();
                 foreach (PozycjaDokHandlowego p in Pozycje)
@@ -636,17 +634,17 @@ namespace DachyExt {
                     worker.Pozycja = p;
                     if (worker.Zlecenie != null)
                     {
-                        dp.DodajZlecenieFN(worker.Zlecenie);
+                        rozliczenieWorker.DodajZlecenieFN(worker.Zlecenie);
                     }
                     else
                     {
-                        dp.DodajZlecenieFN(p.Dokument);
+                        rozliczenieWorker.DodajZlecenieFN(p.Dokument);
                     }
                 }
             }
             if (Rozlicznenie != null)
             {
-                return ((DokumentHandlowyTable)Pozycje[0].Module.DokHandlowe)[Rozlicznenie.ID];
+                return Pozycje[0].Module.DokHandlowe[Rozlicznenie.ID];
             }
             return null;
         }
@@ -731,15 +729,14 @@ namespace DachyExt {
                         WybierzDokumentyCallback = p => p.DokumentWybrany = rezerwacja,
                         WybierzPozycjeCallback = (docelowy) =>
                         {
-                            RelacjaPozycjiWorker doce = new RelacjaPozycjiWorker { Docelowy = docelowy };
-                            foreach (var ppp in docelowy.Pozycje)
+                            RelacjaPozycjiWorker relacjaPozycji = new RelacjaPozycjiWorker { Docelowy = docelowy };
+                            foreach (var pozycja in docelowy.Pozycje)
                             {
-                                doce.Pozycja = ppp;
-                                bool a = ZawieraPozycje(dict[zamInfo], ppp);
-                                doce.Kopiuj = doce.Pozostało.IsPlus && a;
-                                if (doce.Kopiuj)
+                                relacjaPozycji.Pozycja = pozycja;
+                                relacjaPozycji.Kopiuj = relacjaPozycji.Pozostało.IsPlus && ZawieraPozycje(dict[zamInfo], pozycja);
+                                if (relacjaPozycji.Kopiuj)
                                 {
-                                    doce.Ilość = doce.Pozostało;
+                                    relacjaPozycji.Ilość = relacjaPozycji.Pozostało;
                                 }
                             }
                         },
@@ -753,12 +750,12 @@ namespace DachyExt {
 
                     using (ITransaction tran1 = rezerwacja.Session.Logout(true))
                     {
-                        foreach (PozycjaDokHandlowego i in rezerwacja.Pozycje) {
-                            PozycjaDokHandlowego _p = ((PozycjaDokHandlowego.PozycjeSubTable)i.Nadrzędne)["Zamówienie"].Pozycja;
-                            worker.Pozycja = _p;
+                        foreach (PozycjaDokHandlowego pozycja in rezerwacja.Pozycje) {
+                            PozycjaDokHandlowego pozycjaZam = pozycja.Nadrzędne["Zamówienie"].Pozycja;
+                            worker.Pozycja = pozycjaZam;
                             if (worker.PozycjaPWP != null)
                             {
-                                i.Dostawa = worker.PozycjaPWP;
+                                pozycja.Dostawa = worker.PozycjaPWP;
                             }
                         }
                         tran1.CommitUI();
@@ -839,8 +836,8 @@ namespace DachyExt {
 
         public static ListaDokumentow TworzMM(PozycjaDokHandlowego[] Pozycje, Boolean NieUwzgledniajDostawy)
         {
-            Dictionary<Tuple<Magazyn, Magazyn>, List<DokumentHandlowy>> Lista = new Dictionary<Tuple<Magazyn, Magazyn>, List<DokumentHandlowy>>();
-            Dictionary<Tuple<Magazyn, Magazyn>, List<PozycjaDokHandlowego>> Lista2 = new Dictionary<Tuple<Magazyn, Magazyn>, List<PozycjaDokHandlowego>>();
+            Dictionary<Tuple<Magazyn, Magazyn>, List<DokumentHandlowy>> ZamowieniaWgMagazynow = new Dictionary<Tuple<Magazyn, Magazyn>, List<DokumentHandlowy>>();
+            Dictionary<Tuple<Magazyn, Magazyn>, List<PozycjaDokHandlowego>> PozycjeWgMagazynow = new Dictionary<Tuple<Magazyn, Magazyn>, List<PozycjaDokHandlowego>>();
             ListaDokumentow MMs = new ListaDokumentow();
             List<PozycjaDokHandlowego> PozycjeBezMM = new List<PozycjaDokHandlowego>();
             PozycjaZamInfoWorker worker = new PozycjaZamInfoWorker();
@@ -857,54 +854,54 @@ namespace DachyExt {
                 {
                     PozycjeBezMM.Add(p);
                     Tuple<Magazyn, Magazyn> Mag = new Tuple<Magazyn, Magazyn>(worker.MagazynRozchodow, worker.MagazynFilia);
-                    if (!Lista.ContainsKey(Mag))
+                    if (!ZamowieniaWgMagazynow.ContainsKey(Mag))
                     {
-                        Lista.Add(Mag, new List<DokumentHandlowy>());
+                        ZamowieniaWgMagazynow.Add(Mag, new List<DokumentHandlowy>());
                     }
-                    if (!Lista[Mag].Contains(p.Dokument))
+                    if (!ZamowieniaWgMagazynow[Mag].Contains(p.Dokument))
                     {
-                        Lista[Mag].Add(p.Dokument);
+                        ZamowieniaWgMagazynow[Mag].Add(p.Dokument);
                     }
 
 
-                    if (!Lista2.ContainsKey(Mag))
+                    if (!PozycjeWgMagazynow.ContainsKey(Mag))
                     {
-                        Lista2.Add(Mag, new List<PozycjaDokHandlowego>());
+                        PozycjeWgMagazynow.Add(Mag, new List<PozycjaDokHandlowego>());
                     }
-                    if (!Lista2[Mag].Contains(p))
+                    if (!PozycjeWgMagazynow[Mag].Contains(p))
                     {
-                        Lista2[Mag].Add(p);
+                        PozycjeWgMagazynow[Mag].Add(p);
                     }
                 }
             }
             CofnijRezerwacje(PozycjeBezMM);
 
 
-            foreach (Tuple<Magazyn, Magazyn> MagKnt in Lista.Keys)
+            foreach (Tuple<Magazyn, Magazyn> MagazynyZDo in ZamowieniaWgMagazynow.Keys)
             {
-                DokumentHandlowy WZ = new DokumentHandlowy();
-                HandelModule HM = Soneta.Handel.HandelModule.GetInstance(MagKnt.Item1.Session);
-                using (ITransaction transaction = MagKnt.Item1.Session.Logout(true))
+                DokumentHandlowy dokMM = new DokumentHandlowy();
+                HandelModule HM = Soneta.Handel.HandelModule.GetInstance(MagazynyZDo.Item1.Session);
+                using (ITransaction transaction = MagazynyZDo.Item1.Session.Logout(true))
                 {
-                    WZ.Definicja = HM.DefDokHandlowych.WgSymbolu["MM"];
-                    WZ.Magazyn = MagKnt.Item1;
-                    HM.DokHandlowe.AddRow(WZ);
-                    WZ.MagazynDo = MagKnt.Item2;
+                    dokMM.Definicja = HM.DefDokHandlowych.WgSymbolu["MM"];
+                    dokMM.Magazyn = MagazynyZDo.Item1;
+                    HM.DokHandlowe.AddRow(dokMM);
+                    dokMM.MagazynDo = MagazynyZDo.Item2;
                     transaction.CommitUI();
                 }
                 DefRelacjiHandlowej Relacja = HM.DefRelHandlowych[137];
                 var dict = new Dictionary<DokumentHandlowy, RelacjaHandlowa>();
-                foreach (var item in Lista2[MagKnt])
+                foreach (var item in PozycjeWgMagazynow[MagazynyZDo])
                 {
-                    PozycjaDokHandlowego p = new PozycjaDokHandlowego(WZ);
-                    using (ITransaction transaction = WZ.Session.Logout(true))
+                    PozycjaDokHandlowego p = new PozycjaDokHandlowego(dokMM);
+                    using (ITransaction transaction = dokMM.Session.Logout(true))
                     {
                         HM.PozycjeDokHan.AddRow(p);
                         p.Towar = item.Towar;
                         p.Ilosc = item.Ilosc;
                         if (!dict.ContainsKey(item.Dokument))
                         {
-                            RelacjaHandlowa r = new RelacjaHandlowa.Kopiowania(Relacja, item.Dokument, WZ);
+                            RelacjaHandlowa r = new RelacjaHandlowa.Kopiowania(Relacja, item.Dokument, dokMM);
                             HM.RelacjeHandlowe.AddRow(r);
                             dict.Add(item.Dokument, r);
                         }
@@ -928,12 +925,12 @@ namespace DachyExt {
                         catch (Exception) { }
                     }
                 }
-                using (ITransaction transaction = WZ.Session.Logout(true))
+                using (ITransaction transaction = dokMM.Session.Logout(true))
                 {
-                    WZ.Stan = StanDokumentuHandlowego.Zatwierdzony;
+                    dokMM.Stan = StanDokumentuHandlowego.Zatwierdzony;
                     transaction.CommitUI();
                 }
-                MMs.Dodaj(WZ);
+                MMs.Dodaj(dokMM);
             }
 
             MMs.PrzepiszSesje(Pozycje[0].Session);
