@@ -610,7 +610,7 @@ namespace DachyExt {
             return RozliczFN(Pozycje);
         }
         public static DokumentHandlowy RozliczFN(PozycjaDokHandlowego[] Pozycje) {
-            DokumentHandlowy Rozlicznenie = null;
+            DokumentHandlowy Rozliczenie = null;
             
             if (Pozycje != null && Pozycje.Length > 0)
             {
@@ -619,14 +619,14 @@ namespace DachyExt {
                 {
 
 
-                    Rozlicznenie = new DokumentHandlowy();
-                    Rozlicznenie.Magazyn = MagazynyModule.GetInstance(Ses).Magazyny.WgSymbol["MP"];
-                    Rozlicznenie.Definicja = HandelModule.GetInstance(Ses).DefDokHandlowych.WgSymbolu[RozliczeniaViewInfo.ROZ_DEF];
-                    HandelModule.GetInstance(Ses).DokHandlowe.AddRow(Rozlicznenie);
+                    Rozliczenie = new DokumentHandlowy();
+                    Rozliczenie.Magazyn = MagazynyModule.GetInstance(Ses).Magazyny.WgSymbol["MP"];
+                    Rozliczenie.Definicja = HandelModule.GetInstance(Ses).DefDokHandlowych.WgSymbolu[RozliczeniaViewInfo.ROZ_DEF];
+                    HandelModule.GetInstance(Ses).DokHandlowe.AddRow(Rozliczenie);
                     Transaction.CommitUI();
                 }
                 RozliczenieWorker rozliczenieWorker = new RozliczenieWorker();
-                rozliczenieWorker.Dokument = Rozlicznenie;
+                rozliczenieWorker.Dokument = Rozliczenie;
 
                 PozycjaZamInfoWorker worker = new PozycjaZamInfoWorker();
                 foreach (PozycjaDokHandlowego p in Pozycje)
@@ -642,9 +642,9 @@ namespace DachyExt {
                     }
                 }
             }
-            if (Rozlicznenie != null)
+            if (Rozliczenie != null)
             {
-                return Pozycje[0].Module.DokHandlowe[Rozlicznenie.ID];
+                return Pozycje[0].Module.DokHandlowe[Rozliczenie.ID];
             }
             return null;
         }
